@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty OnGUI; draws nothing.
+/// </summary>
+class LeaveLesson : ScalableUI
+{
+    public void OnGUI()
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks the player's car.
+/// </summary>
+public class PlayerCar : RaceCar {
+}
