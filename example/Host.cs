@@ -21,6 +21,7 @@ public class Host {
 	public readonly Dictionary<string, object> context = new Dictionary<string, object>();
 	public readonly List<KeyValuePair<string, string>> prefs = new List<KeyValuePair<string, string>>();
 	public readonly List<float> screenAt = new List<float>();
+	public readonly List<KeyValuePair<string, float>> mic = new List<KeyValuePair<string, float>>();
 	readonly List<Action> pending = new List<Action>();
 	readonly List<IEnumerator<bool>> running = new List<IEnumerator<bool>>();
 
@@ -113,6 +114,11 @@ public class Host {
 				case "--platform": platform = Value(args, ref i); break;
 				case "--seed": seed = int.Parse(Value(args, ref i), CultureInfo.InvariantCulture); break;
 				case "--screen-at": screenAt.Add(Number(Value(args, ref i))); break;
+				case "--mic": {
+					string file = When(Value(args, ref i), out at, out hold);
+					mic.Add(new KeyValuePair<string, float>(file, at));
+					break;
+				}
 				case "--context": {
 					var kv = Pair(Value(args, ref i));
 					context[kv.Key] = Typed(kv.Value);
@@ -176,9 +182,13 @@ public class Host {
 			else if (v is float f) PlayerPrefs.SetFloat(kv.Key, f);
 			else PlayerPrefs.SetString(kv.Key, kv.Value);
 		}
+		foreach (var input in mic) {
+			float[] samples = Wav.Read(input.Key, out int rate);
+			Microphone.AddInput(samples, rate, input.Value);
+		}
 		Scenes.Register();
 		Engine.Build(() => Scenes.MakePersistent(this));
-		Engine.LoadScene(scene ?? Scenes.FirstScene(this));
+		LoadingManager.i.ReplaceScene(scene ?? Scenes.FirstScene(this), new Dictionary<string, object>(context), true);
 	}
 
 	/// <summary>Runs frames, feeding the scripted input, until the game time reaches the second given.</summary>
@@ -206,6 +216,11 @@ public class Host {
 	/// <summary>Schedules a tap at a point (top-left origin, as the screen is printed) held for the given seconds.</summary>
 	public void TapAt(Vector2 point, float at, float hold = 0) {
 		Schedule(at, () => Hold(FromTopLeft(point), hold));
+	}
+
+	/// <summary>Schedules a tap at the named object's place on screen.</summary>
+	public void TapOn(string objectName, float at, float hold = 0) {
+		Schedule(at, () => Hold(OnScreen(objectName), hold));
 	}
 
 	static Vector2 FromTopLeft(Vector2 p) {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SongParser;
+using static SongParser;
 using System.Linq;
 
 

@@ -81,7 +81,7 @@ public class EchoScoreUI : SingletonScript<EchoScoreUI>
         statsButton.gameObject.SetActive(mode == SingletonPAGGameScript.GameMode.SongMode);
         historyButton.gameObject.SetActive(canShowHistory);
 
-        continueButton.gameObject.SetActive(mode == SingletonPAGGameScript.GameMode.EchoGame ||
+        continueButton.gameObject.SetActive(mode == SingletonPAGGameScript.GameMode.LessonExerciseMode ||
                                             mode == SingletonPAGGameScript.GameMode.LessonSongMode);
 
         // These handlers are added on every Start and never removed in the code shown.

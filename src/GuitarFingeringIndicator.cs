@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using SongParser;
+using static SongParser;
 
 /// <summary>
 /// A tappable note marker that plays a grow-and-settle animation and deletes itself once concluded

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using SongParser;
+using static SongParser;
 
 /// <summary>
 /// Places fret and string highlight markers for the current and next guitar note, using position

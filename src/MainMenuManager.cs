@@ -472,7 +472,7 @@ public class MainMenuManager : SingletonScript<MainMenuManager>
 			} 
 		} else {
 			// free version of this app
-			if (!NativeCodeManager.i.purchaseLessonContent && BuildMode.i.buildMode == BuildMode.BuildTypeMode.StandardMusic) {
+			if (!NativeCodeManager.i.purchaseLessonContent && BuildMode.i.buildMode == BuildMode.BuildTypeMode.RecorderLesson) {
 				if (this.Button( new Rect( xCommon + this.buttonHeight + this.spacingXIcon + this.buttonHeight + this.spacingXIcon,
 		            y,
 		            this.buttonHeight, 

@@ -88,7 +88,7 @@ public class PAGNotesManager : SingletonPAGGameScript
 		}
 		SetAndLayoutSong (currentSong);
 		
-		if (displayMode == DisplayMode.FingeringChartIfAvailable)
+		if (displayMode == DISPLAY_MODE_SMART_FINGERINGS)
 		{
 			ConsiderHidingViaSmartCharts();
 		}
@@ -153,7 +153,7 @@ public class PAGNotesManager : SingletonPAGGameScript
 			return;
 		}
 		
-		if (PAGNotesManager.i.displayMode == PAGNotesManager.DisplayMode.Standard)
+		if (PAGNotesManager.i.displayMode == PAGNotesManager.DISPLAY_MODE_STAFF_ONLY)
 		{
 			return;
 		}
@@ -282,7 +282,7 @@ public class PAGNotesManager : SingletonPAGGameScript
 		PlayerPrefs.SetFloat(saveString, oldResult);
 		Debug.Log ("Saving score string: " + saveString + " to " + oldResult);
 		
-		if (i.gameMode == GameMode.Play)
+		if (i.gameMode == GameMode.LessonExerciseMode)
 		{
 			GameObject endGameUIObject = (GameObject) Instantiate(endGameUIPrefab, Vector3.zero, Quaternion.identity);
 			

@@ -274,7 +274,7 @@ public class PAGTabsManager : SingletonPAGGameScript {
 		PlayerPrefs.SetFloat(keyName, recordedScore);
 		Debug.Log("Saving score to <"+keyName+"> with score: "+recordedScore);
 
-		if (i.gameMode == SingletonPAGGameScript.GameMode.Echo) {
+		if (i.gameMode == SingletonPAGGameScript.GameMode.LessonExerciseMode) {
 
 			GameObject instance = GameObject.Instantiate(endGameUIPrefab, Vector3.zero, Quaternion.identity) as GameObject;
 			EndGameUI endGameUI = instance.GetComponent<EndGameUI>();

@@ -178,6 +178,7 @@ abstract public class SingletonPAGGameScript : Script {
 
 	public GameObject HalLeonardLogo;
 	public GameObject AlfredLogo;
+	public GameObject LansaRaLogo, CysaniaLogo;
 
 	public Texture2D dotOpen;
 	public Texture2D dotClosed;

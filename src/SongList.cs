@@ -147,7 +147,8 @@ public class SongList : SingletonScript<SongList>
         
         foreach( TextAsset ta in SingletonScript<SongList>.i.songs )
         {
-            ParseAndAddSong(ta);
+            // A song file with a fault is reported by name and skipped, so the others still load.
+            try { ParseAndAddSong(ta); } catch (Exception e) { Debug.LogError(e.Message); }
         }
 
 		if(SingletonPAGGameScript.parentInstance != null)

@@ -56,8 +56,8 @@ public class UnityFFT : SingletonScript<UnityFFT> {
 
 	// The highest frequency we wish to calculate up to.
 	public static float MAX_FREQ = 3000; // proper frequency, ie Hz
-	public static int MAX_FFT; // The maximum index we wish to reach for our ffts. Will change with max_Freq.
-	public static int MAX_PEAKS; // Maximum number of peaks we will collect.
+	public static int MAX_FFT = (int)(MAX_FREQ / OMEGA + 1); // The maximum index we wish to reach for our ffts. Will change with max_Freq.
+	public static int MAX_PEAKS = MAX_FFT / 2; // Maximum number of peaks we will collect.
 
 	// Scratch buffer for spectrum incase that operations don't work on the same array.
 	[HideInInspector]
@@ -325,10 +325,10 @@ public class UnityFFT : SingletonScript<UnityFFT> {
 
 		float sum = 0;
 
-		sum = 3 * input[0] + input[1] + input[2];
+		sum = input[0] + input[1] + input[2] + input[3] + input[4];
 		for (int i = 2; i < N - 2; i++) {
 			output[i] = sum / 5.0f;
-			sum = sum + input[(i + 2)] - input[(i - 2)];
+			if (i + 3 < N) sum = sum + input[(i + 3)] - input[(i - 2)];
 		}
 		output[0] = (3 * input[0] + input[1] + input[2]) / 5.0f;
 		output[1] = (2 * input[0] + input[1] + input[2] + input[3]) / 5.0f;
@@ -357,7 +357,7 @@ public class UnityFFT : SingletonScript<UnityFFT> {
 
 	static float[] spectrumSegment = new float[]{0,0,0};
 
-	public float Dot(float[] v0, float[] v1) {
+	public static float Dot(float[] v0, float[] v1) {
 		float total = 0;
 		for (int index = 0; index < 3; index++) {
 			total += v0[index] * v1[index];
@@ -366,7 +366,7 @@ public class UnityFFT : SingletonScript<UnityFFT> {
 	}
 
 	// returns frequency, amplitude
-	public float[] LSParabola(float[] spect, int index, int centerIndex) {
+	public static float[] LSParabola(float[] spect, int index, int centerIndex) {
 		// Fits a parabola to the bins at x = -1, 0, 1 around centerIndex and returns its vertex.
 		// It shares static scratch arrays, so calls must not overlap.
 		spectrumSegment[0] = spect[index];
@@ -428,13 +428,23 @@ public class UnityFFT : SingletonScript<UnityFFT> {
 	}
 
 	/// <summary>
-	/// Refines each local maximum below MAX_FFT and passes those above the min threshold to
-	/// callback. It overwrites the spectrum passed in.
+	/// Passes the peaks above the min threshold to callback. It overwrites the spectrum passed in.
 	/// </summary>
 	public void ProcessSpectrum(PitchDetector.PeakDelegate callback, float[] spectrum, float dt) {
 		if (!processFFT) {
 			return;
 		}
+		PitchDetector.FFTPeak[] peaks = FindPeaks(spectrum, scratchBuffer, PitchThresholdManager.i.adjustedMinThreshold);
+		lastPeakCount = peaks.Length;
+		// Called even with no peaks, so listeners still receive dt for every window.
+		callback(dt, peaks);
+	}
+
+	/// <summary>
+	/// Refines each local maximum below MAX_FFT and returns those above minTheshold, lowest first.
+	/// It overwrites the spectrum passed in; scratchBuffer needs MAX_FFT entries.
+	/// </summary>
+	public static PitchDetector.FFTPeak[] FindPeaks(float[] spectrum, float[] scratchBuffer, float minTheshold) {
 		List<PitchDetector.FFTPeak> peakVector = new List<PitchDetector.FFTPeak>();
 
 		SmoothOnce(spectrum, scratchBuffer);
@@ -443,9 +453,6 @@ public class UnityFFT : SingletonScript<UnityFFT> {
 		SmoothOnce(scratchBuffer, spectrum);
 		SmoothOnce(spectrum, scratchBuffer);
 
-		float minTheshold = PitchThresholdManager.i.adjustedMinThreshold;
-
-		lastPeakCount = 0;
 		// Bounds keep both neighbours in range, and index = i - 1 is the first of the three bins
 		// fitted.
 		for (int i = 1; i < (MAX_FFT - 1); i++) {
@@ -458,12 +465,10 @@ public class UnityFFT : SingletonScript<UnityFFT> {
 				// are dropped.
 				if (amp > minTheshold && peakVector.Count < MAX_PEAKS) {
 					peakVector.Add(new PitchDetector.FFTPeak(freq, amp));
-					lastPeakCount++;
 				}
 			}
 		}
-		// Called even with no peaks, so listeners still receive dt for every window.
-		callback(dt, peakVector.ToArray());
+		return peakVector.ToArray();
 	}
 
 	public string DebugString() {

@@ -21,21 +21,17 @@ public class FrameworkTests {
 		var run = new Run().Until(0.1f);
 		TouchableButton button = null;
 		Engine.Build(() => {
-			var camera = new GameObject("Camera").AddComponent<Camera>();
-			camera.tag = "MainCamera";
-			camera.orthographicSize = Screen.height / 2f;
-			camera.transform.position = new Vector3(0, 0, -10);
 			button = new GameObject("Button").AddComponent<TouchableButton>();
-			button.transform.position = new Vector3(100, 50, 0);
-			button.w = button.h = 40;
+			button.transform.position = new Vector3(1, 0.5f, 0);
+			button.w = button.h = 1;
 		});
 		int fired = 0;
 		button.clickAction = () => fired++;
-		// World (100, 50) is 100 px right of and 50 px above the screen's centre (512, 384).
-		run.host.TapAt(new Vector2(612, 334), 0.3f);
+		run.host.TapOn("Button", 0.3f);
 		run.Until(0.6f);
 		Assert.Equal(1, fired);
-		run.host.TapAt(new Vector2(612 + 30, 334), 0.7f);
+		Vector3 beside = Camera.main.WorldToScreenPoint(button.transform.position + new Vector3(0.8f, 0, 0));
+		run.host.TapAt(new Vector2(beside.x, Screen.height - beside.y), 0.7f);
 		run.Until(1);
 		Assert.Equal(1, fired);
 	}

@@ -66,6 +66,7 @@ namespace UnityEngine {
 			Directory.CreateDirectory(dataPath);
 			Random.InitState(seed);
 			Input.Reset();
+			Microphone.Reset();
 			GUI.ResetFrame();
 			Gui.Reset();
 			PlayerPrefs.Load();
