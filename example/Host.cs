@@ -253,14 +253,21 @@ public class Host {
 	}
 
 	IEnumerator<bool> Press(string label) {
-		GuiControl c = Gui.Controls.LastOrDefault(x => x.clickable && x.Answers(label));
+		GuiControl c = Gui.Controls.LastOrDefault(x => x.clickable && x.Answers(label) && Visible(x.rect).width > 0);
 		if (c != null) {
 			Gui.ExpectLabel(label);
-			return Hold(FromTopLeft(c.rect.center), 0);
+			return Hold(FromTopLeft(Visible(c.rect).center), 0);
 		}
 		Button b = UiButtons().FirstOrDefault(x => x.name == label || x.GetComponentsInChildren<Text>().Any(t => t.text == label));
 		if (b == null || !b.Press()) Engine.Log("", "Nothing to press: " + label);
 		return Enumerable.Empty<bool>().GetEnumerator();
+	}
+
+	/// <summary>The part of a rect that lies on the screen; a player can only press there.</summary>
+	static Rect Visible(Rect r) {
+		float x0 = Mathf.Max(r.xMin, 0), y0 = Mathf.Max(r.yMin, 0);
+		float x1 = Mathf.Min(r.xMax, Screen.width), y1 = Mathf.Min(r.yMax, Screen.height);
+		return x1 > x0 && y1 > y0 ? new Rect(x0, y0, x1 - x0, y1 - y0) : new Rect();
 	}
 
 	static IEnumerable<Button> UiButtons() {

@@ -82,7 +82,7 @@ public static class Scenes {
 
 	struct Profile {
 		public BuildMode.Clef clef;
-		public int firstNN;
+		public int firstNN, soundsVsWritten;
 		public bool stringed, guitarChart;
 		public string name;
 	}
@@ -90,6 +90,7 @@ public static class Scenes {
 	static Profile ProfileFor(BuildMode.Instrument instrument) {
 		var p = new Profile { clef = BuildMode.Clef.TrebleG4, firstNN = 60, name = instrument.ToString() };
 		switch (instrument) {
+			case BuildMode.Instrument.Recorder: p.firstNN = 72; p.soundsVsWritten = 12; break;
 			case BuildMode.Instrument.Violin: p.firstNN = 55; p.stringed = true; break;
 			case BuildMode.Instrument.Viola: p.clef = BuildMode.Clef.AltoC4; p.firstNN = 48; p.stringed = true; break;
 			case BuildMode.Instrument.Cello: p.clef = BuildMode.Clef.BassF3; p.firstNN = 36; p.stringed = true; break;
@@ -115,6 +116,7 @@ public static class Scenes {
 		bm.displayName = p.name;
 		bm._ClefForInstrument = p.clef;
 		bm._CurrentInstrumentFirstNN = p.firstNN;
+		bm._InstrumentSoundsVsWrittenTranspose = p.soundsVsWritten;
 		bm._CurrentInstrumentIsStringed = p.stringed;
 		bm._UseGuitarFingeringChart = p.guitarChart;
 		bm.ShowTuner = build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.StandaloneEcho;

@@ -13,7 +13,12 @@ public sealed class Run {
 
 	public Run(params string[] args) : this(NewDataFolder(), args) {}
 
-	public Run(string dataFolder, params string[] args) {
+	/// <summary>Starts again with the data folder of an earlier run.</summary>
+	public static Run In(string dataFolder, params string[] args) {
+		return new Run(dataFolder, args);
+	}
+
+	Run(string dataFolder, string[] args) {
 		data = dataFolder;
 		var all = new string[args.Length + 2];
 		all[0] = "--data";

@@ -1,0 +1,52 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class StartTests {
+	[Fact]
+	public void LessonBuildsShowTheirTitleThenAskForTheirDressingRoom() {
+		var recorder = new Run().Until(1);
+		Assert.Equal("TitleiOSRecorder", Application.loadedLevelName);
+		Assert.Contains(Gui.Controls, c => c.texture == "SplashRecorder");
+		Assert.Contains("LoadingManager: ReplaceSceneAsync DressingRoomRecorder", recorder.Output);
+
+		var guitar = new Run("--build", "GuitarLesson").Until(1);
+		Assert.Equal("TitleiOSGuitar", Application.loadedLevelName);
+		Assert.Contains(Gui.Controls, c => c.texture == "SplashGuitar");
+		Assert.Contains("LoadingManager: ReplaceSceneAsync DressingRoomGuitar", guitar.Output);
+	}
+
+	[Fact]
+	public void PlayAlongBuildPlaysTheTutorialOnceThenOpens() {
+		var first = new Run("--build", "StandaloneEcho").Until(1);
+		Assert.Contains("Movie: PAGTutorial.mp4", first.Output);
+		Assert.Equal(1, PlayerPrefs.GetInt("SeenTutorialVideo"));
+		Assert.Equal("PAG_Opening", Application.loadedLevelName);
+
+		var again = Run.In(first.data, "--build", "StandaloneEcho").Until(1);
+		Assert.DoesNotContain("Movie:", again.Output);
+		Assert.Equal("PAG_Opening", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void OpeningButtonsAskForTheirScenes() {
+		var run = new Run("--build", "StandaloneEcho", "--prefs", "SeenTutorialVideo=1").Until(0.5f);
+		foreach (string button in new[] { "HotCrossBuns", "JesuJoyOfMansDesire", "DannyBoy" }) {
+			run.host.PressAt(button, Time.time);
+			run.Until(Time.time + 0.1f);
+			Assert.Contains("ReplaceScene EchoGameScene {SongFilename=" + button + "}", run.Output);
+		}
+		run.host.PressAt("SongScroller", Time.time);
+		run.host.PressAt("InstrumentSelectionScroller", Time.time);
+		run.Until(Time.time + 0.1f);
+		Assert.Contains("ReplaceScene SongScroller", run.Output);
+		Assert.Contains("PushScene InstrumentSelectionScroller", run.Output);
+
+		Assert.DoesNotContain(Gui.Controls, c => c.text == "Development Calibration Tools");
+		NativeCodeManager.i.showCheatModeButton = true;
+		run.Until(Time.time + 0.1f);
+		run.host.PressAt("Development Calibration Tools", Time.time);
+		run.Until(Time.time + 0.2f);
+		Assert.Contains("ReplaceScene FFTSpectrumTest", run.Output);
+	}
+}
