@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// The host's part of Unity's scene files: the objects that live across scenes and, for each scene
 /// the game loads, the objects and components that scene holds, with the inspector values the code reads.
 /// </summary>
-public static class Scenes {
+public static partial class Scenes {
 	static GameObject Make(string name, Transform parent = null, params Type[] components) {
 		var go = new GameObject(name, components);
 		if (parent != null) go.transform.SetParent(parent, false);
@@ -64,12 +64,30 @@ public static class Scenes {
 		return button;
 	}
 
+	// Each group of scenes has its builders in a file of its own, Scenes.<Group>.cs.
+	static partial void RegisterEchoGame();
+	static partial void RegisterTabGame();
+	static partial void RegisterScorePages();
+	static partial void RegisterTuners();
+	static partial void RegisterMiniGames();
+	static partial void RegisterMenus();
+	static partial void RegisterLessons();
+	static partial void RegisterRacers();
+
 	public static void Register() {
 		Engine.SceneBuilders.Clear();
 		Engine.SceneBuilders["TitleiOSRecorder"] = Title;
 		Engine.SceneBuilders["TitleiOSGuitar"] = Title;
 		Engine.SceneBuilders["PAGTutorialVideo"] = TutorialVideo;
 		Engine.SceneBuilders["PAG_Opening"] = Opening;
+		RegisterEchoGame();
+		RegisterTabGame();
+		RegisterScorePages();
+		RegisterTuners();
+		RegisterMiniGames();
+		RegisterMenus();
+		RegisterLessons();
+		RegisterRacers();
 	}
 
 	/// <summary>The build's first scene: the title splash of a lesson build, the tutorial video of the play-along build.</summary>
