@@ -188,6 +188,10 @@ public class Host {
 		}
 		Scenes.Register();
 		Engine.Build(() => Scenes.MakePersistent(this));
+		// The loading manager hands on a song as the song itself and a mode as a GameMode; the command line names them.
+		foreach (string key in new[] { "Song", "ShowHistoryFor" })
+			if (context.TryGetValue(key, out object song) && song is string filename) context[key] = SongList.i.GetSong(filename);
+		if (context.TryGetValue("Mode", out object mode) && mode is string modeName) context["Mode"] = Enum.Parse<SingletonPAGGameScript.GameMode>(modeName);
 		LoadingManager.i.ReplaceScene(scene ?? Scenes.FirstScene(this), new Dictionary<string, object>(context), true);
 	}
 
@@ -278,7 +282,11 @@ public class Host {
 	public static IEnumerable<string> ScreenLines() {
 		foreach (GuiControl c in Gui.Controls) yield return c.ToString();
 		foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>()) yield return "Text \"" + t.text.Replace("\n", "\\n") + "\" (" + t.name + ")";
-		foreach (Button b in UiButtons()) yield return "UIButton " + b.name + (b.interactable ? "" : " (not interactable)");
+		foreach (TextMesh t in UnityEngine.Object.FindObjectsOfType<TextMesh>().Where(t => t.text != "" && Camera.main != null)) {
+			Vector3 p = Camera.main.WorldToScreenPoint(t.transform.position);
+			yield return "TextMesh \"" + t.text.Replace("\n", "\\n") + "\" (" + t.name + ") at (" + Mathf.RoundToInt(p.x) + "," + Mathf.RoundToInt(Screen.height - p.y) + ")";
+		}
+		foreach (Button b in UiButtons()) yield return "UIButton " + b.name + (b.image != null && b.image.sprite != null ? " sprite=" + b.image.sprite.name : "") + (b.interactable ? "" : " (not interactable)");
 	}
 
 	public void PrintScreen() {

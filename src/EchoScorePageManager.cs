@@ -298,8 +298,13 @@ public class EchoScorePageManager : SingletonScript<EchoScorePageManager> {
 		int i = 0;
 		string query = SavedDataType.NoteScore + "-";
 		foreach(KeyValuePair<string,string> kvp in song.songHistory.GetNoteScoresFor(findHistoryFor, loadSongIndex)){
-			if(i >= maxNum)
-				break;
+			// Past maxNum there is no room for a bar, but the note still counts in the totals.
+			if(i >= maxNum){
+				string[] outOf = kvp.Value.Split('/');
+				this.correct += (int)float.Parse(outOf[0].Trim());
+				this.total += (int)float.Parse(outOf[1].Trim());
+				continue;
+			}
 
 			if(kvp.Key.StartsWith(query)){
 				string parse = kvp.Key.Substring(query.Length);

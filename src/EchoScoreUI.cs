@@ -141,7 +141,7 @@ public class EchoScoreUI : SingletonScript<EchoScoreUI>
     {
         var spriteState = previewRecordingButton.spriteState;
 
-        if (stopped)
+        if (!stopped)
         {
             previewRecordingButton.image.sprite = stopSpriteUp;
             spriteState.pressedSprite = stopSpriteDown;

@@ -6,10 +6,11 @@ public class GameCenterManager : SingletonScript<GameCenterManager>
 {
     public void Start(){
         // Every entry point returns early in the useSubduedColors build, so Social is never used
-        // in it.
+        // in it; elsewhere the player signs in here.
         if(SingletonScript<BuildMode>.i.useSubduedColors){
             return;
         }
+        Social.localUser.Authenticate(ProcessAuthentication);
     }
         
     public void SetLeaderboardScore(string boardName, long val){

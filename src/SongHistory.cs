@@ -100,9 +100,8 @@ public class SongHistory
         }
         string desiredRecord = dataType + "-" + desiredIndex;
         try {
-            // Prefix match means index 1 also matches keys for 10, 11 and so on; whichever the
-            // dictionary yields first is returned. No match throws and gives null.
-            KeyValuePair<string, string> firstNoteRecordAndValue = data.First(kvp => kvp.Key.StartsWith(desiredRecord, StringComparison.Ordinal));
+            // No match throws and gives null.
+            KeyValuePair<string, string> firstNoteRecordAndValue = data.First(kvp => kvp.Key == desiredRecord);
             return firstNoteRecordAndValue.Value;
         } catch {
             return null;

@@ -26,14 +26,18 @@ public class MenuTests {
 		Assert.Equal(1024 - 250 + 10, X("Stats"));
 		Assert.True(halfway > X("Stats"));
 
+		// The stats page is built, and a scene that loads closes the menu: it goes last, then the menu opens again.
 		var scenes = new[] {
-			("Stats", "StatsScene"), ("Showcase", "ShowcaseRecorder"), ("Dressing Room", "DressingRoomRecorder"),
-			("Lessons", "LessonScroller"), ("Songs", "SongScroller"), ("Games", "GameScrollerRecorder")
+			("Showcase", "ShowcaseRecorder"), ("Dressing Room", "DressingRoomRecorder"),
+			("Lessons", "LessonScroller"), ("Songs", "SongScroller"), ("Games", "GameScrollerRecorder"), ("Stats", "StatsScene")
 		};
 		foreach (var (button, scene) in scenes) {
 			Press(run, button);
 			Assert.Contains("LoadingManager: PushScene " + scene + " ", run.Output);
 		}
+		run.Until(Time.time + 0.4f);
+		Press(run, "Pullout");
+		run.Until(Time.time + 0.4f);
 		Press(run, "FacebookIcon");
 		Press(run, "TwitterIcon");
 		Assert.Contains("OpenURL: http://facebook.example/SampleStudio", run.Output);

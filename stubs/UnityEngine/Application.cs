@@ -46,8 +46,10 @@ namespace UnityEngine {
 			Debug.Log("OpenURL: " + url);
 		}
 
+		/// <summary>Writes the screen as a PNG; a relative name lands in persistentDataPath, as on a device. Nothing is drawn here, so the picture is blank.</summary>
 		public static void CaptureScreenshot(string filename) {
 			Debug.Log("CaptureScreenshot: " + filename);
+			File.WriteAllBytes(Path.Combine(persistentDataPath, filename), new Texture2D(Screen.width, Screen.height).EncodeToPNG());
 		}
 
 		public static void Quit() {

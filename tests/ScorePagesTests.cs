@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class ScorePagesTests {
+	/// <summary>
+	/// A play of the song as the play-along scene ends it: the first notes missed, the rest played right,
+	/// scored and kept in the history by SingletonPAGGameScript, then the score page asked for with the
+	/// play-along's context.
+	/// </summary>
+	static void Play(string filename, int missed = 0, bool recorded = false, SingletonPAGGameScript.GameMode mode = SingletonPAGGameScript.GameMode.SongMode) {
+		SongParser.Song song = SongList.i.GetSong(filename);
+		if (HistoryManager.i == null) new GameObject("HistoryManager").AddComponent<HistoryManager>();
+		var holder = new GameObject("PAGNotesManager");
+		holder.SetActive(false);
+		var game = holder.AddComponent<PAGNotesManager>();
+		game.currentSong = song;
+		game.gameMode = mode;
+		SingletonPAGGameScript.parentInstance = game;
+		int i = 0;
+		foreach (SongParser.Notation n in song.notations) {
+			n.playedIncorrectly = !n.isSilent() && i++ < missed;
+			n.playedCorrectly = !n.isSilent() && !n.playedIncorrectly;
+		}
+		if (recorded) File.Copy(Tone.Wav(1, 440), Application.persistentDataPath + "/savedMailRecording.wav", true);
+		game.CalculateScoreResults(true);
+		SingletonPAGGameScript.parentInstance = null;
+		var context = new Dictionary<string, object> { { "Song", song }, { "Mode", mode } };
+		if (!recorded) context["showRecordedStuff"] = false;
+		LoadingManager.i.ReplaceScene("EchoScoreScene", context, false);
+	}
+
+	static string Screen() {
+		return string.Join("\n", Host.ScreenLines());
+	}
+
+	static void Press(Run run, string label, float wait = 0.2f) {
+		run.host.PressAt(label, Time.time);
+		run.Until(Time.time + wait);
+	}
+
+	/// <summary>A tap at a point in pixels from the top left of the screen, as the screen is printed.</summary>
+	static void Tap(Run run, float x, float y) {
+		run.host.TapAt(new Vector2(x, y), Time.time);
+		run.Until(Time.time + 0.2f);
+	}
+
+	static Run PlayAlong(params string[] args) {
+		return new Run(new[] { "--build", "StandaloneEcho", "--prefs", "SeenTutorialVideo=1" }.Concat(args).ToArray()).Until(0.2f);
+	}
+
+	[Fact]
+	public void AfterAPlayTheScorePageShowsItsScoreChartsAndButtons() {
+		var run = PlayAlong();
+		Play("HotCrossBuns", recorded: true);
+		run.Until(0.5f);
+		string screen = Screen();
+		foreach (string line in new[] { "\"Total Score: 17 of 17 notes\"", "\"Time: 0.20 seconds\"", "\"" + DateTime.Now.ToString("MM-dd-yy"), "\"Tempo: 100\"",
+			"\"B4\" (LeftText) at (40,188)", "\"3 / 3\"", "\"A4\" (LeftText) at (400,188)", "\"G4\" (LeftText) at (40,236)", "\"7 / 7\"", "WELL DONE!!!", "UIButton PreviewRecording" })
+			Assert.Contains(line, screen);
+		Press(run, "OK");
+		Press(run, "Next");
+
+		Tap(run, 200, 188);
+		Assert.Contains("TextMesh \"B\" (Pitch)", Screen());
+		Assert.DoesNotContain("UIButton History", Screen());
+		Tap(run, 880, 300);
+		Assert.EndsWith("Play: _083_2", run.Output.Trim());
+		Tap(run, 880, 700);
+		Assert.Null(EchoScorePageManager.i.fingeringChart);
+		Assert.Contains("UIButton History", Screen());
+
+		Press(run, "Twitter");
+		Assert.Contains("TwitterPost I just scored 17 out of 17 for \"Hot Cross Buns\"", run.Output);
+		Press(run, "Mail");
+		Assert.Matches("SendAndroidEmail subject=Hot Cross Buns attachment=TempScreenshot.png\n(.*\n)*Total Score: 17 of 17 notes\n(.*\n)*B4: 3 of 3", run.Output);
+		Press(run, "Stats");
+		Assert.Equal("StatsScene", Application.loadedLevelName);
+
+		Play("HotCrossBuns", missed: 1);
+		run.Until(Time.time + 0.3f);
+		Assert.Contains("You just completed your second song!!", Screen());
+		Press(run, "Replay");
+		Assert.Contains("ReplaceScene EchoGameScene {SongFilename=HotCrossBuns, Mode=SongMode}", run.Output);
+
+		// A lesson's song, opened from the showcase, goes on to it.
+		LoadingManager.i.PushSceneWithoutPlayingIt("ShowcaseRecorder");
+		Play("GTR_L01_041_Learn_G", mode: SingletonPAGGameScript.GameMode.LessonSongMode);
+		run.Until(Time.time + 0.3f);
+		Assert.Contains("TextMesh \"G\" (LeftText) at (40,188)", Screen());
+		Tap(run, 200, 188);
+		Tap(run, 880, 300);
+		Assert.Contains("Fingering chart box tab Tapped note: ScorePageChordChart(Clone)", run.Output);
+		Press(run, "Continue");
+		Assert.Contains("PopScene ShowcaseRecorder", run.Output);
+	}
+
+	[Fact]
+	public void EachPlayIsKeptInTheSongsHistoryAcrossRuns() {
+		var first = PlayAlong();
+		Play("HotCrossBuns", missed: 3);
+		first.Until(0.5f);
+		var run = Run.In(first.data, "--build", "StandaloneEcho").Until(0.2f);
+		Play("HotCrossBuns");
+		run.Until(0.5f);
+		string[] file = File.ReadAllLines(Path.Combine(run.data, "SavedData-HotCrossBuns"));
+		Assert.Equal("currentPlayCount:2", file[0]);
+		Assert.Contains("Score-0:14", file);
+		Assert.Contains("Score-1:17", file);
+
+		Press(run, "History");
+		string date = DateTime.Now.ToString("MM-dd-yy");
+		string screen = Screen();
+		foreach (string line in new[] { "\"Hot Cross Buns\" (SongTitle)", "\"14/17\" (Score)", "\"17/17\" (Score)", "\"" + date + "\\n0 sec\" (Date)" })
+			Assert.Contains(line, screen);
+		Press(run, "Mail");
+		Assert.Matches("subject=Song Report isHTML=False\nSong History:\n\nSong Title,Date,.*\n\nHot Cross Buns," + date + ",[^,]*,82.35%,14,0.20,False,B4,2,66.67%,A4,6,85.71%,G4,6,85.71%,\n", run.Output);
+
+		Tap(run, 90, 560);
+		Assert.Contains("PushScene EchoScoreScene {Song=SongParser+Song, LoadSongIndex=0, Mode=CameFromHistory, showRecordedStuff=False}", run.Output);
+		Assert.Contains("\"Total Score: 14 of 17 notes\"", Screen());
+		Press(run, "Back");
+		Press(run, "Play");
+		Assert.Contains("ReplaceScene EchoGameScene {SongFilename=HotCrossBuns}", run.Output);
+
+		Play("HotCrossBuns");
+		run.Until(Time.time + 0.2f);
+		Press(run, "History");
+		Press(run, "Stats");
+		Assert.Equal("StatsScene", Application.loadedLevelName);
+		Assert.Contains("ReplaceScene StatsScene {FocusOnSong=HotCrossBuns}", run.Output);
+	}
+}
