@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -132,5 +133,35 @@ public class ScorePagesTests {
 		Press(run, "Stats");
 		Assert.Equal("StatsScene", Application.loadedLevelName);
 		Assert.Contains("ReplaceScene StatsScene {FocusOnSong=HotCrossBuns}", run.Output);
+	}
+
+	static float ScreenY(string text) {
+		TextMesh mesh = UnityEngine.Object.FindObjectsOfType<TextMesh>().First(t => t.text == text);
+		return UnityEngine.Screen.height - Camera.main.WorldToScreenPoint(mesh.transform.position).y;
+	}
+
+	[Fact]
+	public void TheStatsPageSumsUpThePlaysScrollsAndOpensAHistory() {
+		var first = PlayAlong();
+		Play("HotCrossBuns", missed: 2);
+		first.Until(0.5f);
+		var run = Run.In(first.data, "--build", "StandaloneEcho", "--context", "FocusOnSong=HotCrossBuns", "--drag", "512,500:512,400@0.5+0.2", "StatsScene");
+		// Six songs more, so that the list is longer than the page's eight bars.
+		SongList.i.songs = SongList.i.songs.Concat(Enumerable.Range(1, 6).Select(k => new TextAsset("title: Scale " + k + "\ndefaultSong: true\ntrack: notes\n2C4 2D4 2E4 2F4 |\n") { name = "Scale" + k })).ToArray();
+		SongList.i.ResetSongs();
+		run.Until(0.4f);
+		string screen = Screen();
+		foreach (string line in new[] { "\"Total Correct Notes: 15\"", "\"Correct Note Streak: 15\"", "\"Best Streak: 15\"", "\"Songs Played Correctly: \"", "\"0 out of 11\"",
+			"\"Hot Cross Buns\" (LeftText) at (110,280)", "\"15 / 17\"", "\"Danny Boy\" (LeftText) at (110,224)", "\"0 / 11\"", "\"Scale 6\"" })
+			Assert.Contains(line, screen);
+		Assert.Single(Regex.Matches(screen, "See Best"));
+
+		// The drag lifts the list, which runs on until its last bar is in sight.
+		run.Until(1.5f);
+		Assert.Equal(280 - 3 * 56, ScreenY("Hot Cross Buns"), 1);
+		run.host.TapOn("SeeBest", Time.time);
+		run.Until(Time.time + 0.2f);
+		Assert.Equal("EchoHistoryScene", Application.loadedLevelName);
+		Assert.Contains("\"15/17\" (Score)", Screen());
 	}
 }
