@@ -164,4 +164,26 @@ public class ScorePagesTests {
 		Assert.Equal("EchoHistoryScene", Application.loadedLevelName);
 		Assert.Contains("\"15/17\" (Score)", Screen());
 	}
+
+	[Fact]
+	public void GameCenterSignsInAtStartAndGetsTheScoresExceptInTheSubduedBuild() {
+		var run = PlayAlong();
+		Assert.Contains("Game Center: signed in as Player", run.Output);
+		Play("HotCrossBuns");
+		run.Until(0.5f);
+		foreach (string line in new[] { "achievement HotCrossBuns_recorder at 100", "score 17 on totalNotes_recorder", "score 17 on bestStreak_recorder", "score 1 on songsBeaten_recorder" })
+			Assert.Contains("Game Center: " + line, run.Output);
+		Press(run, "Stats");
+		Press(run, "Achievements");
+		Assert.Contains("Game Center: achievements shown", run.Output);
+
+		var subdued = new Run("--build", "StandaloneEcho", "--prefs", "SeenTutorialVideo=1");
+		BuildMode.i._useSubduedColors = true;
+		subdued.Until(0.2f);
+		Play("HotCrossBuns");
+		subdued.Until(0.5f);
+		Press(subdued, "Stats");
+		Assert.DoesNotContain("Game Center", subdued.Output);
+		Assert.DoesNotContain("UIButton Achievements", Screen());
+	}
 }
