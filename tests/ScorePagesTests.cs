@@ -186,4 +186,19 @@ public class ScorePagesTests {
 		Assert.DoesNotContain("Game Center", subdued.Output);
 		Assert.DoesNotContain("UIButton Achievements", Screen());
 	}
+
+	[Fact]
+	public void AScorePageWithNoSongFallsBackAndAHistoryWithNoFileHasNoPlays() {
+		var run = new Run("--build", "StandaloneEcho", "EchoScoreScene").Until(0.3f);
+		string screen = Screen();
+		Assert.Contains("\"Danny Boy\" (SongTitle)", screen);
+		Assert.Contains("\"Total Score: 0 of 0 notes\"", screen);
+		Assert.DoesNotContain("(LeftText)", screen);
+		Assert.DoesNotContain("UIButton Mail", screen);
+		Assert.DoesNotContain("Play: cheer", run.Output);
+
+		new Run("--build", "StandaloneEcho", "--context", "ShowHistoryFor=HotCrossBuns", "EchoHistoryScene").Until(0.3f);
+		Assert.Contains("\"Hot Cross Buns\" (SongTitle)", Screen());
+		Assert.DoesNotContain("(Score)", Screen());
+	}
 }
