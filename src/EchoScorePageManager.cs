@@ -276,6 +276,10 @@ public class EchoScorePageManager : SingletonScript<EchoScorePageManager> {
 	{
 		SingletonScript<InputManager>.i.touchedNothing += TouchedNothing;
 	}
+	void OnDisable()
+	{
+		SingletonScript<InputManager>.i.touchedNothing -= TouchedNothing;
+	}
 	/// <summary>
 	/// Touching empty space removes the chart and drawn note from the last bar touched.
 	/// </summary>

@@ -262,7 +262,7 @@ public class EchoScoreUI : SingletonScript<EchoScoreUI>
 
             Debug.Log("Loading complete. " + www.isDone + " error: <" + www.error + ">");
 
-            // On a load error the button goes back to the stop sprite, but the clip is still
+            // On a load error the button goes back to the play sprite, but the clip is still
             // fetched and played after this.
             if (!string.IsNullOrEmpty(www.error))
             {

@@ -201,4 +201,55 @@ public class ScorePagesTests {
 		Assert.Contains("\"Hot Cross Buns\" (SongTitle)", Screen());
 		Assert.DoesNotContain("(Score)", Screen());
 	}
+
+	[Fact]
+	public void ThePreviewButtonShowsStopWhileTheRecordingPlays() {
+		var run = PlayAlong();
+		Play("HotCrossBuns", recorded: true);
+		run.Until(0.5f);
+		Press(run, "PreviewRecording");
+		Assert.Contains("Play: savedMailRecording", run.Output);
+		Assert.Contains("UIButton PreviewRecording sprite=StopPerformanceUp", Screen());
+		run.Until(Time.time + 1);
+		Assert.Contains("UIButton PreviewRecording sprite=PlayPerformanceUp", Screen());
+	}
+
+	[Fact]
+	public void AnEleventhPlayLeavesTheSecondPlaysDateAlone() {
+		var first = PlayAlong();
+		for (int k = 0; k < 10; k++) Play("HotCrossBuns");
+		first.Until(0.5f);
+		var run = Run.In(first.data, "--build", "StandaloneEcho").Until(0.2f);
+		Play("HotCrossBuns");
+		// As if the eleventh play had been on another day.
+		SongList.i.GetSong("HotCrossBuns").songHistory.RecordString(SavedDataType.Date, "10", "01-02-03");
+		run.Until(0.5f);
+		Press(run, "History");
+		Assert.Equal(11, Regex.Matches(Screen(), "\\(Date\\)").Count);
+		Assert.Single(Regex.Matches(Screen(), "01-02-03"));
+	}
+
+	[Fact]
+	public void AScoreOverMoreThanSixteenNoteNamesCountsThemAll() {
+		var run = PlayAlong();
+		string[] names = { "C", "C#", "D", "D#", "E", "F", "F#", "G", "G#", "A", "A#", "B" };
+		var notes = new[] { 4, 5 }.SelectMany(octave => names.Select(n => "2" + n + octave)).ToArray();
+		string track = string.Join(" ", notes.Select((n, k) => k % 4 == 3 ? n + " |" : n)) + " 8C6 |";
+		SongList.i.songs = SongList.i.songs.Append(new TextAsset("title: Two Octaves\ntrack: notes\n" + track + "\n") { name = "TwoOctaves" }).ToArray();
+		SongList.i.ResetSongs();
+		Play("TwoOctaves", missed: 1);
+		run.Until(0.5f);
+		Assert.Contains("\"Total Score: 24 of 25 notes\"", Screen());
+		Assert.Equal(16, Regex.Matches(Screen(), "\\(LeftText\\)").Count);
+	}
+
+	[Fact]
+	public void ATapOnEmptySpaceAfterTheScorePageFindsNoneOfItsHandlers() {
+		var run = PlayAlong();
+		Play("HotCrossBuns");
+		run.Until(0.5f);
+		Press(run, "History");
+		Tap(run, 900, 100);
+		Assert.DoesNotContain("Exception", run.Output);
+	}
 }
