@@ -9,6 +9,8 @@ public static partial class Scenes {
 		Engine.SceneBuilders["EchoScoreScene"] = ScorePage;
 		Engine.SceneBuilders["EchoHistoryScene"] = HistoryPage;
 		Engine.SceneBuilders["StatsScene"] = StatsPage;
+		// The project runs the page scroller before the touch manager, so the end of a drag is swallowed, not taken as a tap.
+		Engine.ExecutionOrder[typeof(FullPageScrollManager)] = -100;
 	}
 
 	static Camera PixelCamera(string name = "Main Camera") {

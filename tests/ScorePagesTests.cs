@@ -145,10 +145,11 @@ public class ScorePagesTests {
 		var first = PlayAlong();
 		Play("HotCrossBuns", missed: 2);
 		first.Until(0.5f);
-		var run = Run.In(first.data, "--build", "StandaloneEcho", "--context", "FocusOnSong=HotCrossBuns", "--drag", "512,500:512,400@0.5+0.2", "StatsScene");
+		var run = Run.In(first.data, "--build", "StandaloneEcho", "--context", "FocusOnSong=HotCrossBuns", "--drag", "512,600:512,280@0.5+0.2", "StatsScene");
 		// Six songs more, so that the list is longer than the page's eight bars.
 		SongList.i.songs = SongList.i.songs.Concat(Enumerable.Range(1, 6).Select(k => new TextAsset("title: Scale " + k + "\ndefaultSong: true\ntrack: notes\n2C4 2D4 2E4 2F4 |\n") { name = "Scale" + k })).ToArray();
 		SongList.i.ResetSongs();
+		run.host.PressAt("Next", 0.3f);
 		run.Until(0.4f);
 		string screen = Screen();
 		foreach (string line in new[] { "\"Total Correct Notes: 15\"", "\"Correct Note Streak: 15\"", "\"Best Streak: 15\"", "\"Songs Played Correctly: \"", "\"0 out of 11\"",
@@ -156,9 +157,10 @@ public class ScorePagesTests {
 			Assert.Contains(line, screen);
 		Assert.Single(Regex.Matches(screen, "See Best"));
 
-		// The drag lifts the list, which runs on until its last bar is in sight.
+		// The drag lifts the list, which runs on until its last bar is in sight; it ends on a bar, which takes no tap.
 		run.Until(1.5f);
 		Assert.Equal(280 - 3 * 56, ScreenY("Hot Cross Buns"), 1);
+		Assert.DoesNotContain("PushScene EchoGameScene", run.Output);
 		run.host.TapOn("SeeBest", Time.time);
 		run.Until(Time.time + 0.2f);
 		Assert.Equal("EchoHistoryScene", Application.loadedLevelName);

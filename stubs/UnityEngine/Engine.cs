@@ -447,8 +447,11 @@ namespace UnityEngine {
 			time += FrameTime;
 		}
 
+		/// <summary>The project's script execution order: a type given a number below (above) 0 gets its messages before (after) the others, which keep their order.</summary>
+		public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
+
 		static IEnumerable<MonoBehaviour> Live() {
-			return behaviours.Where(mb => mb.started && !mb.destroyed && mb.isActiveAndEnabled).ToArray();
+			return behaviours.Where(mb => mb.started && !mb.destroyed && mb.isActiveAndEnabled).OrderBy(mb => ExecutionOrder.TryGetValue(mb.GetType(), out int order) ? order : 0).ToArray();
 		}
 
 		static void ForEachLive(string message) {
