@@ -21,6 +21,7 @@ public class Host {
 	public readonly Dictionary<string, object> context = new Dictionary<string, object>();
 	public readonly List<KeyValuePair<string, string>> prefs = new List<KeyValuePair<string, string>>();
 	public readonly List<float> screenAt = new List<float>();
+	public readonly List<string> show = new List<string>();
 	public readonly List<KeyValuePair<string, float>> mic = new List<KeyValuePair<string, float>>();
 	readonly List<Action> pending = new List<Action>();
 	readonly List<IEnumerator<bool>> running = new List<IEnumerator<bool>>();
@@ -114,6 +115,7 @@ public class Host {
 				case "--platform": platform = Value(args, ref i); break;
 				case "--seed": seed = int.Parse(Value(args, ref i), CultureInfo.InvariantCulture); break;
 				case "--screen-at": screenAt.Add(Number(Value(args, ref i))); break;
+				case "--show": show.Add(Value(args, ref i)); break;
 				case "--mic": {
 					string file = When(Value(args, ref i), out at, out hold);
 					mic.Add(new KeyValuePair<string, float>(file, at));
@@ -188,7 +190,11 @@ public class Host {
 		}
 		Scenes.Register();
 		Engine.Build(() => Scenes.MakePersistent(this));
-		LoadingManager.i.ReplaceScene(scene ?? Scenes.FirstScene(this), new Dictionary<string, object>(context), true);
+		// The build's scene list, as Application.LoadLevel(index) reads it: the first scene is number 0.
+		string first = Scenes.FirstScene(this);
+		Engine.SceneNames.Clear();
+		Engine.SceneNames.AddRange(new[] { first }.Concat(Engine.SceneBuilders.Keys.Where(n => n != first)));
+		LoadingManager.i.ReplaceScene(scene ?? first, new Dictionary<string, object>(context), true);
 	}
 
 	/// <summary>Runs frames, feeding the scripted input, until the game time reaches the second given.</summary>
@@ -284,6 +290,18 @@ public class Host {
 	public void PrintScreen() {
 		Engine.Out.WriteLine("--- screen (" + Application.loadedLevelName + " at " + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + " s) ---");
 		foreach (string line in ScreenLines()) Engine.Out.WriteLine(line);
+		foreach (string line in ObjectLines(show)) Engine.Out.WriteLine(line);
+	}
+
+	/// <summary>The objects whose names begin with one of the given words: where they are on screen and how they are drawn.</summary>
+	public static IEnumerable<string> ObjectLines(IEnumerable<string> names) {
+		var ci = CultureInfo.InvariantCulture;
+		foreach (GameObject go in Engine.SceneObjects().Where(g => g.activeInHierarchy && names.Any(n => g.name.StartsWith(n)))) {
+			Vector3 s = Camera.main != null ? Camera.main.WorldToScreenPoint(go.transform.position) : go.transform.position;
+			Renderer r = go.GetComponent<Renderer>();
+			string look = r == null ? "" : !r.enabled ? " hidden" : r.sharedMaterial == null ? "" : " material=" + r.sharedMaterial.name + " color=" + r.sharedMaterial.color;
+			yield return "Object \"" + go.name + "\" at (" + s.x.ToString("0", ci) + "," + (Screen.height - s.y).ToString("0", ci) + ")" + look;
+		}
 	}
 
 	public void Finish() {

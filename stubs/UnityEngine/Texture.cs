@@ -171,8 +171,14 @@ namespace UnityEngine {
 		public bool enabled = true;
 		public Material sharedMaterial;
 
+		[System.NonSerialized] Material instance;
+
+		/// <summary>This renderer's own copy of its material, made on first use as Unity does.</summary>
 		public Material material {
-			get { return sharedMaterial; }
+			get {
+				if (sharedMaterial != null && sharedMaterial != instance) sharedMaterial = instance = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
+				return sharedMaterial;
+			}
 			set { sharedMaterial = value; }
 		}
 
