@@ -94,9 +94,7 @@ public class TunerAutomaticManager : BaseGame {
 			PitchDetector.FFTPeak pk = peaks[i];
 			PitchDetector.FFTPeak combined = pk;
 			int n = 1;
-			if (pk.freq < minFrequency || pk.freq > maxFrequency) {
-				continue; // Ignore frequencies out of expected range
-			}
+			bool outOfRange = pk.freq < minFrequency || pk.freq > maxFrequency; // Ignore frequencies out of expected range, and their overtones
 			for (int j = i+1; j < peaks.Count; ++j) {
 				// The next harmonic after the nth one is at (n+1)/n times the current peak, e.g.
 				// 110 Hz then 220 Hz then 330 Hz. A peak within OMEGA Hz of that value and loud
@@ -108,10 +106,11 @@ public class TunerAutomaticManager : BaseGame {
 						combined.volume += peaks[j].volume;
 						pk = peaks[j];
 						++n;
+						if (outOfRange) peaks.RemoveAt(j--);
 					}
 				}
 			}
-			if (combined.volume > loudest.volume) 
+			if (!outOfRange && combined.volume > loudest.volume) 
 				loudest = combined;
 		}
 		_loudest = loudest;

@@ -112,7 +112,7 @@ public class TuningManager : BaseGame
 			
 			// if my frequency is too low or too high, then I'm not a candidate...
 			// dump my harmonics (they emerge from outside my frequency range
-			if (fund.freq < Semitones(82.41f, -1) || 400 < fund.freq) continue;
+			bool outOfRange = fund.freq < Semitones(82.41f, -1) || 400 < fund.freq;
 			
 			for (int j = i + 1; j < peaks.Count; j++){
 				// for each subsequent peak F, check to see if it is within range of
@@ -130,12 +130,13 @@ public class TuningManager : BaseGame
 						// along the harmonic series.
 						fund = peaks[j]; // now look for harmonics of _this_ frequency
 						++harmonic;
+						if (outOfRange) peaks.RemoveAt(j--); // dumped: no candidate of its own
 					}
 				}
 			}
 			
 			// is our collected estimate louder than our previous estimate?
-			if (est.volume < current.volume) {
+			if (!outOfRange && est.volume < current.volume) {
 				// Keeps the original peak's frequency with the summed volume; est.freq is always
 				// the fundamental's.
 				est = current;

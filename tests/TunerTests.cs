@@ -148,4 +148,17 @@ public class TunerTests {
 		Assert.Equal(2, run.Output.Split('\n').Count(l => l.Contains("ReplaceScene PAG_Opening")));
 		Assert.Equal("PAG_Opening", Application.loadedLevelName);
 	}
+
+	[Fact]
+	public void AStringAnOctaveTooLowIsNotTakenForTheStringItsOvertoneMatches() {
+		string a1 = Pluck(55);
+		var manual = new Run("--build", "GuitarLesson", "--mic", a1 + "@0.5", "TuningGame").Until(0.2f);
+		manual.host.TapAt(StringButton(1), 0.2f);
+		manual.Until(2);
+		Assert.Equal("Target: 110.00 Hz", Label("Target"));
+		Assert.Equal("LightOff", Drawn("TuneLight").sharedMaterial.name);
+
+		new Run("--build", "JumpDuck", "--mic", a1 + "@0.5", "TuningGameChordRacer").Until(2);
+		Assert.Equal("Play a string...", Tuner().centerText.text);
+	}
 }
