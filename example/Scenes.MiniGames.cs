@@ -1,0 +1,63 @@
+using System.Linq;
+using UnityEngine;
+
+// The mini-games on BaseGame and their results screen. The cameras look at the z = 0 plane with one
+// world unit to a screen pixel, as the puzzle's snap distance (in world units) reads.
+public static partial class Scenes {
+	static partial void RegisterMiniGames() {
+		Engine.SceneBuilders["PinwheelGame"] = Pinwheel;
+	}
+
+	/// <summary>A mini-game's camera and its game object with the voice-over and the results screen's prefab.</summary>
+	static T MiniGame<T>(string name, float voiceOverSeconds) where T : BaseGame {
+		MainCamera(new Vector3(0, 0, -10), Screen.height / 2f);
+		T game = Make<T>(name);
+		game.introClip = Clip(name + "VO", voiceOverSeconds);
+		game.endGameUIPrefab = EndGameUIPrefab();
+		return game;
+	}
+
+	static GameObject EndGameUIPrefab() {
+		return Engine.Prefab(() => {
+			var ui = Make<EndGameUI>("EndGameUI");
+			ui.skin = Skin("EndGameSkin");
+			ui.background = Art("EndGameBackground", 1024, 768);
+			ui.emptyLozenge = Art("EmptyLozenge", 360, 40);
+			ui.fullLozenge = Art("FullLozenge", 360, 40);
+			return ui.gameObject;
+		});
+	}
+
+	/// <summary>An object drawn with a material of its own.</summary>
+	static GameObject Drawn(string name, Vector3 position, Vector3 size, Texture texture = null) {
+		GameObject go = Make(name);
+		go.AddComponent<MeshRenderer>().sharedMaterial = new Material { name = name, mainTexture = texture };
+		go.transform.position = position;
+		go.transform.localScale = size;
+		return go;
+	}
+
+	/// <summary>The breath face whose five looks follow the level.</summary>
+	static FaceController Face() {
+		var face = Drawn("Face", new Vector3(-300, 100, 0), new Vector3(200, 200, 1)).AddComponent<FaceController>();
+		face.faceMat = face.GetComponent<Renderer>().sharedMaterial;
+		face.face1 = Art("Face1");
+		face.face2 = Art("Face2");
+		face.face3 = Art("Face3");
+		face.face4 = Art("Face4");
+		face.face5 = Art("Face5");
+		return face;
+	}
+
+	static void Pinwheel() {
+		var game = MiniGame<PinwheelGame>("PinwheelGame", 3);
+		game.skin = Skin("MiniGameSkin");
+		game.gameIcon = Art("PinwheelIcon", 400, 400);
+		game.shake = Make("Shake").transform;
+		game.pinwheel = Drawn("Pinwheel", Vector3.zero, new Vector3(300, 300, 1), Art("Pinwheel")).transform;
+		game.pinwheel.SetParent(game.shake, false);
+		game.faceController = Face();
+		game.bellEnabled = true;
+		game.canWinOrLose = true;
+	}
+}

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MiniGameTests {
+	/// <summary>Microphone input for the breath games: white noise at a level in dB of full scale for
+	/// each stretch of seconds, silence where the level is null.</summary>
+	static string Breath(params (float seconds, float? dB)[] stretches) {
+		const int rate = 44100;
+		var random = new System.Random(1);
+		var bytes = new MemoryStream();
+		foreach (var (seconds, dB) in stretches) {
+			// Uniform noise in -a..a has an RMS of a/sqrt(3).
+			double a = dB.HasValue ? Math.Pow(10, dB.Value / 20) * Math.Sqrt(3) : 0;
+			for (int i = 0; i < (int)(seconds * rate); i++)
+				bytes.Write(BitConverter.GetBytes((short)((random.NextDouble() * 2 - 1) * a * short.MaxValue)), 0, 2);
+		}
+		string path = Path.Combine(Path.GetTempPath(), "breath-" + Guid.NewGuid().ToString("N") + ".wav");
+		WavWriter.WriteWavFile(bytes.ToArray(), (int)bytes.Length, rate, path);
+		return path;
+	}
+
+	static bool Shows(string text) {
+		return Gui.Controls.Any(c => c.text == text);
+	}
+
+	[Fact]
+	public void TheFirstVisitShowsTheHelpOnceAndTheHelpButtonShowsItAgain() {
+		const string help = "The pinwheel turns while you blow into your recorder.";
+		var first = new Run("PinwheelGame").Until(1);
+		Assert.True(Shows(help));
+		Assert.Contains("Play: PinwheelGameVO", first.Output);
+		first.host.PressAt("OK", 1);
+		first.Until(2.5f);
+		Assert.False(Shows(help));
+		// The game listens once the voice-over has ended.
+		Assert.DoesNotContain("Microphone hardware init", first.Output);
+		first.Until(3.5f);
+		Assert.Contains("Microphone hardware init", first.Output);
+
+		var second = Run.In(first.data, "PinwheelGame").Until(1);
+		Assert.Contains("We've been here before", second.Output);
+		Assert.False(Shows(help));
+		Assert.DoesNotContain("Play: PinwheelGameVO", second.Output);
+		second.host.PressAt("?", 1);
+		second.Until(2);
+		Assert.True(Shows(help));
+		Assert.Contains("Play: PinwheelGameVO", second.Output);
+	}
+}
