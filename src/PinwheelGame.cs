@@ -98,12 +98,11 @@ public class PinwheelGame : MicrophoneGame {
 
 		if(canWinOrLose){
 						if(failTimer>.2f){
-							// Above 3.9 both WinGame calls run in the same frame, first with 3 and
-							// then with (int)timer.
+							// Above 3.9 the game is won with 3, otherwise with (int)timer.
 							if(timer > 3.9f){
 								this.WinGame(3f, "PinwheelGameScore");
 							}
-			this.WinGame((int)timer, "PinwheelGameScore");
+			else this.WinGame((int)timer, "PinwheelGameScore");
 								
 			}
 			}

@@ -49,4 +49,30 @@ public class MiniGameTests {
 		Assert.True(Shows(help));
 		Assert.Contains("Play: PinwheelGameVO", second.Output);
 	}
+
+	static int Count(string output, string text) {
+		return output.Split('\n').Count(l => l.Contains(text));
+	}
+
+	[Fact]
+	public void BlowingSpinsThePinwheelAndStoppingOrContinueEndsTheGame() {
+		string breath = Breath((5, -30));
+		var run = new Run("--prefs", "showFirstTimePinwheelGame=1", "--mic", breath + "@0.5", "PinwheelGame").Until(2);
+		var game = UnityEngine.Object.FindObjectOfType<PinwheelGame>();
+		FaceController face = game.faceController;
+		float rate = game.rotationRate, timer = game.timer, angle = game.pinwheel.eulerAngles.z;
+		run.Until(3);
+		Assert.True(game.rotationRate > rate && game.timer > timer + 0.9f && game.pinwheel.eulerAngles.z != angle);
+		Assert.Equal("Face4", face.faceMat.mainTexture.name);
+		run.Until(7);
+		// More than 3.9 s of blowing, then a stop, wins with 3: one results screen, one save.
+		Assert.Equal(1, Count(run.Output, "Score for this game: "));
+		Assert.Contains("Score for this game: 3", run.Output);
+		Assert.Equal(3, PlayerPrefs.GetFloat("PinwheelGameScore"));
+		Assert.Equal("Face1", face.faceMat.mainTexture.name);
+
+		// Continue after 2.6 s of blowing scores the whole seconds less one.
+		run = new Run("--prefs", "showFirstTimePinwheelGame=1", "--mic", breath + "@0.5", "--press", "Continue@3.2", "PinwheelGame").Until(4);
+		Assert.Contains("Score for this game: 1", run.Output);
+	}
 }
