@@ -6,6 +6,7 @@ using UnityEngine;
 public static partial class Scenes {
 	static partial void RegisterMiniGames() {
 		Engine.SceneBuilders["PinwheelGame"] = Pinwheel;
+		Engine.SceneBuilders["VUMeterRecorderGame"] = Meter;
 	}
 
 	/// <summary>A mini-game's camera and its game object with the voice-over and the results screen's prefab.</summary>
@@ -49,6 +50,14 @@ public static partial class Scenes {
 		return face;
 	}
 
+	/// <summary>The three notes that light up with the score.</summary>
+	static void Notes(BaseGame game) {
+		game.onTexture = Art("NoteOn");
+		game.note1 = Drawn("Note1", new Vector3(-100, 300, 0), new Vector3(60, 60, 1), Art("NoteOff"));
+		game.note2 = Drawn("Note2", new Vector3(0, 300, 0), new Vector3(60, 60, 1), Art("NoteOff"));
+		game.note3 = Drawn("Note3", new Vector3(100, 300, 0), new Vector3(60, 60, 1), Art("NoteOff"));
+	}
+
 	static void Pinwheel() {
 		var game = MiniGame<PinwheelGame>("PinwheelGame", 3);
 		game.skin = Skin("MiniGameSkin");
@@ -58,6 +67,21 @@ public static partial class Scenes {
 		game.pinwheel.SetParent(game.shake, false);
 		game.faceController = Face();
 		game.bellEnabled = true;
+		game.canWinOrLose = true;
+	}
+
+	static void Meter() {
+		var game = MiniGame<GameVUMeter>("VUMeterRecorderGame", 3);
+		game.skin = Skin("MiniGameSkin");
+		game.gameIcon = Art("MeterIcon", 400, 400);
+		game.needlePivot = Drawn("Needle", new Vector3(0, -200, 0), new Vector3(10, 300, 1)).transform;
+		game.needle2Pivot = Drawn("Needle2", new Vector3(0, -200, 0), new Vector3(10, 300, 1)).transform;
+		game.faceController = Face();
+		game.offTex = Art("BandOff");
+		game.onTex = Art("BandOn");
+		game.changeOnOffMat = Drawn("BandLight", new Vector3(0, 100, 0), new Vector3(300, 60, 1), game.offTex).GetComponent<Renderer>().sharedMaterial;
+		Notes(game);
+		game.bellAudioEnabled = true;
 		game.canWinOrLose = true;
 	}
 }

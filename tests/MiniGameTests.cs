@@ -75,4 +75,25 @@ public class MiniGameTests {
 		run = new Run("--prefs", "showFirstTimePinwheelGame=1", "--mic", breath + "@0.5", "--press", "Continue@3.2", "PinwheelGame").Until(4);
 		Assert.Contains("Score for this game: 1", run.Output);
 	}
+
+	static string Texture(string objectName) {
+		return GameObject.Find(objectName).GetComponent<Renderer>().material.mainTexture.name;
+	}
+
+	[Fact]
+	public void ABreathHeldInTheMetersBandLightsANoteEachBellAndThreeWin() {
+		const string seen = "showFirstTimeVUMeterRecorderGame=1";
+		var run = new Run("--prefs", seen, "--mic", Breath((5, -45)) + "@0.5", "VUMeterRecorderGame").Until(2);
+		Assert.Equal("BandOn", Texture("BandLight"));
+		Assert.Equal(1, Count(run.Output, "Play: happyBellSound"));
+		Assert.Equal(new[] { "NoteOn", "NoteOff" }, new[] { Texture("Note1"), Texture("Note2") });
+		run.Until(6);
+		Assert.Contains("Score for this game: 1", run.Output);
+		Assert.Equal("NoteOn", Texture("Note3"));
+		Assert.Equal(1, PlayerPrefs.GetFloat("MeterGameScore"));
+
+		// Leaving the band after the first bell ends the game with a third.
+		run = new Run("--prefs", seen, "--mic", Breath((1.6f, -45)) + "@0.5", "VUMeterRecorderGame").Until(4);
+		Assert.Contains("Score for this game: 0.33333334", run.Output);
+	}
 }
