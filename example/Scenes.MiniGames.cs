@@ -7,6 +7,7 @@ public static partial class Scenes {
 	static partial void RegisterMiniGames() {
 		Engine.SceneBuilders["PinwheelGame"] = Pinwheel;
 		Engine.SceneBuilders["VUMeterRecorderGame"] = Meter;
+		Engine.SceneBuilders["CupGame"] = Cups;
 	}
 
 	/// <summary>A mini-game's camera and its game object with the voice-over and the results screen's prefab.</summary>
@@ -82,6 +83,25 @@ public static partial class Scenes {
 		game.changeOnOffMat = Drawn("BandLight", new Vector3(0, 100, 0), new Vector3(300, 60, 1), game.offTex).GetComponent<Renderer>().sharedMaterial;
 		Notes(game);
 		game.bellAudioEnabled = true;
+		game.canWinOrLose = true;
+	}
+
+	/// <summary>The cups fill one after another in one 6 s animation at 60 frames a second: each cup's
+	/// stretch is 2 s, and it fills on its own from three quarters on.</summary>
+	static void Cups() {
+		var game = MiniGame<CupGame>("CupGame", 3);
+		game.skin = Skin("MiniGameSkin");
+		game.gameIcon = Art("CupIcon", 400, 400);
+		game.cups = Drawn("Cups", Vector3.zero, new Vector3(600, 200, 1), Art("Cups"));
+		game.cups.AddComponent<Animation>().clip = new AnimationClip { name = "FillCups", length = 6 };
+		game.cup1Frame = 0;
+		game.cup1FrameEnd = 90;
+		game.cup2Frame = 120;
+		game.cup2FrameEnd = 210;
+		game.cup3Frame = 240;
+		game.cup3FrameEnd = 330;
+		Notes(game);
+		game.bellEnabled = true;
 		game.canWinOrLose = true;
 	}
 }

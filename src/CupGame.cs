@@ -164,6 +164,6 @@ public class CupGame : MicrophoneGame
         ScalableUI.ScaleGUIToCenter();
         DrawHelpButton();
         if (GUI.Button(new Rect(716, 657, 280, 101), "Continue"))
-        { WinGame(NotesAwarded(), "CupGameScore"); }
+        { WinGame(NotesAwarded()/3f, "CupGameScore"); }
     }
 }

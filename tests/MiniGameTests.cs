@@ -96,4 +96,23 @@ public class MiniGameTests {
 		run = new Run("--prefs", seen, "--mic", Breath((1.6f, -45)) + "@0.5", "VUMeterRecorderGame").Until(4);
 		Assert.Contains("Score for this game: 0.33333334", run.Output);
 	}
+
+	[Fact]
+	public void HeldNotesWithRestsFillTheThreeCupsAndContinueScoresTheCupsFilled() {
+		const string seen = "showFirstTimeCupGame=1";
+		(float, float?) note = (2.5f, -25), rest = (0.6f, null);
+		var run = new Run("--prefs", seen, "--mic", Breath(note, rest, note, rest, note) + "@0.5", "CupGame").Until(3.5f);
+		CupGame game = UnityEngine.Object.FindObjectOfType<CupGame>();
+		Assert.Equal(1, game.NotesAwarded());
+		Assert.Contains("Pause detected, releasing", run.Output);
+		// The second cup fills from where the first ended.
+		Assert.Equal(2, game.cups.GetComponent<Animation>()["FillCups"].time, 1);
+		run.Until(10);
+		Assert.Equal(3, Count(run.Output, "Waiting and unfailing."));
+		Assert.Contains("Score for this game: 1", run.Output);
+		Assert.Equal(1, PlayerPrefs.GetFloat("CupGameScore"));
+
+		run = new Run("--prefs", seen, "--mic", Breath(note) + "@0.5", "--press", "Continue@4", "CupGame").Until(5);
+		Assert.Contains("Score for this game: 0.33333334", run.Output);
+	}
 }

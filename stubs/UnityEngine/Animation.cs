@@ -18,11 +18,20 @@ namespace UnityEngine {
 		public bool enabled;
 		public int layer;
 		public float weight = 1;
-		public float speed = 1;
+		float rate = 1;
 		public WrapMode wrapMode;
 		internal bool playing;
 		float startedAt;
 		float offset;
+
+		/// <summary>A new speed applies from now on: the time reached so far is kept.</summary>
+		public float speed {
+			get { return rate; }
+			set {
+				time = time;
+				rate = value;
+			}
+		}
 
 		public float length {
 			get { return clip != null ? clip.length : 0; }
@@ -101,7 +110,8 @@ namespace UnityEngine {
 			AnimationState s = this[name];
 			if (s == null) return false;
 			foreach (AnimationState other in states) if (other != s) other.Halt();
-			s.Start();
+			// A state already playing goes on from where it is, as in Unity.
+			if (!s.Running) s.Start();
 			return true;
 		}
 
