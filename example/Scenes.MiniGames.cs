@@ -8,6 +8,7 @@ public static partial class Scenes {
 		Engine.SceneBuilders["PinwheelGame"] = Pinwheel;
 		Engine.SceneBuilders["VUMeterRecorderGame"] = Meter;
 		Engine.SceneBuilders["CupGame"] = Cups;
+		Engine.SceneBuilders["VUMeterGuitarGame"] = SoundCheck;
 	}
 
 	/// <summary>A mini-game's camera and its game object with the voice-over and the results screen's prefab.</summary>
@@ -103,5 +104,16 @@ public static partial class Scenes {
 		Notes(game);
 		game.bellEnabled = true;
 		game.canWinOrLose = true;
+	}
+
+	static void SoundCheck() {
+		var game = MiniGame<GameVUMeterGuitar>("VUMeterGuitarGame", 3);
+		game.skin = Skin("MiniGameSkin", "Font25LeftTop");
+		game.needlePivot = Drawn("Needle", new Vector3(0, -200, 0), new Vector3(10, 300, 1)).transform;
+		game.box = Art("EqualizerBox", 20, 12);
+		// A loud strum's loudest peak is about 0.01 on the detector's scale: these turn it to about 0.35.
+		game.needleLinearMult = 4;
+		game.needleExpMult = 0.3f;
+		Make<VUMeterDetectionManager>("VUMeterDetectionManager");
 	}
 }

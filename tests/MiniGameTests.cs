@@ -115,4 +115,44 @@ public class MiniGameTests {
 		run = new Run("--prefs", seen, "--mic", Breath(note) + "@0.5", "--press", "Continue@4", "CupGame").Until(5);
 		Assert.Contains("Score for this game: 0.33333334", run.Output);
 	}
+
+	/// <summary>A strummed G chord: six strings with their overtones and a pick's click, dying away.</summary>
+	static string Strum() {
+		const int rate = 44100;
+		float[] strings = { 98, 123.47f, 146.83f, 196, 246.94f, 392 };
+		var random = new System.Random(1);
+		var bytes = new byte[rate * 2];
+		for (int i = 0; i < rate; i++) {
+			double t = (double)i / rate, v = 0;
+			foreach (float f in strings)
+				for (int n = 1; n <= 8; n++) v += Math.Sin(2 * Math.PI * f * n * t) / n / 20;
+			v = v * Math.Exp(-2 * t) + (random.NextDouble() * 2 - 1) * 0.5 * Math.Exp(-40 * t);
+			BitConverter.GetBytes((short)(Math.Clamp(v * 0.9, -1, 1) * short.MaxValue)).CopyTo(bytes, i * 2);
+		}
+		string path = Path.Combine(Path.GetTempPath(), "strum-" + Guid.NewGuid().ToString("N") + ".wav");
+		WavWriter.WriteWavFile(bytes, bytes.Length, rate, path);
+		return path;
+	}
+
+	[Fact]
+	public void StrummingMovesTheSoundChecksNeedleAndContinueGoesOnInALesson() {
+		string[] args = { "--build", "GuitarLesson", "--prefs", "showFirstTimeVUMeterGuitarGame=1", "--mic", Strum() + "@1", "VUMeterGuitarGame" };
+		var run = new Run(args).Until(0.9f);
+		Transform needle = GameObject.Find("Needle").transform;
+		Assert.Equal(50, needle.eulerAngles.z, 2);
+		run.Until(1.3f);
+		Assert.InRange(needle.eulerAngles.z, 0, 30);
+		Assert.True(VUMeterDetectionManager.i.volumes.Skip(1).Take(6).All(v => v > 0));
+		run.host.PressAt("Continue", 1.3f);
+		run.Until(1.4f);
+		Assert.Contains("LoadingManager: PopScene", run.Output);
+
+		LessonManager.SetLessonIndex(LoadingManager.i.LookupIndex("VUMeterGuitarGame") + 1);
+		run = new Run(args).Until(0.5f);
+		run.host.PressAt("Continue", 0.5f);
+		run.Until(0.6f);
+		Assert.Contains("LoadingManager: ReplaceScene EG_L01_013_015a", run.Output);
+		LessonManager.SetLessonIndex(-1);
+		LessonManager.EndLessonMode();
+	}
 }
