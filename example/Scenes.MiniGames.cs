@@ -9,6 +9,8 @@ public static partial class Scenes {
 		Engine.SceneBuilders["VUMeterRecorderGame"] = Meter;
 		Engine.SceneBuilders["CupGame"] = Cups;
 		Engine.SceneBuilders["VUMeterGuitarGame"] = SoundCheck;
+		Engine.SceneBuilders["PuzzleGame"] = () => Puzzle("RecorderPuzzle", "Mouthpiece", "Window", "Thumb Hole", "Body", "Foot");
+		Engine.SceneBuilders["GuitarPuzzleGame"] = () => Puzzle("GuitarPuzzle", "Headstock", "Tuning Pegs", "Neck", "Pickups", "Bridge", "Strap Button");
 	}
 
 	/// <summary>A mini-game's camera and its game object with the voice-over and the results screen's prefab.</summary>
@@ -115,5 +117,25 @@ public static partial class Scenes {
 		game.needleLinearMult = 4;
 		game.needleExpMult = 0.3f;
 		Make<VUMeterDetectionManager>("VUMeterDetectionManager");
+	}
+
+	/// <summary>The instrument drawn on the right with a place for each part, and the parts' names on the
+	/// left to be dragged there, on the DraggyThingy layer.</summary>
+	static void Puzzle(string instrument, params string[] parts) {
+		var game = MiniGame<PuzzleGame>("PuzzleGame", 3);
+		game.skin = Skin("MiniGameSkin");
+		game.gameIcon = Art(instrument + "Icon", 400, 400);
+		game.successMat = new Material { name = "PlaceRight" };
+		game.failMat = new Material { name = "PlaceWrong" };
+		Drawn(instrument, new Vector3(300, 0, 1), new Vector3(300, 700, 1), Art(instrument));
+		var size = new Vector3(200, 60, 1);
+		game.pieces = parts.Select((part, i) => {
+			float y = 250 - i * 500f / (parts.Length - 1);
+			GameObject name = Drawn(part, new Vector3(-300, y, 0), size, Art("PartName"));
+			name.AddComponent<TextMesh>().text = part;
+			name.AddComponent<BoxCollider>();
+			name.layer = LayerMask.NameToLayer("DraggyThingy");
+			return new PuzzleGame.Puzzle { target = name, destination = Drawn(part + " Place", new Vector3(150, y, 0), size, Art("PartPlace")) };
+		}).ToArray();
 	}
 }

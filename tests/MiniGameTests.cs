@@ -155,4 +155,41 @@ public class MiniGameTests {
 		LessonManager.SetLessonIndex(-1);
 		LessonManager.EndLessonMode();
 	}
+
+	/// <summary>Drags with the mouse, as a player does, from an object to a little off another's middle.</summary>
+	static void Drag(Run run, GameObject from, GameObject to) {
+		Vector2 a = Camera.main.WorldToScreenPoint(from.transform.position);
+		Vector2 b = (Vector2)Camera.main.WorldToScreenPoint(to.transform.position) + new Vector2(10, -6);
+		for (int i = 0; i <= 5; i++) {
+			Input.SetMouse(Vector2.Lerp(a, b, i / 5f), true);
+			run.Until(Time.time + Engine.FrameTime);
+		}
+		Input.SetMouse(b, false);
+		run.Until(Time.time + Engine.FrameTime);
+	}
+
+	[Fact]
+	public void PartsDraggedOntoTheirPlacesSnapAndContinueScoresThePlacedShare() {
+		var run = new Run("--prefs", "showFirstTimePuzzleGame=1", "PuzzleGame").Until(0.5f);
+		PuzzleGame.Puzzle[] pieces = UnityEngine.Object.FindObjectOfType<PuzzleGame>().pieces;
+		Drag(run, pieces[0].target, pieces[1].destination);
+		Assert.Equal("PlaceWrong", pieces[1].destination.GetComponent<Renderer>().material.name);
+		Assert.DoesNotContain("Play: happyBellSound", run.Output);
+		foreach (PuzzleGame.Puzzle p in pieces) {
+			Drag(run, p.target, p.destination);
+			Assert.Equal(p.destination.transform.position + new Vector3(0, 0, -0.001f), p.target.transform.position);
+			Assert.Equal("PlaceRight", p.destination.GetComponent<Renderer>().material.name);
+		}
+		Assert.Equal(pieces.Length, Count(run.Output, "Play: happyBellSound"));
+		Assert.Contains("Play: cheer", run.Output);
+
+		run = new Run("--build", "GuitarLesson", "--prefs", "showFirstTimeGuitarPuzzleGame=1", "GuitarPuzzleGame").Until(0.5f);
+		pieces = UnityEngine.Object.FindObjectOfType<PuzzleGame>().pieces;
+		foreach (PuzzleGame.Puzzle p in pieces.Take(3)) Drag(run, p.target, p.destination);
+		run.host.PressAt("Continue", Time.time);
+		run.Until(Time.time + 0.1f);
+		Assert.Contains("Count: 3 of 6", run.Output);
+		Assert.Contains("Score for this game: 0.5", run.Output);
+		Assert.DoesNotContain("Play: cheer", run.Output);
+	}
 }

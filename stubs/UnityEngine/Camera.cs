@@ -118,6 +118,8 @@ namespace UnityEngine {
 				case "Ignore Raycast": return 2;
 				case "Water": return 4;
 				case "UI": return 5;
+				// The project's own layer, the first user layer.
+				case "DraggyThingy": return 8;
 				default: return -1;
 			}
 		}
