@@ -192,4 +192,42 @@ public class MiniGameTests {
 		Assert.Contains("Score for this game: 0.5", run.Output);
 		Assert.DoesNotContain("Play: cheer", run.Output);
 	}
+
+	static float BarWidth() {
+		return Gui.Controls.Single(c => c.texture == "FullLozenge").rect.width;
+	}
+
+	static void Press(Run run, string label) {
+		run.host.PressAt(label, Time.time);
+		run.Until(Time.time + 0.1f);
+	}
+
+	[Fact]
+	public void TheResultsScreenEasesToTheScoreKeepsTheBestAndPlaysAgainOrGoesOn() {
+		const string seen = "showFirstTimeVUMeterRecorderGame=1";
+		var run = new Run("--prefs", seen, "--mic", Breath((5, -45)) + "@0.5", "VUMeterRecorderGame").Until(4.8f);
+		Assert.Contains("[4.03] Score for this game: 1", run.Output);
+		float halfway = BarWidth();
+		run.Until(5.5f);
+		// The bar is 360 wide: 400 of icon less 20 on each side.
+		Assert.InRange(halfway, 90, 270);
+		Assert.Equal(360, BarWidth(), 1);
+		Assert.True(Shows("CONGRATULATIONS!!!"));
+		Press(run, "Continue");
+		Assert.Contains("not Lesson mode, popping.", run.Output);
+		Press(run, "Play Again");
+		Assert.Contains("LoadingManager: ReloadScene VUMeterRecorderGame", run.Output);
+		Assert.Equal(2, Count(run.Output, "Starting game in lesson mode"));
+
+		LessonManager.SetLessonIndex(LoadingManager.i.LookupIndex("VUMeterRecorderGame") + 1);
+		run = Run.In(run.data, "VUMeterRecorderGame").Until(0.5f);
+		Press(run, "Continue");
+		Assert.True(Shows("Maybe next time!"));
+		Assert.Equal(1, PlayerPrefs.GetFloat("MeterGameScore"));
+		Press(run, "Continue");
+		Assert.Contains("In lesson mode, continuing.", run.Output);
+		Assert.Contains("LoadingManager: ReplaceScene CupGame", run.Output);
+		LessonManager.SetLessonIndex(-1);
+		LessonManager.EndLessonMode();
+	}
 }
