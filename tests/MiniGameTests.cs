@@ -230,4 +230,15 @@ public class MiniGameTests {
 		LessonManager.SetLessonIndex(-1);
 		LessonManager.EndLessonMode();
 	}
+
+	[Theory]
+	[InlineData("PinwheelGame", "PinwheelGameScore")]
+	[InlineData("VUMeterRecorderGame", "MeterGameScore")]
+	[InlineData("CupGame", "CupGameScore")]
+	public void AQuietMicrophoneNeverWins(string scene, string scoreKey) {
+		var run = new Run("--prefs", "showFirstTime" + scene + "=1", "--mic", Breath((8, -60)) + "@0.5", scene).Until(9);
+		Assert.Contains("Microphone hardware init", run.Output);
+		Assert.DoesNotContain("Score for this game", run.Output);
+		Assert.False(PlayerPrefs.HasKey(scoreKey));
+	}
 }
