@@ -13,11 +13,11 @@ public static partial class Scenes {
 		Engine.SceneBuilders["GuitarPuzzleGame"] = () => Puzzle("GuitarPuzzle", "Headstock", "Tuning Pegs", "Neck", "Pickups", "Bridge", "Strap Button");
 	}
 
-	/// <summary>A mini-game's camera and its game object with the voice-over and the results screen's prefab.</summary>
-	static T MiniGame<T>(string name, float voiceOverSeconds) where T : BaseGame {
+	/// <summary>A mini-game's camera and its game object with a 3 s voice-over and the results screen's prefab.</summary>
+	static T MiniGame<T>(string name) where T : BaseGame {
 		MainCamera(new Vector3(0, 0, -10), Screen.height / 2f);
 		T game = Make<T>(name);
-		game.introClip = Clip(name + "VO", voiceOverSeconds);
+		game.introClip = Clip(name + "VO", 3);
 		game.endGameUIPrefab = EndGameUIPrefab();
 		return game;
 	}
@@ -63,7 +63,7 @@ public static partial class Scenes {
 	}
 
 	static void Pinwheel() {
-		var game = MiniGame<PinwheelGame>("PinwheelGame", 3);
+		var game = MiniGame<PinwheelGame>("PinwheelGame");
 		game.skin = Skin("MiniGameSkin");
 		game.gameIcon = Art("PinwheelIcon", 400, 400);
 		game.shake = Make("Shake").transform;
@@ -75,7 +75,7 @@ public static partial class Scenes {
 	}
 
 	static void Meter() {
-		var game = MiniGame<GameVUMeter>("VUMeterRecorderGame", 3);
+		var game = MiniGame<GameVUMeter>("VUMeterRecorderGame");
 		game.skin = Skin("MiniGameSkin");
 		game.gameIcon = Art("MeterIcon", 400, 400);
 		game.needlePivot = Drawn("Needle", new Vector3(0, -200, 0), new Vector3(10, 300, 1)).transform;
@@ -92,7 +92,7 @@ public static partial class Scenes {
 	/// <summary>The cups fill one after another in one 6 s animation at 60 frames a second: each cup's
 	/// stretch is 2 s, and it fills on its own from three quarters on.</summary>
 	static void Cups() {
-		var game = MiniGame<CupGame>("CupGame", 3);
+		var game = MiniGame<CupGame>("CupGame");
 		game.skin = Skin("MiniGameSkin");
 		game.gameIcon = Art("CupIcon", 400, 400);
 		game.cups = Drawn("Cups", Vector3.zero, new Vector3(600, 200, 1), Art("Cups"));
@@ -109,7 +109,7 @@ public static partial class Scenes {
 	}
 
 	static void SoundCheck() {
-		var game = MiniGame<GameVUMeterGuitar>("VUMeterGuitarGame", 3);
+		var game = MiniGame<GameVUMeterGuitar>("VUMeterGuitarGame");
 		game.skin = Skin("MiniGameSkin", "Font25LeftTop");
 		game.needlePivot = Drawn("Needle", new Vector3(0, -200, 0), new Vector3(10, 300, 1)).transform;
 		game.box = Art("EqualizerBox", 20, 12);
@@ -122,7 +122,7 @@ public static partial class Scenes {
 	/// <summary>The instrument drawn on the right with a place for each part, and the parts' names on the
 	/// left to be dragged there, on the DraggyThingy layer.</summary>
 	static void Puzzle(string instrument, params string[] parts) {
-		var game = MiniGame<PuzzleGame>("PuzzleGame", 3);
+		var game = MiniGame<PuzzleGame>("PuzzleGame");
 		game.skin = Skin("MiniGameSkin");
 		game.gameIcon = Art(instrument + "Icon", 400, 400);
 		game.successMat = new Material { name = "PlaceRight" };
