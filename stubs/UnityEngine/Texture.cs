@@ -171,9 +171,15 @@ namespace UnityEngine {
 		public bool enabled = true;
 		public Material sharedMaterial;
 
+		[System.NonSerialized] Material instance;
+
+		/// <summary>This renderer's own material: the shared one is copied on first use, as Unity does.</summary>
 		public Material material {
-			get { return sharedMaterial; }
-			set { sharedMaterial = value; }
+			get {
+				if (sharedMaterial != null && sharedMaterial != instance) sharedMaterial = instance = new Material(sharedMaterial);
+				return sharedMaterial;
+			}
+			set { sharedMaterial = instance = value; }
 		}
 
 		/// <summary>The world bounds of the mesh beside it, or a unit box at the object.</summary>
