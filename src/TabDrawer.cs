@@ -38,7 +38,8 @@ public class TabDrawer : MusicDrawerSingleton {
 
 			var song = SingletonPAGGameScript.parentInstance.currentSong;
 			int currentNoteIndexOrTabindex = song.tracks[0].GetCurrentNoteOrTabIndex();
-			tab = song.tabs[currentNoteIndexOrTabindex];
+			// -1 before the first tab has started, e.g. right after a rewind while playing.
+			tab = currentNoteIndexOrTabindex < 0 ? null : song.tabs[currentNoteIndexOrTabindex];
 		}
 		else
 		{
@@ -127,7 +128,8 @@ public class TabDrawer : MusicDrawerSingleton {
 		int numMeasures = currentTicks.i / s.ticksPerMeasure;
 		float lineLength = GetLineLength(numMeasures) + noteStartOffsetX;
 
-		string[] lineNames = new string[]{"E", "A", "D", "G", "B", "E"};
+		// Top to bottom, high string to low, as the frets are placed.
+		string[] lineNames = new string[]{"E", "B", "G", "D", "A", "E"};
 
 		float z = staffLineWidth;
 		for (int i = 0; i < numLines; i++)
