@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,12 +9,11 @@ public static partial class Scenes {
 		Engine.SceneBuilders["GuitarTabPAG"] = GuitarTabPAG;
 	}
 
-	static ChordList.GuitarFingering Fret(int position, string finger) {
-		return new ChordList.GuitarFingering { position = position, finger = finger };
-	}
-
-	/// <summary>A chord as the chord list holds it: fingerings from the low E string to the high E string.</summary>
-	static ChordList.Chord Chord(string name, params ChordList.GuitarFingering[] f) {
+	/// <summary>A chord of the chord list: its frets and fingers ("O" open, "X" not played) from the low E string to the high E string.</summary>
+	static ChordList.Chord Chord(string name, string frets, string fingers) {
+		ChordList.GuitarFingering[] f = frets.Select((fret, s) => new ChordList.GuitarFingering {
+			position = fret == 'X' ? 0 : fret - '0', finger = fingers[s].ToString()
+		}).ToArray();
 		return new ChordList.Chord {
 			name = name, artwork = Art("Chord" + name), chordFingerArt = Art("ChordFingers" + name),
 			stringELow = f[0], stringA = f[1], stringD = f[2], stringG = f[3], stringB = f[4], stringEHigh = f[5]
@@ -23,9 +23,7 @@ public static partial class Scenes {
 	/// <summary>The chords the guitar lessons use, kept across scenes.</summary>
 	static void MakeChordList(Transform parent) {
 		Make<ChordList>("ChordList", parent).chords = new List<ChordList.Chord> {
-			Chord("G", Fret(3, "2"), Fret(2, "1"), Fret(0, "O"), Fret(0, "O"), Fret(0, "O"), Fret(3, "3")),
-			Chord("C", Fret(0, "X"), Fret(3, "3"), Fret(2, "2"), Fret(0, "O"), Fret(1, "1"), Fret(0, "O")),
-			Chord("D7", Fret(0, "X"), Fret(0, "X"), Fret(0, "O"), Fret(2, "2"), Fret(1, "1"), Fret(2, "3"))
+			Chord("G", "320003", "21OOO3"), Chord("C", "X32010", "X32O1O"), Chord("D7", "XX0212", "XXO213")
 		};
 	}
 
