@@ -173,13 +173,13 @@ namespace UnityEngine {
 
 		[System.NonSerialized] Material instance;
 
-		/// <summary>This renderer's own material: the shared one is copied on first use, as Unity does.</summary>
+		/// <summary>This renderer's own copy of its material, made on first use as Unity does.</summary>
 		public Material material {
 			get {
-				if (sharedMaterial != null && sharedMaterial != instance) sharedMaterial = instance = new Material(sharedMaterial);
+				if (sharedMaterial != null && sharedMaterial != instance) sharedMaterial = instance = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
 				return sharedMaterial;
 			}
-			set { sharedMaterial = instance = value; }
+			set { sharedMaterial = value; }
 		}
 
 		/// <summary>The world bounds of the mesh beside it, or a unit box at the object.</summary>
