@@ -179,7 +179,7 @@ namespace UnityEngine {
 				if (sharedMaterial != null && sharedMaterial != instance) sharedMaterial = instance = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
 				return sharedMaterial;
 			}
-			set { sharedMaterial = value; }
+			set { sharedMaterial = instance = value; }
 		}
 
 		/// <summary>The world bounds of the mesh beside it, or a unit box at the object.</summary>
