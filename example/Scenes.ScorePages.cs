@@ -26,7 +26,7 @@ public static partial class Scenes {
 		return text;
 	}
 
-	static MeshRenderer Quad(string name, Transform parent, float width, float height) {
+	static MeshRenderer UnitQuad(string name, Transform parent, float width, float height) {
 		var quad = Make(name, parent, typeof(MeshFilter));
 		quad.GetComponent<MeshFilter>().mesh = new Mesh { name = name,
 			vertices = new[] { new Vector3(-0.5f, 0.5f, 0), new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0) } };
@@ -41,8 +41,8 @@ public static partial class Scenes {
 		var bar = Make<EchoProgressBar>(name);
 		bar.w = width;
 		bar.h = height;
-		bar.emptyBarRenderer = Quad("EmptyBar", bar.transform, width, height);
-		bar.fullBarRenderer = Quad("FullBar", bar.transform, width, height);
+		bar.emptyBarRenderer = UnitQuad("EmptyBar", bar.transform, width, height);
+		bar.fullBarRenderer = UnitQuad("FullBar", bar.transform, width, height);
 		bar.leftText = WorldText("LeftText", bar.transform, -width / 2 + 10, 0);
 		bar.rightText = WorldText("RightText", bar.transform, width / 2 - 70, 0);
 		bar.leftTextMaxSize = width / 2;
@@ -81,7 +81,7 @@ public static partial class Scenes {
 			var chart = Make<FingeringChartBoxSingle>("ScorePageFingeringChart");
 			chart.text = WorldText("Pitch", chart.transform, 0, -4);
 			chart.touchHoles = Enumerable.Range(0, holes).Select(h => {
-				MeshRenderer hole = Quad("Hole" + h, chart.transform, 1, 1);
+				MeshRenderer hole = UnitQuad("Hole" + h, chart.transform, 1, 1);
 				hole.transform.localPosition = new Vector3(0, -6 - 2 * h, -1);
 				return (Renderer)hole;
 			}).ToArray();
@@ -93,15 +93,8 @@ public static partial class Scenes {
 		});
 	}
 
-	/// <summary>A chord of the scene's chord list: the fret on each string from low E up (x: not played) and the finger on it.</summary>
-	static ChordList.Chord GuitarChord(string name, string frets, string fingers) {
-		var f = Enumerable.Range(0, 6).Select(s => new ChordList.GuitarFingering { position = frets[s] == 'x' ? 0 : frets[s] - '0', finger = fingers[s].ToString() }).ToArray();
-		return new ChordList.Chord { name = name, artwork = Art(name), chordFingerArt = Art(name + "Fingering"),
-			stringELow = f[0], stringA = f[1], stringD = f[2], stringG = f[3], stringB = f[4], stringEHigh = f[5] };
-	}
-
 	static GameObject ScoreNote(string name) {
-		return Engine.Prefab(() => Quad(name, null, 12, 40).gameObject);
+		return Engine.Prefab(() => UnitQuad(name, null, 12, 40).gameObject);
 	}
 
 	static void ScorePage() {
@@ -109,9 +102,8 @@ public static partial class Scenes {
 		RectTransform canvas = Canvas();
 		FirstVisitHelp("ScorePageHelp", canvas);
 		Make<TestUnityAds>("TestUnityAds");
-		Make<ChordList>("ChordList").chords = new[] {
-			GuitarChord("G", "320003", "21OOO3"), GuitarChord("C", "x32010", "X32O1O"), GuitarChord("D7", "xx0212", "XXO213")
-		}.ToList();
+		// The guitar builds keep their chord list across scenes; the score page of a chord song in another build holds one.
+		if (Object.FindObjectOfType<ChordList>() == null) MakeChordList(null);
 
 		var page = Make<EchoScorePageManager>("EchoScorePageManager");
 		page.progressBarPrefab = Engine.Prefab(() => ScoreBar("ScoreBar", 340, 40, false).gameObject);
@@ -132,7 +124,7 @@ public static partial class Scenes {
 			chart.chartWidth = 120;
 			chart.boxHeight = 160;
 			chart.yOffset = 0;
-			chart.rend = Quad("ChordFingering", chart.transform, 120, 160);
+			chart.rend = UnitQuad("ChordFingering", chart.transform, 120, 160);
 			return chart.gameObject;
 		});
 
