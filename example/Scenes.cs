@@ -143,6 +143,7 @@ public static partial class Scenes {
 		bm.instrumentSelectionIcon = Art("Icon" + instrument);
 		bm.instrumentSelectionSprite = SpriteArt("Icon" + instrument);
 		bm.NoteRacerSpriteForPAGCrossPromotion = SpriteArt("NoteRacerPromotion");
+		bm.fingeringChartPrefab = FingeringChartPrefab(bm);
 		return bm;
 	}
 

@@ -30,6 +30,7 @@ public class EchoTutorialDialog : SingletonDialog<EchoTutorialDialog>
 		GUI.skin = this.skin;
 
 		float yStart = height - ySpace - h;
+		GUI.DrawTexture(new Rect(ySpace, ySpace, width - 2 * ySpace, yStart - 2 * ySpace), pages[page]);
 		if(Button(new Rect((width-buttonWidth)/2, yStart, buttonWidth, h), "Close"))
 		{
 			Deactivate();

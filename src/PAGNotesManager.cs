@@ -67,9 +67,9 @@ public class PAGNotesManager : SingletonPAGGameScript
 		pianoFingeringManager.gameObject.SetActive(BuildMode.i.UsesKeyboard());
 		pianoFingeringManager.SetDisplayMode(displayMode);
 
-		// When no filename comes from the loading context, the testing song is parsed and played
-		// instead.
-		if (songFilename == null)
+		// When no filename, or one that no song has, comes from the loading context, the testing
+		// song is parsed and played instead.
+		if (songFilename == null || SongList.i.GetSong(songFilename) == null)
 		{
 			SongList.i.ParseAndAddSong(testingSong);
 			songFilename = testingSong.name;
@@ -263,8 +263,12 @@ public class PAGNotesManager : SingletonPAGGameScript
 
 			Debug.Log("Writing recording as wav file");
 			
-			// The recording is written at a sample rate of 11025 Hz.
-			WavWriter.WriteWavFile(UnityFFT.i.GetRecordingData(), UnityFFT.i.GetRecordingDataSize(), 11025, filePath);
+			// UnityFFT's recording (Android) is written at a sample rate of 11025 Hz; the native
+			// detector writes its own to the same file when it stops.
+			if (Application.platform == RuntimePlatform.Android)
+				WavWriter.WriteWavFile(UnityFFT.i.GetRecordingData(), UnityFFT.i.GetRecordingDataSize(), 11025, filePath);
+			else
+				PitchDetectionManager.i.StopRecording();
 			
 			Debug.Log("Done Writing recording as wav file");
 		}

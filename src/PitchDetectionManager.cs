@@ -1186,6 +1186,7 @@ bool chordStarted = false;
 			if( currentNote != null ) {
 				note = currentNote;
 				note.DurationPlayed +=dt;
+				note.durationNotHeard = 0;
 				
 				// Found current note as the correct note, no longer display incorrect
 				if(TrackingCorrectNote != null)

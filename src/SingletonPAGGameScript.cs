@@ -421,11 +421,13 @@ abstract public class SingletonPAGGameScript : Script {
 			}
 			// Recording is hidden in manual listening mode and for songs showing a publisher logo.
 			if(!listeningModeManual && !currentSong.showHalLeonardLogo && !currentSong.showAlfredLogo) {
-				bool isRecording = SingletonScript<UnityFFT>.i.isRecording;
+				bool isRecording = SingletonScript<UnityFFT>.i.isRecording || PitchDetectionManager.recordingAudio;
 				string styleRecord = isRecording ? "RecordGlow" : "Record";
 				if(Button(new Rect(ScalableUI.baseWidth - 7.2f * buttonTotal - buttonEdgeSpacing, offY, buttonSize, buttonSize_Y), "", styleRecord)) {
 					didRecord = true;
-					SingletonScript<UnityFFT>.i.ToggleRecording();
+					// UnityFFT listens only on Android; elsewhere the native detector records.
+					if(Application.platform == RuntimePlatform.Android) SingletonScript<UnityFFT>.i.ToggleRecording();
+					else SingletonScript<PitchDetectionManager>.i.ToggleRecording();
 				}
 			}
 			if(Button(new Rect(ScalableUI.baseWidth - 5.0f * buttonTotal - buttonEdgeSpacing, offY, buttonSize, buttonSize_Y), "", "Reverse" + suffixString)) {
@@ -486,8 +488,9 @@ abstract public class SingletonPAGGameScript : Script {
 
 			if (Button(new Rect(buttonX, buttonY, buttonWidth, buttonHeight * 1.5f), "Hint")) {
 				SongParser.Note n = SingletonScript<PitchDetectionManager>.i.GetCurrentNote();
-				showingSmartFingeringHint = true;
-				if(n != null) {
+				// A rest (or a tie continuation when charts are combined) has no chart to show.
+				showingSmartFingeringHint = n != null && n.fingerChart != null;
+				if(showingSmartFingeringHint) {
 					Debug.Log("Current hint note is: " + n);
 					n.fingerChart.gameObject.SetActive(true);
 					// The finger chart stays visible for 2 seconds, then hides again. The hint

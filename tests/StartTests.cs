@@ -30,12 +30,13 @@ public class StartTests {
 
 	[Fact]
 	public void OpeningButtonsAskForTheirScenes() {
-		var run = new Run("--build", "StandaloneEcho", "--prefs", "SeenTutorialVideo=1").Until(0.5f);
 		foreach (string button in new[] { "HotCrossBuns", "JesuJoyOfMansDesire", "DannyBoy" }) {
-			run.host.PressAt(button, Time.time);
-			run.Until(Time.time + 0.1f);
-			Assert.Contains("ReplaceScene EchoGameScene {SongFilename=" + button + "}", run.Output);
+			var song = new Run("--build", "StandaloneEcho", "--prefs", "SeenTutorialVideo=1").Until(0.5f);
+			song.host.PressAt(button, Time.time);
+			song.Until(Time.time + 0.1f);
+			Assert.Contains("ReplaceScene EchoGameScene {SongFilename=" + button + "}", song.Output);
 		}
+		var run = new Run("--build", "StandaloneEcho", "--prefs", "SeenTutorialVideo=1").Until(0.5f);
 		run.host.PressAt("SongScroller", Time.time);
 		run.host.PressAt("InstrumentSelectionScroller", Time.time);
 		run.Until(Time.time + 0.1f);

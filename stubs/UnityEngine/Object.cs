@@ -10,9 +10,10 @@ namespace UnityEngine {
 		internal bool destroyed;
 		string objectName;
 
+		// A component shares its game object's name, as in Unity.
 		public string name {
-			get { return objectName ?? ""; }
-			set { objectName = value; }
+			get { return this is Component c && c.gameObject != null ? c.gameObject.name : objectName ?? ""; }
+			set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else objectName = value; }
 		}
 
 		internal Object Copy() {

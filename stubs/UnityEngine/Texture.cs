@@ -171,9 +171,19 @@ namespace UnityEngine {
 		public bool enabled = true;
 		public Material sharedMaterial;
 
+		// As in Unity, the first read of material gives this renderer its own copy of the shared one.
+		[System.NonSerialized] bool ownMaterial;
+
 		public Material material {
-			get { return sharedMaterial; }
-			set { sharedMaterial = value; }
+			get {
+				if (!ownMaterial && sharedMaterial != null) sharedMaterial = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
+				ownMaterial = true;
+				return sharedMaterial;
+			}
+			set {
+				sharedMaterial = value;
+				ownMaterial = false;
+			}
 		}
 
 		/// <summary>The world bounds of the mesh beside it, or a unit box at the object.</summary>
