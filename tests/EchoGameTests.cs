@@ -169,6 +169,11 @@ public class EchoGameTests {
 	[Fact]
 	public void ATappedFingeringChartGrowsForHalfASecondAndPlaysItsNote() {
 		var run = new Run(Args("HotCrossBuns")).Until(0.5f);
+		// The recorder's B4 sounds 83: the table's holes for it, and the fourth of the eight colours.
+		var first = GameObject.Find("<2B4 (In Tie?: False)>").GetComponent<FingeringChartBox>();
+		Assert.Equal("B", first.text.text);
+		Assert.Equal("00111144", string.Concat(first.touchHoles.Select(h => h.material.mainTexture.name.Substring(4))));
+		Assert.Equal(new Color(112 / 255f, 122 / 255f, 1), first.colorableRenderer.material.color);
 		var box = GameObject.Find("<1G4 (In Tie?: False)>").GetComponent<FingeringChartBox>();
 		Assert.False(box.contents.activeSelf);
 		run.host.TapOn(box.name, 0.5f);
