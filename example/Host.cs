@@ -258,7 +258,7 @@ public class Host {
 			Gui.ExpectLabel(label);
 			return Hold(FromTopLeft(Visible(c.rect).center), 0);
 		}
-		Button b = UiButtons().FirstOrDefault(x => x.name == label || x.GetComponentsInChildren<Text>().Any(t => t.text == label));
+		Button b = UiButtons().FirstOrDefault(x => x.name == label || x.GetComponentsInChildren<Text>().Any(t => t.text == label && t.GetComponentInParent<Button>() == x));
 		if (b == null || !b.Press()) Engine.Log("", "Nothing to press: " + label);
 		return Enumerable.Empty<bool>().GetEnumerator();
 	}

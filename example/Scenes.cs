@@ -137,7 +137,8 @@ public static partial class Scenes {
 		bm._InstrumentSoundsVsWrittenTranspose = p.soundsVsWritten;
 		bm._CurrentInstrumentIsStringed = p.stringed;
 		bm._UseGuitarFingeringChart = p.guitarChart;
-		bm.ShowTuner = build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.StandaloneEcho;
+		bm.showRiffSongs = p.guitarChart;
+		bm.ShowTuner = build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.StandaloneEcho || build == BuildMode.BuildTypeMode.GuitarTuner;
 		bm.extraSplashAsset = Art(build == BuildMode.BuildTypeMode.GuitarLesson ? "SplashGuitar" : "SplashRecorder", 1024, 768);
 		bm.guitarBackgroundAsset = Art("GuitarBackground", 1024, 768);
 		bm.instrumentSelectionIcon = Art("Icon" + instrument);

@@ -33,7 +33,7 @@ public class GameScroller2 : ListViewScroller2<GameItem2> {
             };
 		}
 		else {
-            dataItems = new List<GameItem2> {
+            List<GameItem2> items = new List<GameItem2> {
 			    new GameItem2 ("Puzzle Game", "Put your recorder together!", "PuzzleGame", iconPuzzle){},
 			    new GameItem2( "Pinwheel Game", "Play your recorder to spin a pinwheel!", "PinwheelGame", iconPinwheel),
 			    new GameItem2( "Meter Game", "Can you control your volume?", "VUMeterRecorderGame", iconVU),
@@ -43,9 +43,10 @@ public class GameScroller2 : ListViewScroller2<GameItem2> {
             // The tuner entry is added only when the build mode allows it, so the recorder list
             // has four or five entries.
             if (SingletonScript<BuildMode>.i.ShowTuner) {
-                dataItems.Add(new GameItem2("Tuner", "Tune your instrument!", SingletonScript<BuildMode>.i.TuningGameScene(), iconTuning));
+                items.Add(new GameItem2("Tuner", "Tune your instrument!", SingletonScript<BuildMode>.i.TuningGameScene(), iconTuning));
             }            
-            
+            // The rows are built when dataItems is assigned, so the list is complete first.
+            dataItems = items;
         }   
 		
 		// The base Start must run after dataItems is assigned, since it restores the saved

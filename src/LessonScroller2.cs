@@ -5,9 +5,9 @@ public class LessonScroller2 : ListViewScroller2<LessonItem2> {
     public Texture2D _icon;
     
 	protected override void Start () {
-		dataItems = new List<LessonItem2> ();
+		List<LessonItem2> items = new List<LessonItem2> ();
 
-		dataItems.Add(new LessonItem2(
+		items.Add(new LessonItem2(
 			true,
 			_icon,
 			"Lesson 1 - Getting Started!", 
@@ -17,13 +17,15 @@ public class LessonScroller2 : ListViewScroller2<LessonItem2> {
 
 	    // Lesson 2 is enabled only once the lesson content has been purchased; until then it shows
 	    // the locked description.
-	    dataItems.Add(new LessonItem2(
+	    items.Add(new LessonItem2(
 	        SingletonScript<NativeCodeManager>.i.purchaseLessonContent,
 	        _icon,
 	        "Lesson 2 - Your next 5 notes!!",
 	        "We will introduce the right hand notes, completing the C scale.",
 	        "Unlock lesson 2 in the store!",
 	        "SegmentScroller", 2));
+		// The rows are built when dataItems is assigned, so the list is complete first.
+		dataItems = items;
 		
 		base.Start ();
 	}

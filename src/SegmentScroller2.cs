@@ -86,9 +86,9 @@ public class SegmentScroller2 : ListViewScroller2<SegmentItem2>
 		}
 		else if(SingletonScript<LoadingManager>.i.nextLessonNumber == 2)
 		{
-			// Lesson number 2 shows as "Lesson 3". Any other number in a non-guitar build leaves
-			// dataItems and the title unchanged.
-			title.text = "Lesson " + (SingletonScript<LoadingManager>.i.nextLessonNumber+1);
+			// Lesson number 2 shows as "Lesson 2", as the lesson list names it. Any other number in a
+			// non-guitar build leaves dataItems and the title unchanged.
+			title.text = "Lesson " + SingletonScript<LoadingManager>.i.nextLessonNumber;
 			dataItems = new List<SegmentItem2>() { 
 				new SegmentItem2(defaultIcon, "LessonL02_001", "A) Review Notes B A G",			"Review B, A, and G"),
 				new SegmentItem2(defaultIcon, "EchoGame-REC_L02_02b_BAG?PlaySpecialClip", "B)  Play Along Game: Notes BAG",		"Review the notes B, A, and G"),
@@ -162,9 +162,7 @@ public class SegmentItem2 : ListScrollerData2
         this.sceneName = sceneName;
         if (!enabled)
         {
-            // This assigns the constructor parameter, not a field, so the replacement text never
-            // reaches the base item or the displayed description.
-            description = "Unlock this segment by buying lessons in the store!";
+            this.description = "Unlock this segment by buying lessons in the store!";
         }
     }
 

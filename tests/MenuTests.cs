@@ -12,6 +12,16 @@ public class MenuTests {
 		run.Until(Time.time + 0.1f);
 	}
 
+	/// <summary>Opens the side menu again where a scene that loaded faded it out and closed it.</summary>
+	static void Reopen(Run run, string button) {
+		run.Until(Time.time + 0.5f);
+		if (Gui.Controls.Any(c => c.text == button)) return;
+		MainMenuManager.i.FadeInNow();
+		run.Until(Time.time + 0.1f);
+		Press(run, "Pullout");
+		run.Until(Time.time + 0.4f);
+	}
+
 	[Fact]
 	public void TheSideMenuSlidesOpenAndItsButtonsDoWhatTheyName() {
 		NativeCodeManager.DEBUG_MODE = NativeCodeManager.CHEAT_MODE = false;
@@ -31,9 +41,11 @@ public class MenuTests {
 			("Lessons", "LessonScroller"), ("Songs", "SongScroller"), ("Games", "GameScrollerRecorder")
 		};
 		foreach (var (button, scene) in scenes) {
+			Reopen(run, button);
 			Press(run, button);
 			Assert.Contains("LoadingManager: PushScene " + scene + " ", run.Output);
 		}
+		Reopen(run, "Stats");
 		Press(run, "FacebookIcon");
 		Press(run, "TwitterIcon");
 		Assert.Contains("OpenURL: http://facebook.example/SampleStudio", run.Output);

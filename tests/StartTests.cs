@@ -36,17 +36,17 @@ public class StartTests {
 			run.Until(Time.time + 0.1f);
 			Assert.Contains("ReplaceScene EchoGameScene {SongFilename=" + button + "}", run.Output);
 		}
-		run.host.PressAt("SongScroller", Time.time);
-		run.host.PressAt("InstrumentSelectionScroller", Time.time);
-		run.Until(Time.time + 0.1f);
-		Assert.Contains("ReplaceScene SongScroller", run.Output);
-		Assert.Contains("PushScene InstrumentSelectionScroller", run.Output);
-
 		Assert.DoesNotContain(Gui.Controls, c => c.text == "Development Calibration Tools");
 		NativeCodeManager.i.showCheatModeButton = true;
 		run.Until(Time.time + 0.1f);
 		run.host.PressAt("Development Calibration Tools", Time.time);
 		run.Until(Time.time + 0.2f);
 		Assert.Contains("ReplaceScene FFTSpectrumTest", run.Output);
+
+		run.host.PressAt("SongScroller", Time.time);
+		run.host.PressAt("InstrumentSelectionScroller", Time.time);
+		run.Until(Time.time + 0.1f);
+		Assert.Contains("ReplaceScene SongScroller", run.Output);
+		Assert.Contains("PushScene InstrumentSelectionScroller", run.Output);
 	}
 }

@@ -109,32 +109,4 @@ namespace UnityEngine.UI {
 			}
 		}
 	}
-
-	public class ScrollRect : EventSystems.UIBehaviour {
-		public class ScrollRectEvent : UnityEvent<Vector2> {}
-
-		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-		public RectTransform content;
-		public Vector2 velocity;
-		Vector2 position = Vector2.one;
-
-		public Vector2 normalizedPosition {
-			get { return position; }
-			set {
-				if (position == value) return;
-				position = value;
-				onValueChanged.Invoke(position);
-			}
-		}
-
-		public float verticalNormalizedPosition {
-			get { return position.y; }
-			set { normalizedPosition = new Vector2(position.x, value); }
-		}
-
-		public float horizontalNormalizedPosition {
-			get { return position.x; }
-			set { normalizedPosition = new Vector2(value, position.y); }
-		}
-	}
 }

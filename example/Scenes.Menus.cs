@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The browsing screens: the lists of lessons, segments, games, instruments and songs, the FAQ page
+/// and the full-screen ad.
+/// </summary>
+public static partial class Scenes {
+	static partial void RegisterMenus() {
+		Engine.SceneBuilders["LessonScroller"] = () => ListScene<LessonScroller2, LessonItem2>("Lessons", out _)._icon = Art("LessonIcon");
+		Engine.SceneBuilders["SegmentScroller"] = SegmentScroller;
+		Engine.SceneBuilders["GameScrollerGuitar"] = GameScroller;
+		Engine.SceneBuilders["GameScrollerRecorder"] = GameScroller;
+		Engine.SceneBuilders["InstrumentSelectionScroller"] = () => ListScene<InstrumentSelectionScroller2, InstrumentItem2>("Choose your instrument", out _);
+		Engine.SceneBuilders["SongScroller"] = SongScroller;
+	}
+
+	static void SongScroller() {
+		SongScroller2 list = ListScene<SongScroller2, SongScroller2.SongItem2>("Songs", out _);
+		list.songIcon = Art("IconSong");
+		list.riffIcon = Art("IconRiff");
+		list.packIcon = Art("IconSongPack");
+	}
+
+	static void SegmentScroller() {
+		SegmentScroller2 list = ListScene<SegmentScroller2, SegmentItem2>("Lesson", out Text title);
+		list.title = title;
+		list.defaultIcon = Art("SegmentIcon");
+		list.extraIcons = new Texture2D[12];
+		for (int i = 0; i < list.extraIcons.Length; i++) list.extraIcons[i] = Art("SegmentIcon" + i);
+	}
+
+	static void GameScroller() {
+		GameScroller2 list = ListScene<GameScroller2, GameItem2>("Games", out _);
+		list.iconPuzzle = Art("IconPuzzle");
+		list.iconVU = Art("IconVU");
+		list.iconPinwheel = Art("IconPinwheel");
+		list.iconCupGame = Art("IconCupGame");
+		list.iconChord1 = Art("IconChord1");
+		list.iconChord2 = Art("IconChord2");
+		list.iconChord3 = Art("IconChord3");
+		list.iconTuning = Art("IconTuning");
+		list.iconSoundCheck = Art("IconSoundCheck");
+	}
+
+	static T Ui<T>(string name, Transform parent) where T : Component {
+		return Make(name, parent, typeof(RectTransform)).AddComponent<T>();
+	}
+
+	/// <summary>
+	/// The list screen the scrollers share: a canvas with a heading and Back, and a scroll view whose
+	/// content takes the rows the scroller makes from the row template.
+	/// </summary>
+	static S ListScene<S, I>(string heading, out Text title) where S : ListViewScroller2<I> where I : ListScrollerData2 {
+		MainCamera(new Vector3(0, 0, -10));
+		RectTransform canvas = Canvas();
+		S list = canvas.gameObject.AddComponent<S>();
+		title = Ui<Text>("Title", canvas);
+		title.text = heading;
+		list.backButton = UiButton("Back", canvas, "Back", list.Back);
+		var view = (RectTransform)Make("ScrollView", canvas, typeof(RectTransform)).transform;
+		view.sizeDelta = new Vector2(Screen.width, 600);
+		view.anchoredPosition = new Vector2(0, -60);
+		var scroll = view.gameObject.AddComponent<ScrollRect>();
+		scroll.horizontal = false;
+		var content = (RectTransform)Make("Content", view, typeof(RectTransform)).transform;
+		content.anchorMin = new Vector2(0, 1);
+		content.anchorMax = content.pivot = Vector2.one;
+		content.sizeDelta = Vector2.zero;
+		scroll.content = list._scrollContent = content;
+		list._template = RowTemplate();
+		return list;
+	}
+
+	/// <summary>
+	/// The row prefab, hung from its top edge: its body (a button that selects the row) with the
+	/// icon, title and description, and the Go button that the open row shows.
+	/// </summary>
+	static ListScrollerController2 RowTemplate() {
+		GameObject row = Engine.Prefab(() => {
+			GameObject go = Make("Row", null, typeof(RectTransform), typeof(Image), typeof(Button));
+			var rt = (RectTransform)go.transform;
+			rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0.5f, 1);
+			var c = go.AddComponent<ListScrollerController2>();
+			c._panel = go.GetComponent<Image>();
+			c._icon = Ui<Image>("Icon", go.transform);
+			c._title = Ui<Text>("Title", go.transform);
+			c._description = Ui<Text>("Description", go.transform);
+			c._button = Make("Go", go.transform, typeof(RectTransform), typeof(Image)).AddComponent<Button>();
+			Ui<Text>("Go Text", c._button.transform).text = "Go";
+			c._selected = SpriteArt("RowSelected");
+			c._unselected = SpriteArt("RowUnselected");
+			return go;
+		});
+		return row.GetComponent<ListScrollerController2>();
+	}
+}

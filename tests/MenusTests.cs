@@ -1,0 +1,144 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class MenusTests {
+	static bool Shows(string text) {
+		return Object.FindObjectsOfType<Text>().Any(t => t.text == text);
+	}
+
+	static void Press(Run run, string label) {
+		run.host.PressAt(label, Time.time);
+		run.Until(Time.time + 0.2f);
+	}
+
+	static void Choose(Run run, string row) {
+		Press(run, row);
+		Press(run, "Go");
+	}
+
+	static ListScrollerController2 Row(string title) {
+		return Object.FindObjectsOfType<ListScrollerController2>().Single(r => r._title.text == title);
+	}
+
+	static float Height(string title) {
+		return Row(title).GetComponent<RectTransform>().sizeDelta.y;
+	}
+
+	[Fact]
+	public void TheLessonListOpensLessonOneAndSendsTheLockedLessonToTheStore() {
+		var run = new Run("LessonScroller").Until(0.5f);
+		Assert.True(Shows("Lesson 1 - Getting Started!"));
+		Choose(run, "Lesson 1 - Getting Started!");
+		Assert.Equal("SegmentScroller", Application.loadedLevelName);
+		Assert.True(Shows("Lesson 1"));
+
+		Press(run, "Back");
+		Assert.Contains("LoadingManager: PopScene LessonScroller", run.Output);
+		Press(run, "Lesson 2 - Your next 5 notes!!");
+		Assert.True(Shows("Unlock lesson 2 in the store!"));
+		Press(run, "Go");
+		Assert.Contains("Play: menuDeny", run.Output);
+		Assert.Contains("LoadingManager: PushScene StoreLessons {}", run.Output);
+	}
+
+	[Fact]
+	public void SegmentsRunTheirScenesAndLockedOnesSayHowToUnlock() {
+		var locked = new Run("SegmentScroller").Until(0.5f);
+		Press(locked, "L) Learn the Note A");
+		Assert.Equal("Unlock this segment by buying lessons in the store!", Row("L) Learn the Note A")._description.text);
+
+		var bought = new Run("LessonScroller");
+		NativeCodeManager.i.purchaseLessonContent = true;
+		bought.Until(0.5f);
+		Choose(bought, "Lesson 2 - Your next 5 notes!!");
+		Assert.True(Shows("Lesson 2"));
+		Choose(bought, "B)  Play Along Game: Notes BAG");
+		Assert.Contains("PushScene EchoGameScene {SongFilename=REC_L02_02b_BAG, Mode=LessonExerciseMode, PlaySpecialClip=True}", bought.Output);
+
+		var guitar = new Run("--build", "GuitarLesson", "SegmentScroller").Until(0.5f);
+		Assert.Equal(26, Object.FindObjectsOfType<ListScrollerController2>().Length);
+		Choose(guitar, "24) Chord Puzzle Game 03");
+		Assert.Contains("PushScene ChordGame {Mode=2}", guitar.Output);
+	}
+
+	[Fact]
+	public void GameListsAskForTheirGamesWithTheirContext() {
+		new Run("GameScrollerRecorder").Until(0.5f);
+		Assert.True(Shows("Cup Game"));
+		Assert.False(Shows("Tuner"));
+
+		var tuner = new Run("--build", "GuitarTuner", "GameScrollerRecorder").Until(0.5f);
+		Choose(tuner, "Tuner");
+		Assert.Contains("LoadingManager: PushScene TuningGame {}", tuner.Output);
+
+		var guitar = new Run("--build", "GuitarLesson", "GameScrollerGuitar").Until(0.5f);
+		Choose(guitar, "Chord Game - Identify a Chord");
+		Assert.Contains("List Item 'Chord Game - Identify a Chord' clicked.", guitar.Output);
+		Assert.Contains("LoadingManager: PushScene ChordGame {Mode=PickChord}", guitar.Output);
+	}
+
+	[Fact]
+	public void ChoosingAnInstrumentSwitchesTheProfileAndReloadsTheSongs() {
+		var run = new Run("--build", "StandaloneEcho", "InstrumentSelectionScroller").Until(0.5f);
+		Assert.Equal(9, Object.FindObjectsOfType<ListScrollerController2>().Length);
+		Assert.True(Shows("Play on your Recorder!"));
+		int loads = run.Output.Split('\n').Count(l => l.Contains("Songs loaded"));
+		Choose(run, "Cello");
+		run.Until(Time.time + 0.5f);
+		Assert.Equal("PAG_Opening", Application.loadedLevelName);
+		Assert.Equal("Cello", BuildMode.i.displayName);
+		Assert.Equal(BuildMode.Instrument.Cello, BuildMode.i.currentInstrument);
+		Assert.Equal(loads + 1, run.Output.Split('\n').Count(l => l.Contains("Songs loaded")));
+	}
+
+	[Fact]
+	public void TheSongListStartsNoteAndChordSongsAndScrollsToTheNamedSong() {
+		var run = new Run("--build", "StandaloneEcho", "SongScroller").Until(0.5f);
+		Assert.True(Shows("Mega Song Pack"));
+		Assert.False(Shows("Riff 01"));
+		Choose(run, "Ode to Joy");
+		Assert.Contains("PushScene EchoGameScene {SongFilename=OdeToJoy, Mode=SongMode}", run.Output);
+
+		var guitar = new Run("--build", "StandaloneEcho", "--instrument", "GuitarAcoustic", "SongScroller",
+			"--context", "Category=All", "--context", "ScrollToSongFilename=Riff_01").Until(0.5f);
+		Assert.True(Object.FindObjectOfType<SongScroller2>()._scrollContent.anchoredPosition.y > 0);
+		Press(guitar, "Go");
+		Assert.Contains("PushScene GuitarTabPAG {SongFilename=Riff_01, Mode=SongMode}", guitar.Output);
+
+		var pack = new Run("--build", "StandaloneEcho", "SongScroller", "--context", "Category=Mega Song Pack").Until(0.5f);
+		Assert.Equal(4, Object.FindObjectsOfType<ListScrollerController2>().Length);
+		Assert.False(Shows("Chromatic Scale"));
+	}
+
+	[Fact]
+	public void RowsExpandOneAtATimeAndTheListComesBackAsItWasLeft() {
+		var run = new Run("SegmentScroller", "--drag", "500,650:500,250@1+0.5").Until(0.5f);
+		Press(run, "C) Recorder Fly-Through");
+		Assert.Equal(230, Height("C) Recorder Fly-Through"));
+		Assert.Equal(115, Height("A) Introduction"));
+		run.Until(2);
+		Press(run, "J) Separate Notes");
+		float left = Object.FindObjectOfType<ScrollRect>().verticalNormalizedPosition;
+		Assert.InRange(left, 0.1f, 0.9f);
+		Press(run, "Go");
+
+		LoadingManager.i.PopScene();
+		run.Until(Time.time + 0.5f);
+		Assert.Equal(left, Object.FindObjectOfType<ScrollRect>().verticalNormalizedPosition, 3);
+		Assert.Equal(230, Height("J) Separate Notes"));
+		Assert.Equal(115, Height("A) Introduction"));
+	}
+
+	[Fact]
+	public void PressingARowsButtonTwiceOpensItsSceneOnce() {
+		var run = new Run("--build", "StandaloneEcho", "InstrumentSelectionScroller").Until(0.5f);
+		Press(run, "Violin");
+		run.host.PressAt("Go", Time.time);
+		run.host.PressAt("Go", Time.time + 0.1f);
+		run.Until(Time.time + 0.5f);
+		Assert.Single(run.Output.Split('\n'), l => l.Contains("ReplaceScene PAG_Opening"));
+		Assert.Contains("Nothing to press: Go", run.Output);
+	}
+}
