@@ -96,4 +96,40 @@ public static partial class Scenes {
 		});
 		return row.GetComponent<ListScrollerController2>();
 	}
+
+	/// <summary>
+	/// The play-along app's top menu, which lives across scenes: a panel, open at its scroll amount,
+	/// whose buttons tick and then do what they name, and the debug group that the cheat-mode button
+	/// shows.
+	/// </summary>
+	static void TopDownMenu(Transform root) {
+		GameObject canvas = Make("TopDownMenuCanvas", root, typeof(RectTransform), typeof(Canvas));
+		((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+		var rt = (RectTransform)Make("TopDownMenu", canvas.transform, typeof(RectTransform), typeof(CanvasGroup)).transform;
+		rt.anchorMin = rt.anchorMax = new Vector2(0.5f, 0);
+		rt.pivot = new Vector2(0.5f, 1);
+		rt.sizeDelta = new Vector2(Screen.width, 150);
+		TopDownMenuUI menu = rt.gameObject.AddComponent<TopDownMenuUI>();
+		Func<string, string, UnityEngine.Events.UnityAction, Transform, Button> button = (name, label, action, parent) => {
+			Button b = UiButton(name, parent, label, menu.PlayMenuTick);
+			b.onClick.AddListener(action);
+			return b;
+		};
+		UiButton("Menu", rt, "Menu", menu.MenuToggle);
+		menu.instrumentChangeButton = button("Instruments", null, menu.InstrumentSelectionScroller, rt);
+		button("Songs", "Songs", menu.Songs, rt);
+		button("Stats", "Stats", menu.Stats, rt);
+		menu.tunerButton = button("Tuner", "Tuner", menu.Tuner, rt);
+		button("FAQ", "FAQ", menu.FAQ, rt);
+		menu.gameCenterButton = button("GameCenter", null, menu.GameCenterLeaderboard, rt);
+		menu.facebookButton = button("Facebook", null, menu.Facebook, rt);
+		menu.twitterButton = button("Twitter", null, menu.Twitter, rt);
+		button("MoreApps", "More Apps", menu.MoreApps, rt);
+		menu.noteRacerButton = button("NoteRacer", null, menu.NoteRacerButton, rt);
+		menu.debugGroup = Make("Debug", rt, typeof(RectTransform)).AddComponent<CanvasGroup>();
+		menu.cheatButtonText = button("Cheat", "", menu.ToggleCheat, menu.debugGroup.transform).GetComponentInChildren<Text>();
+		menu.debugButtonText = button("DebugMessages", "", menu.ToggleDebug, menu.debugGroup.transform).GetComponentInChildren<Text>();
+		button("Reset", "Reset", menu.Reset, menu.debugGroup.transform);
+		button("CustomAd", "Ad", menu.CustomAd, menu.debugGroup.transform);
+	}
 }

@@ -196,6 +196,9 @@ public static partial class Scenes {
 		var player = Make<NotePlayer>("NotePlayer", root.transform);
 		player.metronomeTick = Clip("metronomeTick", 0.1f);
 		Make<SongList>("SongList", root.transform).songs = Resources.LoadAll<TextAsset>("Songs");
+		if (build == BuildMode.BuildTypeMode.StandaloneEcho) TopDownMenu(root.transform);
+		if (build == BuildMode.BuildTypeMode.StandaloneEcho || build == BuildMode.BuildTypeMode.NoteRacer || build == BuildMode.BuildTypeMode.JumpDuck)
+			Make<TestUnityAds>("TestUnityAds", root.transform);
 		if (build == BuildMode.BuildTypeMode.RecorderLesson || build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.GuitarTuner) {
 			var menu = Make<MainMenuManager>("MainMenuManager", root.transform);
 			menu.skin = Skin("MainMenuSkin", "Pullout", "PulloutReverse");

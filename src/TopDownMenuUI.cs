@@ -134,15 +134,13 @@ public class TopDownMenuUI : SingletonScript<TopDownMenuUI> {
     public void MenuToggle () {
         // Halfway is the cutoff, so a half-open menu closes.
         if(menuY >= scrollAmount/2){
-            if(SingletonScript<SoundEffectManager>.i.menuIn){
-                AudioSourcex.PlayClip(SingletonScript<SoundEffectManager>.i.menuIn);
+            if(SingletonScript<SoundEffectManager>.i.menuOut){
+                AudioSourcex.PlayClip(SingletonScript<SoundEffectManager>.i.menuOut);
             }
             MenuClose();
         }else{
             if(SingletonScript<SoundEffectManager>.i.menuIn){
-                // The check looks at menuIn but plays menuOut, so menuOut is assumed to be set
-                // whenever menuIn is.
-                AudioSourcex.PlayClip(SingletonScript<SoundEffectManager>.i.menuOut);
+                AudioSourcex.PlayClip(SingletonScript<SoundEffectManager>.i.menuIn);
             }
             MenuOpen();
         }

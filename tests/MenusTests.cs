@@ -141,4 +141,50 @@ public class MenusTests {
 		Assert.Single(run.Output.Split('\n'), l => l.Contains("ReplaceScene PAG_Opening"));
 		Assert.Contains("Nothing to press: Go", run.Output);
 	}
+
+	static bool HasButton(string name) {
+		return Object.FindObjectsOfType<Button>().Any(b => b.name == name);
+	}
+
+	[Fact]
+	public void TheTopMenuSlidesAndItsButtonsDoWhatTheyName() {
+		var run = new Run("--build", "StandaloneEcho", "SongScroller");
+		NativeCodeManager.i.showCheatModeButton = true;
+		run.Until(0.5f);
+		TopDownMenuUI menu = TopDownMenuUI.i;
+		Assert.Equal(150, menu.menuY);
+		Press(run, "Menu");
+		Assert.InRange(menu.menuY, 1, 149);
+		run.Until(Time.time + 0.3f);
+		Assert.Equal(0, menu.menuY);
+		Press(run, "Menu");
+		Assert.Contains("Play: menuOut", run.Output);
+		Assert.Contains("Play: menuIn", run.Output);
+
+		var scenes = new[] {
+			("Instruments", "InstrumentSelectionScroller"), ("Stats", "StatsScene"), ("Tuner", "TuningGame"), ("FAQ", "FAQ"), ("Songs", "SongScroller")
+		};
+		foreach (var (button, scene) in scenes) {
+			Press(run, button);
+			Assert.Contains("LoadingManager: PushScene " + scene + " ", run.Output);
+		}
+		Press(run, "GameCenter");
+		Press(run, "Facebook");
+		Assert.Contains("OpenURL: http://facebook.com/EvdaToMusic", run.Output);
+
+		Press(run, "Debug OFF");
+		Assert.True(NativeCodeManager.DEBUG_MODE);
+		Press(run, "Cheat OFF");
+		Assert.True(NativeCodeManager.CHEAT_MODE);
+		Assert.True(Shows("Cheat ON"));
+		PlayerPrefs.SetInt("SeenTutorialVideo", 1);
+		Press(run, "Reset");
+		Assert.False(PlayerPrefs.HasKey("SeenTutorialVideo"));
+		Assert.Contains("Deleted song history files", run.Output);
+		NativeCodeManager.DEBUG_MODE = NativeCodeManager.CHEAT_MODE = false;
+
+		new Run("--build", "StandaloneEcho", "--platform", "Android", "SongScroller").Until(0.5f);
+		Assert.False(HasButton("Facebook") || HasButton("Twitter") || HasButton("GameCenter") || HasButton("Debug"));
+		Assert.True(HasButton("Tuner"));
+	}
 }
