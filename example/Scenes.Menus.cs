@@ -15,6 +15,7 @@ public static partial class Scenes {
 		Engine.SceneBuilders["GameScrollerRecorder"] = GameScroller;
 		Engine.SceneBuilders["InstrumentSelectionScroller"] = () => ListScene<InstrumentSelectionScroller2, InstrumentItem2>("Choose your instrument", out _);
 		Engine.SceneBuilders["SongScroller"] = SongScroller;
+		Engine.SceneBuilders["FAQ"] = Faq;
 	}
 
 	static void SongScroller() {
@@ -95,6 +96,29 @@ public static partial class Scenes {
 			return go;
 		});
 		return row.GetComponent<ListScrollerController2>();
+	}
+
+	/// <summary>
+	/// The FAQ page: its text under the scroll content that follows the page's drag, the version,
+	/// the buttons, and the support button that shows at the bottom of the page. The scroll limit is
+	/// in world units: the page is 6 units longer than the screen.
+	/// </summary>
+	static void Faq() {
+		MainCamera(new Vector3(0, 0, -10));
+		var scroller = Make<FullPageScrollManager>("PageScroller");
+		scroller.scrollX = false;
+		scroller.scrollY = true;
+		scroller.clampMax = new Vector2(0, 6);
+		var page = Make<FAQPageManager>("FAQPageManager");
+		page.scrollContent = Make("Page").transform;
+		page.versionTextMesh = Make<TextMesh>("Version", page.scrollContent);
+		Make<TextMesh>("Questions", page.scrollContent).text = "Frequently Asked Questions";
+		RectTransform canvas = Canvas();
+		FAQUI ui = canvas.gameObject.AddComponent<FAQUI>();
+		UiButton("TutorialVideo", canvas, "Tutorial Video", ui.PlayMenuTick).onClick.AddListener(ui.TutorialVideo);
+		UiButton("ContactUs", canvas, "Contact Us", ui.PlayMenuTick).onClick.AddListener(ui.ContactUs);
+		UiButton("Back", canvas, "Back", ui.PlayMenuTick).onClick.AddListener(ui.Back);
+		ui.debugButton = UiButton("SupportButton", canvas, null, ui.ShowDebugDialog);
 	}
 
 	/// <summary>

@@ -53,7 +53,7 @@ public class FAQUI : SingletonScript<FAQUI> {
                                                 "Graphics Mode: " + SystemInfo.graphicsDeviceVersion + "\n" +
                                                 " deviceType: " + SystemInfo.deviceType + "\n" +
                                                 " OS Version: " + SystemInfo.operatingSystem + "\n" +
-                                                " deviceType: " + SystemInfo.deviceType + "\n" +
+                                                " deviceModel: " + SystemInfo.deviceModel + "\n" +
                                                 "Transaction Queue Size: " + StoreKitBinding.getAllSavedTransactions().Count + "\n" +
                                                 "Last Error: " + lastWarning );
     }

@@ -187,4 +187,31 @@ public class MenusTests {
 		Assert.False(HasButton("Facebook") || HasButton("Twitter") || HasButton("GameCenter") || HasButton("Debug"));
 		Assert.True(HasButton("Tuner"));
 	}
+
+	[Fact]
+	public void TheFaqScrollsWithinItsPageAndItsSupportButtonShowsTheBuild() {
+		var run = new Run("--build", "StandaloneEcho", "--prefs", "SeenTutorialVideo=1", "FAQ",
+			"--drag", "500,700:500,100@0.5+0.5", "--drag", "500,100:500,700@2+0.5").Until(0.4f);
+		FAQPageManager page = Object.FindObjectOfType<FAQPageManager>();
+		Assert.Equal("1.0", page.versionTextMesh.text);
+		Assert.False(HasButton("SupportButton"));
+		run.Until(1.5f);
+		// Dragged 600 pixels up, the page stops at its end, 6 world units up.
+		Assert.Equal(6, page.scrollContent.position.y, 3);
+		Press(run, "SupportButton");
+		run.Until(Time.time + 0.5f);
+		Assert.Contains(Gui.Controls, c => c.text.StartsWith("Build Number: 1.0\nBuild Modes: Recorder - StandaloneEcho")
+			&& c.text.Contains("deviceModel: Stand-in device") && c.text.EndsWith("Last Error: No Errors Recorded."));
+		Press(run, "OK");
+		run.Until(3);
+		Assert.Equal(0, page.scrollContent.position.y, 3);
+		Assert.False(HasButton("SupportButton"));
+
+		Press(run, "Contact Us");
+		Assert.Contains("OpenURL: http://www.songapp.example/contact/", run.Output);
+		Press(run, "Tutorial Video");
+		run.Until(Time.time + 0.2f);
+		Assert.Contains("LoadingManager: PushScene PAGTutorialVideo {comeFromButton=True}", run.Output);
+		Assert.Contains("Movie: PAGTutorial.mp4", run.Output);
+	}
 }
