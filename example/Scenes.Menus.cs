@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -16,6 +17,10 @@ public static partial class Scenes {
 		Engine.SceneBuilders["InstrumentSelectionScroller"] = () => ListScene<InstrumentSelectionScroller2, InstrumentItem2>("Choose your instrument", out _);
 		Engine.SceneBuilders["SongScroller"] = SongScroller;
 		Engine.SceneBuilders["FAQ"] = Faq;
+		Engine.SceneBuilders["SpecialFullScreenAd"] = () => {
+			MainCamera(new Vector3(0, 0, -10));
+			Make<SpecialFullScreenAd>("SpecialFullScreenAd").advert = Art("SpecialAdvert", 1024, 768);
+		};
 	}
 
 	static void SongScroller() {
@@ -155,5 +160,43 @@ public static partial class Scenes {
 		menu.debugButtonText = button("DebugMessages", "", menu.ToggleDebug, menu.debugGroup.transform).GetComponentInChildren<Text>();
 		button("Reset", "Reset", menu.Reset, menu.debugGroup.transform);
 		button("CustomAd", "Ad", menu.CustomAd, menu.debugGroup.transform);
+	}
+
+	/// <summary>
+	/// First-visit help as a scene holds it (the stats and score pages, whose bars ask HelpActivator
+	/// whether help is open): HelpActivator and its HelpUI, whose children are the pages.
+	/// </summary>
+	public static HelpActivator FirstVisitHelp(Transform canvas, string name, int pages) {
+		var help = Make(name, canvas, typeof(RectTransform)).AddComponent<HelpUI>();
+		for (int p = 1; p <= pages; p++) HelpPage(name + p, help.transform, help.NextPage, help.PrevPage);
+		var activator = Make<HelpActivator>("HelpActivator", canvas);
+		activator.helpUI = help;
+		return activator;
+	}
+
+	/// <summary>
+	/// The play-along scenes' help (SingletonPAGGameScript.helpUI, EchoOptionsDialog.helpUI): a set of
+	/// pages for each kind of instrument, for the game and for its settings, all children of the help.
+	/// </summary>
+	public static HelpForDifferentInstrumentsUI InstrumentHelp(Transform canvas) {
+		var help = Make("InstrumentHelp", canvas, typeof(RectTransform)).AddComponent<HelpForDifferentInstrumentsUI>();
+		Func<string, int, GameObject[]> pages = (set, count) =>
+			Enumerable.Range(1, count).Select(p => HelpPage(set + p, help.transform, help.NextPage, help.PrevPage)).ToArray();
+		help.normalPages = pages("Help", 3);
+		help.pianoPages = pages("PianoHelp", 3);
+		help.guitarPages = pages("GuitarHelp", 3);
+		help.guitarChordPages = pages("GuitarChordHelp", 3);
+		help.normalSettingPages = pages("SettingsHelp", 2);
+		help.pianoSettingPages = pages("PianoSettingsHelp", 2);
+		help.guitarSettingPages = pages("GuitarSettingsHelp", 2);
+		help.guitarChordSettingPages = pages("GuitarChordSettingsHelp", 2);
+		return help;
+	}
+
+	static GameObject HelpPage(string name, Transform parent, UnityEngine.Events.UnityAction next, UnityEngine.Events.UnityAction prev) {
+		GameObject page = Make(name, parent, typeof(RectTransform), typeof(Image));
+		UiButton("Next", page.transform, "Next", next);
+		UiButton("Prev", page.transform, "Prev", prev);
+		return page;
 	}
 }

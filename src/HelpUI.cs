@@ -27,12 +27,12 @@ public class HelpUI : SingletonScript<HelpUI>
         // A stored 1 means this help was already seen, so it stays closed.
         if (PlayerPrefs.GetInt(helpKey, 0) == 1)
         {
-            Debug.Log("Haven't seen: " + helpKey);
+            Debug.Log("Have seen: " + helpKey);
             Close();
         }
         else
         {
-            Debug.Log("Have seen: " + helpKey);
+            Debug.Log("Haven't seen: " + helpKey);
             OpenHelp();
             PlayerPrefs.SetInt(helpKey, 1);
         }

@@ -24,10 +24,9 @@ class SpecialFullScreenAd : ScalableUI
         // not skip the ad.
         if(t > 0.7f)
         {
-            if(Input.anyKeyDown || Input.touches.Length > 0)
+            // A touch held over several frames schedules Next only once.
+            if((Input.anyKeyDown || Input.touches.Length > 0) && !IsInvoking("Next"))
             {
-                // Every tap after that schedules another Next call, so several taps can trigger
-                // the scene change more than once.
                 Invoke("Next", 0.2f); 
             }
         }

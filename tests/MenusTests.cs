@@ -214,4 +214,51 @@ public class MenusTests {
 		Assert.Contains("LoadingManager: PushScene PAGTutorialVideo {comeFromButton=True}", run.Output);
 		Assert.Contains("Movie: PAGTutorial.mp4", run.Output);
 	}
+
+	static bool Active(string name) {
+		return GameObject.Find(name) != null;
+	}
+
+	[Fact]
+	public void HelpShowsOnTheFirstVisitOnlyAndPagesThrough() {
+		var run = new Run("--build", "StandaloneEcho", "--instrument", "Piano", "FAQ").Until(0.2f);
+		Engine.Build(() => Scenes.FirstVisitHelp(null, "StatsHelp", 2));
+		run.Until(0.4f);
+		Assert.Contains("Haven't seen: SawHelpStatsHelp", run.Output);
+		Assert.True(Active("StatsHelp1") && !Active("StatsHelp2"));
+		Press(run, "Next");
+		Assert.True(Active("StatsHelp2") && !Active("StatsHelp1"));
+		Press(run, "Prev");
+		Press(run, "Next");
+		Press(run, "Next");
+		Assert.False(HelpActivator.i.helpUI.isOpen());
+
+		HelpForDifferentInstrumentsUI instrumentHelp = null;
+		Engine.Build(() => instrumentHelp = Scenes.InstrumentHelp(null));
+		instrumentHelp.ConsiderOpeningHelpOnLaunch(true);
+		Assert.True(instrumentHelp.isOpen() && Active("PianoHelp1") && !Active("Help1"));
+		Assert.Equal(1, PlayerPrefs.GetInt("SawHelpInstrumentHelpPianoEchoGame"));
+
+		var again = Run.In(run.data, "--build", "StandaloneEcho", "FAQ").Until(0.2f);
+		Engine.Build(() => Scenes.FirstVisitHelp(null, "StatsHelp", 2));
+		again.Until(0.4f);
+		Assert.Contains("Have seen: SawHelpStatsHelp", again.Output);
+		Assert.False(HelpActivator.i.helpUI.isOpen());
+	}
+
+	[Fact]
+	public void AnAdIsAskedForWithItsResultLoggedAndTheAdScreenGoesOnAfterATap() {
+		var run = new Run("--build", "StandaloneEcho", "SpecialFullScreenAd", "--tap", "500,400@0.3", "--tap", "500,400@1+0.3");
+		NativeCodeManager.i.showCheatModeButton = true;
+		run.Until(0.9f);
+		Assert.Equal("SpecialFullScreenAd", Application.loadedLevelName);
+		Assert.Contains(Gui.Controls, c => c.texture == "SpecialAdvert");
+		run.Until(2);
+		Assert.Single(run.Output.Split('\n'), l => l.Contains("ReplaceScene PAG_Opening"));
+
+		Press(run, "CustomAd");
+		Assert.Contains("Ads: show default zone", run.Output);
+		Assert.Contains("Ad callback: Skipped", run.Output);
+		Assert.Contains("Flurry: logEvent ShowAdSuccess", run.Output);
+	}
 }
