@@ -196,6 +196,7 @@ public static partial class Scenes {
 		var player = Make<NotePlayer>("NotePlayer", root.transform);
 		player.metronomeTick = Clip("metronomeTick", 0.1f);
 		Make<SongList>("SongList", root.transform).songs = Resources.LoadAll<TextAsset>("Songs");
+		if (ProfileFor(instrument).guitarChart) MakeChordList(root.transform);
 		if (build == BuildMode.BuildTypeMode.StandaloneEcho) TopDownMenu(root.transform);
 		if (build == BuildMode.BuildTypeMode.StandaloneEcho || build == BuildMode.BuildTypeMode.NoteRacer || build == BuildMode.BuildTypeMode.JumpDuck)
 			Make<TestUnityAds>("TestUnityAds", root.transform);
