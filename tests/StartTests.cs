@@ -43,6 +43,10 @@ public class StartTests {
 		Assert.Contains("ReplaceScene SongScroller", run.Output);
 		Assert.Contains("PushScene InstrumentSelectionScroller", run.Output);
 
+		// The instrument list has opened; the player comes back to the opening screen.
+		LoadingManager.i.ReplaceScene("PAG_Opening", true);
+		run.Until(Time.time + 0.1f);
+
 		Assert.DoesNotContain(Gui.Controls, c => c.text == "Development Calibration Tools");
 		NativeCodeManager.i.showCheatModeButton = true;
 		run.Until(Time.time + 0.1f);
