@@ -26,14 +26,10 @@ public static partial class Scenes {
 		return text;
 	}
 
-	static MeshRenderer UnitQuad(string name, Transform parent, float width, float height) {
-		var quad = Make(name, parent, typeof(MeshFilter));
-		quad.GetComponent<MeshFilter>().mesh = new Mesh { name = name,
-			vertices = new[] { new Vector3(-0.5f, 0.5f, 0), new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0) } };
+	static Renderer ScaledQuad(string name, Transform parent, float width, float height) {
+		GameObject quad = Quad(name, parent);
 		quad.transform.localScale = new Vector3(width, height, 1);
-		var renderer = quad.AddComponent<MeshRenderer>();
-		renderer.material = new Material { name = name };
-		return renderer;
+		return quad.GetComponent<Renderer>();
 	}
 
 	/// <summary>A score bar: its track, the part filled, the label at each end and, on the stats page, the see-best button.</summary>
@@ -41,13 +37,13 @@ public static partial class Scenes {
 		var bar = Make<EchoProgressBar>(name);
 		bar.w = width;
 		bar.h = height;
-		bar.emptyBarRenderer = UnitQuad("EmptyBar", bar.transform, width, height);
-		bar.fullBarRenderer = UnitQuad("FullBar", bar.transform, width, height);
+		bar.emptyBarRenderer = ScaledQuad("EmptyBar", bar.transform, width, height);
+		bar.fullBarRenderer = ScaledQuad("FullBar", bar.transform, width, height);
 		bar.leftText = WorldText("LeftText", bar.transform, -width / 2 + 10, 0);
 		bar.rightText = WorldText("RightText", bar.transform, width / 2 - 70, 0);
 		bar.leftTextMaxSize = width / 2;
-		bar.voidMaterial = new Material { name = "Void" };
-		bar.greyedOutText = new Material { name = "GreyedOutText" };
+		bar.voidMaterial = Mat("Void", Color.grey);
+		bar.greyedOutText = Mat("GreyedOutText", Color.grey);
 		if (seeBest) {
 			bar.seeHistory = Make<ClickableSeeBest>("SeeBest", bar.transform);
 			bar.seeHistory.transform.localPosition = new Vector3(width / 2 + 60, 0, 0);
@@ -58,51 +54,20 @@ public static partial class Scenes {
 		return bar;
 	}
 
-	/// <summary>The help shown on the first visit (pages are the help's children), and its activator.</summary>
-	static void FirstVisitHelp(string name, Transform canvas) {
-		var help = Make<HelpUI>(name, canvas);
-		var page = Make(name + "Page", help.transform, typeof(RectTransform));
-		UiButton(name + "Next", page.transform, "Next", help.NextPage);
-		Make<HelpActivator>("HelpActivator").helpUI = help;
-	}
-
-	static Button MenuButton(string name, Transform canvas, UnityEngine.Events.UnityAction tick, UnityEngine.Events.UnityAction onClick) {
-		Button button = UiButton(name, canvas, name, tick);
+	/// <summary>A page's button, named apart from the play-along menu's buttons of the same label.</summary>
+	static Button MenuButton(string label, Transform canvas, UnityEngine.Events.UnityAction tick, UnityEngine.Events.UnityAction onClick) {
+		Button button = UiButton(label + "Button", canvas, label, tick);
 		button.onClick.AddListener(onClick);
 		return button;
-	}
-
-	/// <summary>The score page's fingering chart for one note of an instrument with a key chart; none for the others, whose score page plays the note instead.</summary>
-	static GameObject ScorePageChart(BuildMode.Instrument instrument) {
-		var table = FingeringChartBox.FingeringsFor(instrument);
-		if (table == null) return null;
-		int holes = table.Values.Min(f => f.Length);
-		return Engine.Prefab(() => {
-			var chart = Make<FingeringChartBoxSingle>("ScorePageFingeringChart");
-			chart.text = WorldText("Pitch", chart.transform, 0, -4);
-			chart.touchHoles = Enumerable.Range(0, holes).Select(h => {
-				MeshRenderer hole = UnitQuad("Hole" + h, chart.transform, 1, 1);
-				hole.transform.localPosition = new Vector3(0, -6 - 2 * h, -1);
-				return (Renderer)hole;
-			}).ToArray();
-			// Each kind of key has its picture: up to 22 kinds, or two for each of the bassoon's keys.
-			chart.holeTextures = Enumerable.Range(0, Mathf.Max(22, 2 * holes)).Select(k => (Texture)Art("FingeringHole" + k)).ToArray();
-			chart.whiteMaterial = new Material { name = "White" };
-			chart.blackMaterial = new Material { name = "Black", color = Color.black };
-			return chart.gameObject;
-		});
-	}
-
-	static GameObject ScoreNote(string name) {
-		return Engine.Prefab(() => UnitQuad(name, null, 12, 40).gameObject);
 	}
 
 	static void ScorePage() {
 		PixelCamera();
 		RectTransform canvas = Canvas();
-		FirstVisitHelp("ScorePageHelp", canvas);
-		Make<TestUnityAds>("TestUnityAds");
-		// The guitar builds keep their chord list across scenes; the score page of a chord song in another build holds one.
+		FirstVisitHelp(canvas, "ScorePageHelp", 1);
+		// The ad builds keep their ads object and the guitar builds their chord list across scenes; in
+		// the other builds the score page, which may show an ad or a chord song's bars, holds its own.
+		if (Object.FindObjectOfType<TestUnityAds>() == null) Make<TestUnityAds>("TestUnityAds");
 		if (Object.FindObjectOfType<ChordList>() == null) MakeChordList(null);
 
 		var page = Make<EchoScorePageManager>("EchoScorePageManager");
@@ -124,7 +89,7 @@ public static partial class Scenes {
 			chart.chartWidth = 120;
 			chart.boxHeight = 160;
 			chart.yOffset = 0;
-			chart.rend = UnitQuad("ChordFingering", chart.transform, 120, 160);
+			chart.rend = ScaledQuad("ChordFingering", chart.transform, 120, 160);
 			return chart.gameObject;
 		});
 
@@ -137,12 +102,11 @@ public static partial class Scenes {
 		staff.noteStartOffsetX = 40;
 		staff.staffSpaceWidth = 10;
 		staff.ledgerLineLength = 24;
-		staff.blackMat = new Material { name = "Black", color = Color.black };
-		staff.notePrefabs = new GameObject[10];
-		staff.notePrefabs[5] = ScoreNote("QuarterNote");
-		staff.sharpPrefab = ScoreNote("Sharp");
-		staff.flatPrefab = ScoreNote("Flat");
-		staff.naturalPrefab = ScoreNote("Natural");
+		staff.blackMat = Mat("Black", Color.black);
+		staff.notePrefabs = NoteLengths.Select(n => QuadPrefab("Note" + n)).ToArray();
+		staff.sharpPrefab = QuadPrefab("Sharp");
+		staff.flatPrefab = QuadPrefab("Flat");
+		staff.naturalPrefab = QuadPrefab("Natural");
 
 		var ui = Make<EchoScoreUI>("EchoScoreUI");
 		ui.asrc = ui.gameObject.AddComponent<AudioSource>();
@@ -185,8 +149,8 @@ public static partial class Scenes {
 			var bar = Make<BarGraphBox>("HistoryBar");
 			bar.text = WorldText("Score", bar.transform, 0, 20);
 			bar.dateText = WorldText("Date", bar.transform, 0, -30);
-			bar.whiteMaterial = new Material { name = "White" };
-			bar.blackMaterial = new Material { name = "Black", color = Color.black };
+			bar.whiteMaterial = Mat("White", Color.white);
+			bar.blackMaterial = Mat("Black", Color.black);
 			return bar.gameObject;
 		});
 
@@ -200,7 +164,7 @@ public static partial class Scenes {
 	static void StatsPage() {
 		PixelCamera();
 		RectTransform canvas = Canvas();
-		FirstVisitHelp("StatsPageHelp", canvas);
+		FirstVisitHelp(canvas, "StatsPageHelp", 1);
 		Make<HistoryManager>("HistoryManager");
 
 		var stats = Make<StatsPageManager>("StatsPageManager");

@@ -137,13 +137,15 @@ public static partial class Scenes {
 		bm._InstrumentSoundsVsWrittenTranspose = p.soundsVsWritten;
 		bm._CurrentInstrumentIsStringed = p.stringed;
 		bm._UseGuitarFingeringChart = p.guitarChart;
-		bm.ShowTuner = build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.StandaloneEcho;
+		bm.showRiffSongs = p.guitarChart;
+		bm.ShowTuner = build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.StandaloneEcho || build == BuildMode.BuildTypeMode.GuitarTuner;
 		bm.extraSplashAsset = Art(build == BuildMode.BuildTypeMode.GuitarLesson ? "SplashGuitar" : "SplashRecorder", 1024, 768);
 		bm.guitarBackgroundAsset = Art("GuitarBackground", 1024, 768);
 		bm.instrumentSelectionIcon = Art("Icon" + instrument);
 		bm.instrumentSelectionSprite = SpriteArt("Icon" + instrument);
 		bm.NoteRacerSpriteForPAGCrossPromotion = SpriteArt("NoteRacerPromotion");
-		bm.fingeringChartScorePagePrefab = ScorePageChart(instrument);
+		bm.fingeringChartPrefab = FingeringChartPrefab<FingeringChartBox>(bm);
+		bm.fingeringChartScorePagePrefab = FingeringChartPrefab<FingeringChartBoxSingle>(bm);
 		return bm;
 	}
 
@@ -197,6 +199,9 @@ public static partial class Scenes {
 		player.metronomeTick = Clip("metronomeTick", 0.1f);
 		Make<SongList>("SongList", root.transform).songs = Resources.LoadAll<TextAsset>("Songs");
 		if (ProfileFor(instrument).guitarChart) MakeChordList(root.transform);
+		if (build == BuildMode.BuildTypeMode.StandaloneEcho) TopDownMenu(root.transform);
+		if (build == BuildMode.BuildTypeMode.StandaloneEcho || build == BuildMode.BuildTypeMode.NoteRacer || build == BuildMode.BuildTypeMode.JumpDuck)
+			Make<TestUnityAds>("TestUnityAds", root.transform);
 		if (build == BuildMode.BuildTypeMode.RecorderLesson || build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.GuitarTuner) {
 			var menu = Make<MainMenuManager>("MainMenuManager", root.transform);
 			menu.skin = Skin("MainMenuSkin", "Pullout", "PulloutReverse");

@@ -12,6 +12,16 @@ public class MenuTests {
 		run.Until(Time.time + 0.1f);
 	}
 
+	/// <summary>Opens the side menu again where a scene that loaded faded it out and closed it.</summary>
+	static void Reopen(Run run, string button) {
+		run.Until(Time.time + 0.5f);
+		if (Gui.Controls.Any(c => c.text == button)) return;
+		MainMenuManager.i.FadeInNow();
+		run.Until(Time.time + 0.1f);
+		Press(run, "Pullout");
+		run.Until(Time.time + 0.4f);
+	}
+
 	[Fact]
 	public void TheSideMenuSlidesOpenAndItsButtonsDoWhatTheyName() {
 		NativeCodeManager.DEBUG_MODE = NativeCodeManager.CHEAT_MODE = false;
@@ -26,18 +36,16 @@ public class MenuTests {
 		Assert.Equal(1024 - 250 + 10, X("Stats"));
 		Assert.True(halfway > X("Stats"));
 
-		// The stats page is built, and a scene that loads closes the menu: it goes last, then the menu opens again.
 		var scenes = new[] {
-			("Showcase", "ShowcaseRecorder"), ("Dressing Room", "DressingRoomRecorder"),
-			("Lessons", "LessonScroller"), ("Songs", "SongScroller"), ("Games", "GameScrollerRecorder"), ("Stats", "StatsScene")
+			("Stats", "StatsScene"), ("Showcase", "ShowcaseRecorder"), ("Dressing Room", "DressingRoomRecorder"),
+			("Lessons", "LessonScroller"), ("Songs", "SongScroller"), ("Games", "GameScrollerRecorder")
 		};
 		foreach (var (button, scene) in scenes) {
+			Reopen(run, button);
 			Press(run, button);
 			Assert.Contains("LoadingManager: PushScene " + scene + " ", run.Output);
 		}
-		run.Until(Time.time + 0.4f);
-		Press(run, "Pullout");
-		run.Until(Time.time + 0.4f);
+		Reopen(run, "Stats");
 		Press(run, "FacebookIcon");
 		Press(run, "TwitterIcon");
 		Assert.Contains("OpenURL: http://facebook.example/SampleStudio", run.Output);

@@ -20,6 +20,7 @@ public class ScorePagesTests {
 		var game = holder.AddComponent<PAGNotesManager>();
 		game.currentSong = song;
 		game.gameMode = mode;
+		SingletonPAGGameScript playing = SingletonPAGGameScript.parentInstance;
 		SingletonPAGGameScript.parentInstance = game;
 		int i = 0;
 		foreach (SongParser.Notation n in song.notations) {
@@ -28,7 +29,7 @@ public class ScorePagesTests {
 		}
 		if (recorded) File.Copy(Tone.Wav(1, 440), Application.persistentDataPath + "/savedMailRecording.wav", true);
 		game.CalculateScoreResults(true);
-		SingletonPAGGameScript.parentInstance = null;
+		SingletonPAGGameScript.parentInstance = playing;
 		var context = new Dictionary<string, object> { { "Song", song }, { "Mode", mode } };
 		if (!recorded) context["showRecordedStuff"] = false;
 		LoadingManager.i.ReplaceScene("EchoScoreScene", context, false);
@@ -60,31 +61,31 @@ public class ScorePagesTests {
 		run.Until(0.5f);
 		string screen = Screen();
 		foreach (string line in new[] { "\"Total Score: 17 of 17 notes\"", "\"Time: 0.20 seconds\"", "\"" + DateTime.Now.ToString("MM-dd-yy"), "\"Tempo: 100\"",
-			"\"B4\" (LeftText) at (40,188)", "\"3 / 3\"", "\"A4\" (LeftText) at (400,188)", "\"G4\" (LeftText) at (40,236)", "\"7 / 7\"", "WELL DONE!!!", "UIButton PreviewRecording" })
+			"\"B4\" (LeftText) at (40,188)", "\"3 / 3\"", "\"A4\" (LeftText) at (400,188)", "\"G4\" (LeftText) at (40,236)", "\"7 / 7\"", "WELL DONE!!!", "UIButton PreviewRecordingButton" })
 			Assert.Contains(line, screen);
 		Press(run, "OK");
 		Press(run, "Next");
 
 		Tap(run, 200, 188);
-		Assert.Contains("TextMesh \"B\" (Pitch)", Screen());
-		Assert.DoesNotContain("UIButton History", Screen());
+		Assert.Contains("TextMesh \"B\" (Text)", Screen());
+		Assert.DoesNotContain("UIButton HistoryButton", Screen());
 		Tap(run, 880, 300);
 		Assert.EndsWith("Play: _083_2", run.Output.Trim());
 		Tap(run, 880, 700);
 		Assert.Null(EchoScorePageManager.i.fingeringChart);
-		Assert.Contains("UIButton History", Screen());
+		Assert.Contains("UIButton HistoryButton", Screen());
 
-		Press(run, "Twitter");
+		Press(run, "TwitterButton");
 		Assert.Contains("TwitterPost I just scored 17 out of 17 for \"Hot Cross Buns\"", run.Output);
-		Press(run, "Mail");
+		Press(run, "MailButton");
 		Assert.Matches("SendAndroidEmail subject=Hot Cross Buns attachment=TempScreenshot.png\n(.*\n)*Total Score: 17 of 17 notes\n(.*\n)*B4: 3 of 3", run.Output);
-		Press(run, "Stats");
+		Press(run, "StatsButton");
 		Assert.Equal("StatsScene", Application.loadedLevelName);
 
 		Play("HotCrossBuns", missed: 1);
 		run.Until(Time.time + 0.3f);
 		Assert.Contains("You just completed your second song!!", Screen());
-		Press(run, "Replay");
+		Press(run, "ReplayButton");
 		Assert.Contains("ReplaceScene EchoGameScene {SongFilename=HotCrossBuns, Mode=SongMode}", run.Output);
 
 		// A lesson's song, opened from the showcase, goes on to it.
@@ -95,7 +96,7 @@ public class ScorePagesTests {
 		Tap(run, 200, 188);
 		Tap(run, 880, 300);
 		Assert.Contains("Fingering chart box tab Tapped note: ScorePageChordChart(Clone)", run.Output);
-		Press(run, "Continue");
+		Press(run, "ContinueButton");
 		Assert.Contains("PopScene ShowcaseRecorder", run.Output);
 	}
 
@@ -112,25 +113,25 @@ public class ScorePagesTests {
 		Assert.Contains("Score-0:14", file);
 		Assert.Contains("Score-1:17", file);
 
-		Press(run, "History");
+		Press(run, "HistoryButton");
 		string date = DateTime.Now.ToString("MM-dd-yy");
 		string screen = Screen();
 		foreach (string line in new[] { "\"Hot Cross Buns\" (SongTitle)", "\"14/17\" (Score)", "\"17/17\" (Score)", "\"" + date + "\\n0 sec\" (Date)" })
 			Assert.Contains(line, screen);
-		Press(run, "Mail");
+		Press(run, "MailButton");
 		Assert.Matches("subject=Song Report isHTML=False\nSong History:\n\nSong Title,Date,.*\n\nHot Cross Buns," + date + ",[^,]*,82.35%,14,0.20,False,B4,2,66.67%,A4,6,85.71%,G4,6,85.71%,\n", run.Output);
 
 		Tap(run, 90, 560);
 		Assert.Contains("PushScene EchoScoreScene {Song=SongParser+Song, LoadSongIndex=0, Mode=CameFromHistory, showRecordedStuff=False}", run.Output);
 		Assert.Contains("\"Total Score: 14 of 17 notes\"", Screen());
-		Press(run, "Back");
-		Press(run, "Play");
+		Press(run, "BackButton");
+		Press(run, "PlayButton");
 		Assert.Contains("ReplaceScene EchoGameScene {SongFilename=HotCrossBuns}", run.Output);
 
 		Play("HotCrossBuns");
 		run.Until(Time.time + 0.2f);
-		Press(run, "History");
-		Press(run, "Stats");
+		Press(run, "HistoryButton");
+		Press(run, "StatsButton");
 		Assert.Equal("StatsScene", Application.loadedLevelName);
 		Assert.Contains("ReplaceScene StatsScene {FocusOnSong=HotCrossBuns}", run.Output);
 	}
@@ -175,8 +176,8 @@ public class ScorePagesTests {
 		run.Until(0.5f);
 		foreach (string line in new[] { "achievement HotCrossBuns_recorder at 100", "score 17 on totalNotes_recorder", "score 17 on bestStreak_recorder", "score 1 on songsBeaten_recorder" })
 			Assert.Contains("Game Center: " + line, run.Output);
-		Press(run, "Stats");
-		Press(run, "Achievements");
+		Press(run, "StatsButton");
+		Press(run, "AchievementsButton");
 		Assert.Contains("Game Center: achievements shown", run.Output);
 
 		var subdued = new Run("--build", "StandaloneEcho", "--prefs", "SeenTutorialVideo=1");
@@ -184,9 +185,9 @@ public class ScorePagesTests {
 		subdued.Until(0.2f);
 		Play("HotCrossBuns");
 		subdued.Until(0.5f);
-		Press(subdued, "Stats");
+		Press(subdued, "StatsButton");
 		Assert.DoesNotContain("Game Center", subdued.Output);
-		Assert.DoesNotContain("UIButton Achievements", Screen());
+		Assert.DoesNotContain("UIButton AchievementsButton", Screen());
 	}
 
 	[Fact]
@@ -196,7 +197,7 @@ public class ScorePagesTests {
 		Assert.Contains("\"Danny Boy\" (SongTitle)", screen);
 		Assert.Contains("\"Total Score: 0 of 0 notes\"", screen);
 		Assert.DoesNotContain("(LeftText)", screen);
-		Assert.DoesNotContain("UIButton Mail", screen);
+		Assert.DoesNotContain("UIButton MailButton", screen);
 		Assert.DoesNotContain("Play: cheer", run.Output);
 
 		new Run("--build", "StandaloneEcho", "--context", "ShowHistoryFor=HotCrossBuns", "EchoHistoryScene").Until(0.3f);
@@ -209,11 +210,11 @@ public class ScorePagesTests {
 		var run = PlayAlong();
 		Play("HotCrossBuns", recorded: true);
 		run.Until(0.5f);
-		Press(run, "PreviewRecording");
+		Press(run, "PreviewRecordingButton");
 		Assert.Contains("Play: savedMailRecording", run.Output);
-		Assert.Contains("UIButton PreviewRecording sprite=StopPerformanceUp", Screen());
+		Assert.Contains("UIButton PreviewRecordingButton sprite=StopPerformanceUp", Screen());
 		run.Until(Time.time + 1);
-		Assert.Contains("UIButton PreviewRecording sprite=PlayPerformanceUp", Screen());
+		Assert.Contains("UIButton PreviewRecordingButton sprite=PlayPerformanceUp", Screen());
 	}
 
 	[Fact]
@@ -226,7 +227,7 @@ public class ScorePagesTests {
 		// As if the eleventh play had been on another day.
 		SongList.i.GetSong("HotCrossBuns").songHistory.RecordString(SavedDataType.Date, "10", "01-02-03");
 		run.Until(0.5f);
-		Press(run, "History");
+		Press(run, "HistoryButton");
 		Assert.Equal(11, Regex.Matches(Screen(), "\\(Date\\)").Count);
 		Assert.Single(Regex.Matches(Screen(), "01-02-03"));
 	}
@@ -250,7 +251,7 @@ public class ScorePagesTests {
 		var run = PlayAlong();
 		Play("HotCrossBuns");
 		run.Until(0.5f);
-		Press(run, "History");
+		Press(run, "HistoryButton");
 		Tap(run, 900, 100);
 		Assert.DoesNotContain("Exception", run.Output);
 	}
