@@ -190,6 +190,7 @@ public class MenusTests {
 
 	[Fact]
 	public void TheFaqScrollsWithinItsPageAndItsSupportButtonShowsTheBuild() {
+		NativeCodeManager.mostRecentWarning = null;
 		var run = new Run("--build", "StandaloneEcho", "--prefs", "SeenTutorialVideo=1", "FAQ",
 			"--drag", "500,700:500,100@0.5+0.5", "--drag", "500,100:500,700@2+0.5").Until(0.4f);
 		FAQPageManager page = Object.FindObjectOfType<FAQPageManager>();
