@@ -188,7 +188,10 @@ public class Host {
 		}
 		Scenes.Register();
 		Engine.Build(() => Scenes.MakePersistent(this));
-		LoadingManager.i.ReplaceScene(scene ?? Scenes.FirstScene(this), new Dictionary<string, object>(context), true);
+		// SCENE may be a lesson spec as the lesson list holds it, e.g. "ChordGame?1" (Mode 1).
+		string first = LoadingManager.i.SceneForSpec(scene ?? Scenes.FirstScene(this), out Dictionary<string, object> firstContext);
+		foreach (var kv in context) firstContext[kv.Key] = kv.Value;
+		LoadingManager.i.ReplaceScene(first, firstContext, true);
 	}
 
 	/// <summary>Runs frames, feeding the scripted input, until the game time reaches the second given.</summary>

@@ -194,6 +194,7 @@ public static partial class Scenes {
 		Make<NoteWriterSamples>("NoteWriterSamples", root.transform);
 		var player = Make<NotePlayer>("NotePlayer", root.transform);
 		player.metronomeTick = Clip("metronomeTick", 0.1f);
+		if (build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.StandaloneEcho || build == BuildMode.BuildTypeMode.JumpDuck) MakeChordList(root.transform);
 		Make<SongList>("SongList", root.transform).songs = Resources.LoadAll<TextAsset>("Songs");
 		if (build == BuildMode.BuildTypeMode.RecorderLesson || build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.GuitarTuner) {
 			var menu = Make<MainMenuManager>("MainMenuManager", root.transform);

@@ -83,12 +83,17 @@ public class ChordGameManager : BaseGame {
         SingletonDialog<MsgBox>.i.ShowOKMessage(msg);
     }
 
-    public override void BeginFromStart() {
-        cam = Camera.main;
+    // The mode is read on waking, so the first-visit help and intro clip that Start gives before
+    // BeginFromStart are the mode's own.
+    void Awake() {
         // The context value arrives boxed, so it is cast to int first and then to the enum.
         SingletonScript<LoadingManager>.i.GetContext("Mode", (v) => {
             mode = (ChordGameMode)(int)v;
         });
+    }
+
+    public override void BeginFromStart() {
+        cam = Camera.main;
         // The three chords that are played; the PickChord buttons are drawn in this fixed order,
         // whatever order the chords are asked in.
         sortedChordsForButton = new List<string>(){"D7","G","C"};
@@ -371,7 +376,7 @@ public class ChordGameManager : BaseGame {
 
     public void DisplayDraggableFingeringsForChord(ChordList.Chord c){
         if (c == null) {
-            Debug.LogWarning("No chord found by name: " + c.name);
+            Debug.LogWarning("No chord found by name: " + selectedChordName);
             return;
         }
         ClearFingerings();
@@ -423,7 +428,7 @@ public class ChordGameManager : BaseGame {
     /// </summary>
     public void DisplayChord(ChordList.Chord c) {
         if (c == null) {
-            Debug.LogWarning("No chord found by name: " + c.name);
+            Debug.LogWarning("No chord found by name: " + selectedChordName);
             return;
         }
         ClearFingerings();

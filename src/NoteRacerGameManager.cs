@@ -119,7 +119,7 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 		currentSpeedMultiplier = difficultySpeeds[_speedIndex];
 
 		if (Random.value > 0.3f)
-			SceneryScroller.i._trackArt = Random.value > 0.5 ? SceneryScroller.TrackArt.City : SceneryScroller.TrackArt.Forest;
+			SceneryScroller.i._trackArt = Random.value > 0.5 ? SceneryScroller.TrackArt.LeafyForest : SceneryScroller.TrackArt.PineForest;
 		else
 			SceneryScroller.i._trackArt = SceneryScroller.TrackArt.Desert;
 
@@ -319,7 +319,7 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 	public void NextNote()
 	{
 		// Check for correct hit or get passed
-		if (SceneryScroller.i.status == SceneryScroller.Status.Idle)
+		if (SceneryScroller.i.status == SceneryScroller.Status.Ready)
 		{
 			NoteRacerCanvasManager.i.MarkCorrect(currentNotesToPass);
 
@@ -453,7 +453,7 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 		if (SceneryScroller.i.status != SceneryScroller.Status.Discard)
 			_timeText.text = string.Empty;
 
-		if (SceneryScroller.i.status == SceneryScroller.Status.Idle)
+		if (SceneryScroller.i.status == SceneryScroller.Status.Ready)
 		{
 			if (!infFuel)
 			{
@@ -463,8 +463,8 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 			raceTime += Time.deltaTime;
 			NoteRacerCanvasManager.i.fuelBar.SetProgress(fuelRemaining);
 
-			// Finish is called every idle frame while fuel is at or below zero until
-			// SceneryScroller leaves Idle.
+			// Finish is called every Ready frame while fuel is at or below zero until
+			// SceneryScroller leaves Ready.
 			if (fuelRemaining <= 0)
 				Finish();
 

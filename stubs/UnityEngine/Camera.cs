@@ -118,6 +118,8 @@ namespace UnityEngine {
 				case "Ignore Raycast": return 2;
 				case "Water": return 4;
 				case "UI": return 5;
+				case "StrummyThingy": return 12;
+				case "DraggyThingy": return 13;
 				default: return -1;
 			}
 		}
