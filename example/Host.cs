@@ -262,7 +262,8 @@ public class Host {
 			return Hold(FromTopLeft(Visible(c.rect).center), 0);
 		}
 		Button b = UiButtons().FirstOrDefault(x => x.name == label || x.GetComponentsInChildren<Text>().Any(t => t.text == label));
-		if (b == null || !b.Press()) Engine.Log("", "Nothing to press: " + label);
+		Toggle t = b == null ? UnityEngine.Object.FindObjectsOfType<Toggle>().FirstOrDefault(x => x.name == label || x.GetComponentsInChildren<Text>().Any(l => l.text == label)) : null;
+		if (b != null ? !b.Press() : t == null || !t.Press()) Engine.Log("", "Nothing to press: " + label);
 		return Enumerable.Empty<bool>().GetEnumerator();
 	}
 
@@ -280,8 +281,9 @@ public class Host {
 	/// <summary>The controls and texts on screen in the last frame.</summary>
 	public static IEnumerable<string> ScreenLines() {
 		foreach (GuiControl c in Gui.Controls) yield return c.ToString();
-		foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>()) yield return "Text \"" + t.text.Replace("\n", "\\n") + "\" (" + t.name + ")";
+		foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.enabled)) yield return "Text \"" + t.text.Replace("\n", "\\n") + "\" (" + t.name + ")";
 		foreach (Button b in UiButtons()) yield return "UIButton " + b.name + (b.interactable ? "" : " (not interactable)");
+		foreach (Toggle t in UnityEngine.Object.FindObjectsOfType<Toggle>()) yield return "UIToggle " + t.name + (t.isOn ? " (on)" : "");
 	}
 
 	public void PrintScreen() {

@@ -90,9 +90,11 @@ public static partial class Scenes {
 		RegisterRacers();
 	}
 
-	/// <summary>The build's first scene: the title splash of a lesson build, the tutorial video of the play-along build.</summary>
+	/// <summary>The build's first scene: the title splash of a lesson build, the tutorial video of the play-along build, a racer's menu.</summary>
 	public static string FirstScene(Host host) {
 		if (BuildMode.i.buildMode == BuildMode.BuildTypeMode.StandaloneEcho) return "PAGTutorialVideo";
+		if (BuildMode.i.buildMode == BuildMode.BuildTypeMode.NoteRacer) return "NoteRacerMainMenu";
+		if (BuildMode.i.buildMode == BuildMode.BuildTypeMode.JumpDuck) return "JumpDuckMainMenu";
 		return BuildMode.i.TitleScene();
 	}
 
@@ -195,6 +197,7 @@ public static partial class Scenes {
 		var player = Make<NotePlayer>("NotePlayer", root.transform);
 		player.metronomeTick = Clip("metronomeTick", 0.1f);
 		if (build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.StandaloneEcho || build == BuildMode.BuildTypeMode.JumpDuck) MakeChordList(root.transform);
+		if (build == BuildMode.BuildTypeMode.NoteRacer || build == BuildMode.BuildTypeMode.JumpDuck) Make<TestUnityAds>("TestUnityAds", root.transform);
 		Make<SongList>("SongList", root.transform).songs = Resources.LoadAll<TextAsset>("Songs");
 		if (build == BuildMode.BuildTypeMode.RecorderLesson || build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.GuitarTuner) {
 			var menu = Make<MainMenuManager>("MainMenuManager", root.transform);

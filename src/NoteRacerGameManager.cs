@@ -112,6 +112,10 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 		// Catch up on previous settings
 		_speedIndex = PlayerPrefs.GetInt(NoteRacerMainMenu.NoteRacerSpeedKey, 0);
 		int noteSet = PlayerPrefs.GetInt(NoteRacerMainMenu.NoteRacerNoteSetKey, 0);
+		// The race options menu hands its choice on, as it does to the Chord Racer; a set that is no
+		// index (the menu's chord default) gives the first.
+		LoadingManager.i.GetContext("Speed", (v) => _speedIndex = (int)v);
+		LoadingManager.i.GetContext("ChordSet", (v) => int.TryParse((string)v, out noteSet));
 
 		minFrequency = BuildMode.i.InstrumentMinFrequency(); 
 

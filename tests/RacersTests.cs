@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class RacersTests {
 	static Run ChordGame(int mode, bool firstVisit = false) {
@@ -85,5 +89,70 @@ public class RacersTests {
 		foreach (ChordList.GuitarFingering gf in game.selectedChord.AllFingerings().Where(f => f.finger != "X"))
 			Assert.Contains("Play: _" + gf.note.numericalNote.ToString("000"), run.Output);
 		Assert.Contains(Gui.Controls, c => c.text == "Hearing Chords");
+	}
+
+	/// <summary>A WAV of sine tones one after another, each (frequency, seconds); frequency 0 is silence.</summary>
+	static string Tones(IEnumerable<(float freq, float seconds)> tones) {
+		const int rate = 44100;
+		var samples = new List<short>();
+		foreach (var (freq, seconds) in tones)
+			for (int i = 0; i < (int)(seconds * rate); i++)
+				samples.Add((short)(Math.Sin(2 * Math.PI * freq * i / rate) * 0.4 * short.MaxValue));
+		byte[] bytes = samples.SelectMany(BitConverter.GetBytes).ToArray();
+		string path = Path.Combine(Path.GetTempPath(), "tones-" + Guid.NewGuid().ToString("N") + ".wav");
+		WavWriter.WriteWavFile(bytes, bytes.Length, rate, path);
+		return path;
+	}
+
+	/// <summary>The Note Racer build from its menu: the options opened, Play pressed at 0.6 s; the race is ready at about 4.9 s.</summary>
+	static Run NoteRace(params string[] args) {
+		var run = new Run(new[] { "--build", "NoteRacer" }.Concat(args).ToArray());
+		run.host.PressAt("Race", 0.3f);
+		run.host.PressAt("Play", 0.6f);
+		return run.Until(1);
+	}
+
+	/// <summary>The race's first notes, each held 0.7 s, the first of each later group sounding on through the pass.</summary>
+	static string FirstNotes(int count) {
+		NoteRace();
+		return Tones(NoteRacerGameManager.i.notes.Take(count).Select((n, k) => (n.GetFrequency(), k % 4 == 0 && k > 0 ? 2f : 0.7f)));
+	}
+
+	[Fact]
+	public void PlayingTheShownNotesPassesCarsUntilTheFuelRunsOut() {
+		var run = NoteRace("--mic", FirstNotes(8) + "@4.9");
+		run.Until(12);
+		Assert.Equal(2, NoteRacerGameManager.i.carsPassed);
+		Assert.Equal(100, NoteRacerGameManager.i.fuelRemaining);
+		run.Until(28);
+		Assert.Equal("Nice Race!\nYou passed: 2", NoteRacerGameManager.i._chordText.text);
+		float best = PlayerPrefs.GetFloat("BestTime");
+		Assert.Contains("Submit leaderboard score key: BestTime_NoteRacerRecorder value: " + (long)(best * 100), run.Output);
+		Press(run, "Done");
+		Assert.Equal("NoteRacerMainMenu", Application.loadedLevelName);
+		Assert.Equal(Utility.toMinuteSubSeconds(best), GameObject.Find("BestTime").GetComponent<UnityEngine.UI.Text>().text);
+	}
+
+	[Fact]
+	public void ANoteThatIsNotTheShownOneNeverMovesTheRaceOn() {
+		NoteRace();
+		float shown = NoteRacerGameManager.i.notes[0].GetFrequency();
+		var run = NoteRace("--mic", Tones(new[] { (shown * Mathf.Pow(2, 1 / 12f), 3f) }) + "@4.9");
+		run.Until(8);
+		Assert.Equal((0, 0), (NoteRacerGameManager.i.noteIndex, NoteRacerGameManager.i.carsPassed));
+	}
+
+	[Fact]
+	public void TheRaceUsesTheMenusSpeedAndNoteSetAndShowsEachNoteOnItsStaff() {
+		var run = new Run("--build", "NoteRacer");
+		foreach (var (label, at) in new[] { ("Race", 0.3f), ("Medium", 0.4f), ("Sharps and Flats", 0.5f), ("Play", 0.6f) })
+			run.host.PressAt(label, at);
+		run.Until(4.2f);
+		Assert.Contains("speed: 1.5 with index: 1 and noteset: 3", run.Output);
+		NoteRacerNoteBox[] boxes = NoteRacerCanvasManager.i.boxes.ToArray();
+		Assert.Equal(new[] { "C#", "D", "F", "G" }, boxes.Select(b => b.noteText.text));
+		Assert.All(boxes, b => Assert.True(b.trebleClef.gameObject.activeSelf && !b.bassClef.gameObject.activeSelf));
+		Assert.Equal((true, true), (boxes[0].sharp.gameObject.activeSelf, boxes[0].transform.Find("LedgerLineBottom: -10") != null));
+		Assert.Equal((false, 0), (boxes[1].sharp.gameObject.activeSelf, boxes[1].GetComponentsInChildren<Transform>().Count(t => t.name.StartsWith("LedgerLine"))));
 	}
 }

@@ -10,9 +10,13 @@ namespace UnityEngine {
 		internal bool destroyed;
 		string objectName;
 
+		/// <summary>A component's name is its GameObject's.</summary>
 		public string name {
-			get { return objectName ?? ""; }
-			set { objectName = value; }
+			get { return this is Component c && c.gameObject is GameObject go ? go.name : objectName ?? ""; }
+			set {
+				if (this is Component c && c.gameObject is GameObject go) go.name = value;
+				else objectName = value;
+			}
 		}
 
 		internal Object Copy() {

@@ -79,6 +79,7 @@ namespace UnityEngine.UI {
 		public class ToggleEvent : UnityEvent<bool> {}
 
 		public ToggleEvent onValueChanged = new ToggleEvent();
+		public ToggleGroup group;
 		bool on;
 
 		public bool isOn {
@@ -86,8 +87,16 @@ namespace UnityEngine.UI {
 			set {
 				if (on == value) return;
 				on = value;
+				if (on && group != null) group.NotifyToggleOn(this);
 				onValueChanged.Invoke(on);
 			}
+		}
+
+		/// <summary>A tap as the player's would make it: flips the toggle, but one that is on in a group stays on unless the group allows none.</summary>
+		public bool Press() {
+			if (!interactable || !isActiveAndEnabled) return false;
+			if (!isOn || group == null || group.allowSwitchOff) isOn = !isOn;
+			return true;
 		}
 	}
 
