@@ -10,6 +10,8 @@ public static partial class Scenes {
 		Engine.SceneBuilders["ChordGame"] = ChordGame;
 		Engine.SceneBuilders["NoteRacerMainMenu"] = NoteRacerMenu;
 		Engine.SceneBuilders["NoteRacerGame"] = NoteRacerGame;
+		Engine.SceneBuilders["JumpDuckMainMenu"] = ChordRacerMenu;
+		Engine.SceneBuilders["JumpDuckGameScene"] = ChordRacerGame;
 	}
 
 	// ---- the chord list: the guitar chords the lessons, the tab songs and the chord game use ----
@@ -270,5 +272,45 @@ public static partial class Scenes {
 		debug.debugText = UiText("DebugText", canvas);
 		var fft = Make<UnityFFT>("UnityFFT");
 		fft.audioSauce = fft.gameObject.AddComponent<AudioSource>();
+	}
+
+	// ---- Chord Racer ----
+
+	static readonly string[] ChordSets = { "C,G", "C,D7", "G,D7", "C,G,D7" };
+
+	static void ChordRacerMenu() {
+		MainCamera(new Vector3(0, 0, -10));
+		RectTransform canvas = Canvas();
+		JumpDuckMainMenu menu = RaceOptions(canvas, false, ChordSets, ChordSets);
+		UiButton("Race", canvas, "Race", menu.OpenMenu);
+		UiButton("Tune", canvas, "Tune", menu.Tune);
+		UiButton("GameCenter", canvas, null, menu.GameCenterLeaderboard);
+	}
+
+	static void ChordRacerGame() {
+		RaceCamera();
+		Scenery();
+		RectTransform canvas = Canvas();
+		var race = Make<JumpDuckGameManager>("JumpDuckGameManager");
+		race.numberOfCars = 5;
+		race.difficultySpeeds = new[] { 1, 1.5f, 2 };
+		race.UseElectricNN = true;
+		race._chordNames = new List<string> { "C", "G", "D7" };
+		race._chordImages = race._chordNames.Select(chord => (Texture)Art("Chord" + chord, 290, 120)).ToList();
+		race._chordImage = Make("ChordPicture", canvas, typeof(RectTransform)).AddComponent<RawImage>();
+		race._chordImage = Make("ChordImage", race._chordImage.transform, typeof(RectTransform)).AddComponent<RawImage>();
+		race._showChordDelay = 2;
+		race._getPassedDelay = 6;
+		race._getPassedIncrement = 1;
+		race._chordText = UiText("ChordText", canvas);
+		race._positionText = UiText("PositionText", canvas);
+		race._timeText = UiText("TimeText", canvas);
+		race._countdownText = UiText("CountdownText", canvas);
+		var ui = canvas.gameObject.AddComponent<JumpDuckGameUI>();
+		ui.skipButton = UiButton("Skip", canvas, "Skip", ui.Skip);
+		UiButton("Done", canvas, "Done", ui.Done);
+		var graph = Make<NNGraphDrawer>("NNGraphDrawer");
+		graph.blackMat = new Material { name = "Black", color = Color.black };
+		graph.destination = Make("NNGraph");
 	}
 }

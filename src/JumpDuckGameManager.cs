@@ -193,9 +193,10 @@ public class JumpDuckGameManager : SingletonScript<JumpDuckGameManager> {
     _chordText.text = "You Won!";
     SceneryScroller.i.Finish();
 
-    // Finish is reached only after NextChord has started both timers.
+    // The chord timer runs from the first chord; the get-passed timer not yet when the first pass
+    // wins.
     StopCoroutine(_showChordTimer);
-    StopCoroutine(_getPassedTimer);
+    if(_getPassedTimer != null) StopCoroutine(_getPassedTimer);
 
     var saveId = "BestScore_" + _gameNameForSaving;
     // Lower times are better, so a missing record defaults to float.MaxValue and the minimum is

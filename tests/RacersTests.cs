@@ -91,17 +91,29 @@ public class RacersTests {
 		Assert.Contains(Gui.Controls, c => c.text == "Hearing Chords");
 	}
 
-	/// <summary>A WAV of sine tones one after another, each (frequency, seconds); frequency 0 is silence.</summary>
-	static string Tones(IEnumerable<(float freq, float seconds)> tones) {
-		const int rate = 44100;
-		var samples = new List<short>();
-		foreach (var (freq, seconds) in tones)
-			for (int i = 0; i < (int)(seconds * rate); i++)
-				samples.Add((short)(Math.Sin(2 * Math.PI * freq * i / rate) * 0.4 * short.MaxValue));
-		byte[] bytes = samples.SelectMany(BitConverter.GetBytes).ToArray();
-		string path = Path.Combine(Path.GetTempPath(), "tones-" + Guid.NewGuid().ToString("N") + ".wav");
-		WavWriter.WriteWavFile(bytes, bytes.Length, rate, path);
+	const int Rate = 44100;
+
+	static string WavFile(float[] samples) {
+		byte[] bytes = samples.SelectMany(v => BitConverter.GetBytes((short)(v * short.MaxValue))).ToArray();
+		string path = Path.Combine(Path.GetTempPath(), "racers-" + Guid.NewGuid().ToString("N") + ".wav");
+		WavWriter.WriteWavFile(bytes, bytes.Length, Rate, path);
 		return path;
+	}
+
+	/// <summary>A WAV of sine tones one after another, each (frequency, seconds).</summary>
+	static string Tones(IEnumerable<(float freq, float seconds)> tones) {
+		return WavFile(tones.SelectMany(t => Enumerable.Range(0, (int)(t.seconds * Rate)).Select(i => (float)(0.4 * Math.Sin(2 * Math.PI * t.freq * i / Rate)))).ToArray());
+	}
+
+	/// <summary>A chord strummed on the guitar, low string first, each string dying away.</summary>
+	static float[] Strum(string chord) {
+		ChordList.Chord c = ChordList.i.GetChord(chord);
+		c.CreateNotes();
+		float[] strings = c.AllFingerings().Where(f => f.finger != "X").Select(f => f.note.GetFrequency()).ToArray();
+		return Enumerable.Range(0, Rate * 2).Select(i => (float)strings.Select((f, k) => {
+			double t = (double)i / Rate - 0.015 * k;
+			return t < 0 ? 0 : Math.Sin(2 * Math.PI * f * t) * Math.Exp(-t / 1.2) * 0.6 / strings.Length;
+		}).Sum()).ToArray();
 	}
 
 	/// <summary>The Note Racer build from its menu: the options opened, Play pressed at 0.6 s; the race is ready at about 4.9 s.</summary>
@@ -154,5 +166,52 @@ public class RacersTests {
 		Assert.All(boxes, b => Assert.True(b.trebleClef.gameObject.activeSelf && !b.bassClef.gameObject.activeSelf));
 		Assert.Equal((true, true), (boxes[0].sharp.gameObject.activeSelf, boxes[0].transform.Find("LedgerLineBottom: -10") != null));
 		Assert.Equal((false, 0), (boxes[1].sharp.gameObject.activeSelf, boxes[1].GetComponentsInChildren<Transform>().Count(t => t.name.StartsWith("LedgerLine"))));
+	}
+
+	/// <summary>Strums the chord shown once the race listens, and waits for the move up.</summary>
+	static void StrumShown(Run run) {
+		var race = JumpDuckGameManager.i;
+		while (SceneryScroller.i.status != SceneryScroller.Status.Ready) Frame(run);
+		int position = race.playerPosition;
+		Microphone.AddInput(Strum(race._chordText.text), Rate, Time.time);
+		for (float until = Time.time + 2; race.playerPosition == position && Time.time < until; ) Frame(run);
+	}
+
+	[Fact]
+	public void StrummingTheShownChordMovesUpARivalPassesWhenSlowAndFirstWins() {
+		var run = new Run("--build", "JumpDuck");
+		foreach (var (label, at) in new[] { ("Race", 0.3f), ("C,G", 0.4f), ("Medium", 0.45f), ("Play", 0.6f) })
+			run.host.PressAt(label, at);
+		run.Until(5);
+		var race = JumpDuckGameManager.i;
+		string chord = race._chordText.text;
+		Assert.Contains(chord, new[] { "C", "G" });
+		run.Until(3.6f + 2 / 1.5f + 0.1f);
+		Assert.Equal("Chord" + chord, race._chordImage.texture.name);
+		StrumShown(run);
+		Assert.Equal("4/5", race._positionText.text);
+		run.Until(Time.time + 6 / 1.5f);
+		Assert.Equal("5/5", race._positionText.text);
+		for (int i = 0; i < 4; i++) StrumShown(run);
+		Assert.Equal("You Won!", race._chordText.text);
+		float best = PlayerPrefs.GetFloat("BestScore_C,G_1");
+		Assert.Contains("Submit leaderboard score key: BestScore_CG_2_chordRacer value: " + (long)(best * 1000), run.Output);
+		Press(run, "Done");
+		Assert.Equal(Utility.toMinuteSubSeconds(best), GameObject.Find("Best C,G").GetComponent<UnityEngine.UI.Text>().text);
+		Press(run, "Tune");
+		Assert.Contains("LoadingManager: PushScene TuningGameChordRacer", run.Output);
+	}
+
+	[Fact]
+	public void ARaceWonOnTheFirstPassSavesItsTime() {
+		var run = new Run("--build", "JumpDuck");
+		run.host.PressAt("Race", 0.2f);
+		run.host.PressAt("Play", 0.3f);
+		run.Until(0.5f);
+		// A race against one rival, as a scene with two cars holds.
+		JumpDuckGameManager.i.numberOfCars = JumpDuckGameManager.i.playerPosition = 2;
+		StrumShown(run);
+		Assert.Equal("You Won!", JumpDuckGameManager.i._chordText.text);
+		Assert.True(PlayerPrefs.HasKey("BestScore_C,D7_0"));
 	}
 }

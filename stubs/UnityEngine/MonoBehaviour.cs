@@ -20,6 +20,7 @@ namespace UnityEngine {
 		}
 
 		public void StopCoroutine(Coroutine routine) {
+			if (routine == null) throw new System.NullReferenceException("routine is null");
 			Engine.StopCoroutines(this, c => c == routine);
 		}
 
