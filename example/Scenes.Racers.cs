@@ -86,7 +86,7 @@ public static partial class Scenes {
 			art.position = new Vector3(2 + 0.7f * i, 0.5f, 0);
 			GameObject s = Make(note, art, typeof(BoxCollider), typeof(Strummable));
 			s.layer = LayerMask.NameToLayer("StrummyThingy");
-			s.GetComponent<BoxCollider>().size = new Vector3(0.3f, 7, 1);
+			s.GetComponent<BoxCollider>().size = new Vector3(0.3f, 8, 1);
 			return s;
 		}).ToArray();
 		// Fret 0 is above the nut, where open and muted strings are marked.
@@ -139,6 +139,13 @@ public static partial class Scenes {
 		UiButton("Play", panel.transform, "Play", options.Play);
 		UiButton("Close", panel.transform, "Close", options.CloseMenu);
 		return options;
+	}
+
+	static void RaceTexts(Transform canvas, out Text chord, out Text position, out Text time, out Text countdown) {
+		chord = UiText("ChordText", canvas);
+		position = UiText("PositionText", canvas);
+		time = UiText("TimeText", canvas);
+		countdown = UiText("CountdownText", canvas);
 	}
 
 	static Camera RaceCamera() {
@@ -253,10 +260,7 @@ public static partial class Scenes {
 		race.maxFrequency = 1400;
 		race._getPassedDelay = 8;
 		race._getPassedIncrement = 2;
-		race._chordText = UiText("ChordText", canvas);
-		race._positionText = UiText("PositionText", canvas);
-		race._timeText = UiText("TimeText", canvas);
-		race._countdownText = UiText("CountdownText", canvas);
+		RaceTexts(canvas, out race._chordText, out race._positionText, out race._timeText, out race._countdownText);
 		var boxes = canvas.gameObject.AddComponent<NoteRacerCanvasManager>();
 		boxes.noteBoxLocation = Make("NoteBoxes", canvas, typeof(RectTransform)).transform;
 		boxes.noteBoxPrefab = NoteBoxPrefab();
@@ -297,15 +301,13 @@ public static partial class Scenes {
 		race.UseElectricNN = true;
 		race._chordNames = new List<string> { "C", "G", "D7" };
 		race._chordImages = race._chordNames.Select(chord => (Texture)Art("Chord" + chord, 290, 120)).ToList();
-		race._chordImage = Make("ChordPicture", canvas, typeof(RectTransform)).AddComponent<RawImage>();
-		race._chordImage = Make("ChordImage", race._chordImage.transform, typeof(RectTransform)).AddComponent<RawImage>();
+		// The race shows and hides the picture's parent.
+		Transform picture = Make("ChordPicture", canvas, typeof(RectTransform)).transform;
+		race._chordImage = Make("ChordImage", picture, typeof(RectTransform)).AddComponent<RawImage>();
 		race._showChordDelay = 2;
 		race._getPassedDelay = 6;
 		race._getPassedIncrement = 1;
-		race._chordText = UiText("ChordText", canvas);
-		race._positionText = UiText("PositionText", canvas);
-		race._timeText = UiText("TimeText", canvas);
-		race._countdownText = UiText("CountdownText", canvas);
+		RaceTexts(canvas, out race._chordText, out race._positionText, out race._timeText, out race._countdownText);
 		var ui = canvas.gameObject.AddComponent<JumpDuckGameUI>();
 		ui.skipButton = UiButton("Skip", canvas, "Skip", ui.Skip);
 		UiButton("Done", canvas, "Done", ui.Done);

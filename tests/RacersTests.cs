@@ -116,12 +116,17 @@ public class RacersTests {
 		}).Sum()).ToArray();
 	}
 
-	/// <summary>The Note Racer build from its menu: the options opened, Play pressed at 0.6 s; the race is ready at about 4.9 s.</summary>
-	static Run NoteRace(params string[] args) {
-		var run = new Run(new[] { "--build", "NoteRacer" }.Concat(args).ToArray());
+	/// <summary>A racer build from its menu: the options opened, the choices pressed, Play pressed at 0.6 s; the race listens from about 4.9 s.</summary>
+	static Run FromMenu(string build, string[] choices, params string[] args) {
+		var run = new Run(new[] { "--build", build }.Concat(args).ToArray());
 		run.host.PressAt("Race", 0.3f);
+		for (int i = 0; i < choices.Length; i++) run.host.PressAt(choices[i], 0.4f + 0.05f * i);
 		run.host.PressAt("Play", 0.6f);
-		return run.Until(1);
+		return run;
+	}
+
+	static Run NoteRace(params string[] args) {
+		return FromMenu("NoteRacer", new string[0], args).Until(1);
 	}
 
 	/// <summary>The race's first notes, each held 0.7 s, the first of each later group sounding on through the pass.</summary>
@@ -156,10 +161,7 @@ public class RacersTests {
 
 	[Fact]
 	public void TheRaceUsesTheMenusSpeedAndNoteSetAndShowsEachNoteOnItsStaff() {
-		var run = new Run("--build", "NoteRacer");
-		foreach (var (label, at) in new[] { ("Race", 0.3f), ("Medium", 0.4f), ("Sharps and Flats", 0.5f), ("Play", 0.6f) })
-			run.host.PressAt(label, at);
-		run.Until(4.2f);
+		var run = FromMenu("NoteRacer", new[] { "Medium", "Sharps and Flats" }).Until(4.2f);
 		Assert.Contains("speed: 1.5 with index: 1 and noteset: 3", run.Output);
 		NoteRacerNoteBox[] boxes = NoteRacerCanvasManager.i.boxes.ToArray();
 		Assert.Equal(new[] { "C#", "D", "F", "G" }, boxes.Select(b => b.noteText.text));
@@ -179,10 +181,7 @@ public class RacersTests {
 
 	[Fact]
 	public void StrummingTheShownChordMovesUpARivalPassesWhenSlowAndFirstWins() {
-		var run = new Run("--build", "JumpDuck");
-		foreach (var (label, at) in new[] { ("Race", 0.3f), ("C,G", 0.4f), ("Medium", 0.45f), ("Play", 0.6f) })
-			run.host.PressAt(label, at);
-		run.Until(5);
+		var run = FromMenu("JumpDuck", new[] { "C,G", "Medium" }).Until(5);
 		var race = JumpDuckGameManager.i;
 		string chord = race._chordText.text;
 		Assert.Contains(chord, new[] { "C", "G" });
@@ -204,10 +203,7 @@ public class RacersTests {
 
 	[Fact]
 	public void ARaceWonOnTheFirstPassSavesItsTime() {
-		var run = new Run("--build", "JumpDuck");
-		run.host.PressAt("Race", 0.2f);
-		run.host.PressAt("Play", 0.3f);
-		run.Until(0.5f);
+		var run = FromMenu("JumpDuck", new string[0]).Until(1);
 		// A race against one rival, as a scene with two cars holds.
 		JumpDuckGameManager.i.numberOfCars = JumpDuckGameManager.i.playerPosition = 2;
 		StrumShown(run);
