@@ -14,40 +14,6 @@ public static partial class Scenes {
 		Engine.SceneBuilders["JumpDuckGameScene"] = ChordRacerGame;
 	}
 
-	// ---- the chord list: the guitar chords the lessons, the tab songs and the chord game use ----
-
-	/// <summary>A chord as the list's inspector holds it: fret and finger on each string, low E to high E.</summary>
-	static ChordList.Chord Chord(string name, params string[] fretAndFinger) {
-		ChordList.GuitarFingering[] f = fretAndFinger.Select(s => new ChordList.GuitarFingering {
-			position = s[0] - '0', finger = s.Substring(1)
-		}).ToArray();
-		return new ChordList.Chord {
-			name = name, artwork = Art("Chord" + name, 290, 120), chordFingerArt = Art("ChordFingers" + name, 120, 140),
-			stringELow = f[0], stringA = f[1], stringD = f[2], stringG = f[3], stringB = f[4], stringEHigh = f[5]
-		};
-	}
-
-	/// <summary>Fret 0 holds "O" (open) and "X" (not played).</summary>
-	static void MakeChordList(Transform parent) {
-		Make<ChordList>("ChordList", parent).chords = new List<ChordList.Chord> {
-			Chord("G", "32", "21", "0O", "0O", "0O", "33"),
-			Chord("C", "0X", "33", "22", "0O", "11", "0O"),
-			Chord("D7", "0X", "0X", "0O", "22", "11", "23")
-		};
-	}
-
-	static GameObject EndGameUIPrefab(string icon) {
-		return Engine.Prefab(() => {
-			var ui = Make<EndGameUI>("EndGameUI");
-			ui.skin = Skin("EndGameSkin");
-			ui.background = Art("EndGameBackground", 1024, 768);
-			ui.emptyLozenge = Art("LozengeEmpty", 360, 40);
-			ui.fullLozenge = Art("LozengeFull", 360, 40);
-			ui.gameIcon = Art(icon, 400, 400);
-			return ui.gameObject;
-		});
-	}
-
 	// ---- the chord game: a six-string neck on the right, frets downwards, low E on the left ----
 
 	static readonly string[] FingerNames = { "O", "1", "2", "3", "4", "5", "X" };
@@ -77,7 +43,7 @@ public static partial class Scenes {
 		game.xOffsetFingerPositions = 0;
 		game.fingerArtSpacing = -1.2f;
 		game.snapDistance = 0.6f;
-		game.endGameUIPrefab = EndGameUIPrefab("ChordGameBuild");
+		game.endGameUIPrefab = EndGameUIPrefab();
 		game.fingerArtPrefabs = FingerNames.Select(FingerMarker).ToArray();
 
 		Transform neck = Make("Neck").transform;
@@ -312,7 +278,7 @@ public static partial class Scenes {
 		ui.skipButton = UiButton("Skip", canvas, "Skip", ui.Skip);
 		UiButton("Done", canvas, "Done", ui.Done);
 		var graph = Make<NNGraphDrawer>("NNGraphDrawer");
-		graph.blackMat = new Material { name = "Black", color = Color.black };
+		graph.blackMat = Mat("Black", Color.black);
 		graph.destination = Make("NNGraph");
 	}
 }

@@ -145,6 +145,7 @@ public static partial class Scenes {
 		bm.instrumentSelectionIcon = Art("Icon" + instrument);
 		bm.instrumentSelectionSprite = SpriteArt("Icon" + instrument);
 		bm.NoteRacerSpriteForPAGCrossPromotion = SpriteArt("NoteRacerPromotion");
+		bm.fingeringChartPrefab = FingeringChartPrefab(bm);
 		return bm;
 	}
 
@@ -196,9 +197,9 @@ public static partial class Scenes {
 		Make<NoteWriterSamples>("NoteWriterSamples", root.transform);
 		var player = Make<NotePlayer>("NotePlayer", root.transform);
 		player.metronomeTick = Clip("metronomeTick", 0.1f);
-		if (build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.StandaloneEcho || build == BuildMode.BuildTypeMode.JumpDuck) MakeChordList(root.transform);
 		if (build == BuildMode.BuildTypeMode.NoteRacer || build == BuildMode.BuildTypeMode.JumpDuck) Make<TestUnityAds>("TestUnityAds", root.transform);
 		Make<SongList>("SongList", root.transform).songs = Resources.LoadAll<TextAsset>("Songs");
+		if (ProfileFor(instrument).guitarChart) MakeChordList(root.transform);
 		if (build == BuildMode.BuildTypeMode.RecorderLesson || build == BuildMode.BuildTypeMode.GuitarLesson || build == BuildMode.BuildTypeMode.GuitarTuner) {
 			var menu = Make<MainMenuManager>("MainMenuManager", root.transform);
 			menu.skin = Skin("MainMenuSkin", "Pullout", "PulloutReverse");

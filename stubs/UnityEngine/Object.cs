@@ -10,13 +10,10 @@ namespace UnityEngine {
 		internal bool destroyed;
 		string objectName;
 
-		/// <summary>A component's name is its GameObject's.</summary>
+		// A component shares its game object's name, as in Unity.
 		public string name {
-			get { return this is Component c && c.gameObject is GameObject go ? go.name : objectName ?? ""; }
-			set {
-				if (this is Component c && c.gameObject is GameObject go) go.name = value;
-				else objectName = value;
-			}
+			get { return this is Component c && c.gameObject != null ? c.gameObject.name : objectName ?? ""; }
+			set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else objectName = value; }
 		}
 
 		internal Object Copy() {
