@@ -194,7 +194,10 @@ public class Host {
 		string first = Scenes.FirstScene(this);
 		Engine.SceneNames.Clear();
 		Engine.SceneNames.AddRange(new[] { first }.Concat(Engine.SceneBuilders.Keys.Where(n => n != first)));
-		LoadingManager.i.ReplaceScene(scene ?? first, new Dictionary<string, object>(context), true);
+		// SCENE may be a lesson spec as the lesson list holds it, e.g. "ChordGame?1" (Mode 1).
+		string start = LoadingManager.i.SceneForSpec(scene ?? first, out Dictionary<string, object> startContext);
+		foreach (var kv in context) startContext[kv.Key] = kv.Value;
+		LoadingManager.i.ReplaceScene(start, startContext, true);
 	}
 
 	/// <summary>Runs frames, feeding the scripted input, until the game time reaches the second given.</summary>
@@ -265,7 +268,8 @@ public class Host {
 			return Hold(FromTopLeft(Visible(c.rect).center), 0);
 		}
 		Button b = UiButtons().FirstOrDefault(x => x.name == label || x.GetComponentsInChildren<Text>().Any(t => t.text == label && t.GetComponentInParent<Button>() == x));
-		if (b == null || !b.Press()) Engine.Log("", "Nothing to press: " + label);
+		Toggle t = b == null ? UnityEngine.Object.FindObjectsOfType<Toggle>().FirstOrDefault(x => x.name == label || x.GetComponentsInChildren<Text>().Any(l => l.text == label)) : null;
+		if (b != null ? !b.Press() : t == null || !t.Press()) Engine.Log("", "Nothing to press: " + label);
 		return Enumerable.Empty<bool>().GetEnumerator();
 	}
 
@@ -283,8 +287,9 @@ public class Host {
 	/// <summary>The controls and texts on screen in the last frame.</summary>
 	public static IEnumerable<string> ScreenLines() {
 		foreach (GuiControl c in Gui.Controls) yield return c.ToString();
-		foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>()) yield return "Text \"" + t.text.Replace("\n", "\\n") + "\" (" + t.name + ")";
+		foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.enabled)) yield return "Text \"" + t.text.Replace("\n", "\\n") + "\" (" + t.name + ")";
 		foreach (Button b in UiButtons()) yield return "UIButton " + b.name + (b.interactable ? "" : " (not interactable)");
+		foreach (Toggle t in UnityEngine.Object.FindObjectsOfType<Toggle>()) yield return "UIToggle " + t.name + (t.isOn ? " (on)" : "");
 	}
 
 	public void PrintScreen() {

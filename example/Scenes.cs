@@ -90,9 +90,11 @@ public static partial class Scenes {
 		RegisterRacers();
 	}
 
-	/// <summary>The build's first scene: the title splash of a lesson build, the tutorial video of the play-along build.</summary>
+	/// <summary>The build's first scene: the title splash of a lesson build, the tutorial video of the play-along build, a racer's menu.</summary>
 	public static string FirstScene(Host host) {
 		if (BuildMode.i.buildMode == BuildMode.BuildTypeMode.StandaloneEcho) return "PAGTutorialVideo";
+		if (BuildMode.i.buildMode == BuildMode.BuildTypeMode.NoteRacer) return "NoteRacerMainMenu";
+		if (BuildMode.i.buildMode == BuildMode.BuildTypeMode.JumpDuck) return "JumpDuckMainMenu";
 		return BuildMode.i.TitleScene();
 	}
 

@@ -112,6 +112,10 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 		// Catch up on previous settings
 		_speedIndex = PlayerPrefs.GetInt(NoteRacerMainMenu.NoteRacerSpeedKey, 0);
 		int noteSet = PlayerPrefs.GetInt(NoteRacerMainMenu.NoteRacerNoteSetKey, 0);
+		// The race options menu hands its choice on, as it does to the Chord Racer; a set that is no
+		// index (the menu's chord default) gives the first.
+		LoadingManager.i.GetContext("Speed", (v) => _speedIndex = (int)v);
+		LoadingManager.i.GetContext("ChordSet", (v) => int.TryParse((string)v, out noteSet));
 
 		minFrequency = BuildMode.i.InstrumentMinFrequency(); 
 
@@ -119,7 +123,7 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 		currentSpeedMultiplier = difficultySpeeds[_speedIndex];
 
 		if (Random.value > 0.3f)
-			SceneryScroller.i._trackArt = Random.value > 0.5 ? SceneryScroller.TrackArt.City : SceneryScroller.TrackArt.Forest;
+			SceneryScroller.i._trackArt = Random.value > 0.5 ? SceneryScroller.TrackArt.LeafyForest : SceneryScroller.TrackArt.PineForest;
 		else
 			SceneryScroller.i._trackArt = SceneryScroller.TrackArt.Desert;
 
@@ -319,7 +323,7 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 	public void NextNote()
 	{
 		// Check for correct hit or get passed
-		if (SceneryScroller.i.status == SceneryScroller.Status.Idle)
+		if (SceneryScroller.i.status == SceneryScroller.Status.Ready)
 		{
 			NoteRacerCanvasManager.i.MarkCorrect(currentNotesToPass);
 
@@ -453,7 +457,7 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 		if (SceneryScroller.i.status != SceneryScroller.Status.Discard)
 			_timeText.text = string.Empty;
 
-		if (SceneryScroller.i.status == SceneryScroller.Status.Idle)
+		if (SceneryScroller.i.status == SceneryScroller.Status.Ready)
 		{
 			if (!infFuel)
 			{
@@ -463,8 +467,8 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 			raceTime += Time.deltaTime;
 			NoteRacerCanvasManager.i.fuelBar.SetProgress(fuelRemaining);
 
-			// Finish is called every idle frame while fuel is at or below zero until
-			// SceneryScroller leaves Idle.
+			// Finish is called every Ready frame while fuel is at or below zero until
+			// SceneryScroller leaves Ready.
 			if (fuelRemaining <= 0)
 				Finish();
 
