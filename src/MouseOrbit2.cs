@@ -33,6 +33,7 @@ public class MouseOrbit2 : SingletonScript<MouseOrbit2>
 	private Transform t;
 	
 	private Quaternion previousRotation;
+	private bool distanceMeasured = false;
 	
 	public bool supportMultipleCameraZones = false;
 
@@ -67,7 +68,12 @@ public class MouseOrbit2 : SingletonScript<MouseOrbit2>
 			this.target = go.transform;
 		}
 		
-		this.distance = Vector3.Distance(this.t.position, this.target.position);
+		// The authored distance is measured once: a later Init (Start after OnEnable, or a re-enable)
+		// would measure from where the last one put the camera.
+		if (!this.distanceMeasured) {
+			this.distance = Vector3.Distance(this.t.position, this.target.position);
+			this.distanceMeasured = true;
+		}
 		// The camera starts twice as far away as the target and eases in to 1.3 times that
 		// distance.
 		this.currentDistance = this.distance * 2.0f;

@@ -100,7 +100,7 @@ namespace UnityEngine {
 		public bool Play(string name) {
 			AnimationState s = this[name];
 			if (s == null) return false;
-			foreach (AnimationState other in states) if (other != s) other.Halt();
+			foreach (AnimationState other in states) if (other != s && other.layer == s.layer) other.Halt();
 			s.Start();
 			return true;
 		}

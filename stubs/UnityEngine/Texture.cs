@@ -1,5 +1,6 @@
 // Unity stand-in: textures, sprites, materials and meshes. Nothing is drawn; art the host lacks is a
 // blank placeholder with the name the game expects.
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine {
@@ -108,6 +109,7 @@ namespace UnityEngine {
 		public Texture mainTexture;
 		public Vector2 mainTextureScale = Vector2.one;
 		public Vector2 mainTextureOffset;
+		Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
 		public Material() {}
 
@@ -117,14 +119,17 @@ namespace UnityEngine {
 			mainTexture = source.mainTexture;
 			mainTextureScale = source.mainTextureScale;
 			mainTextureOffset = source.mainTextureOffset;
+			colors = new Dictionary<string, Color>(source.colors);
 		}
 
+		/// <summary>"_Color" is color; any other colour property is kept under its name.</summary>
 		public void SetColor(string property, Color c) {
 			if (property == "_Color") color = c;
+			else colors[property] = c;
 		}
 
 		public Color GetColor(string property) {
-			return color;
+			return property != "_Color" && colors.TryGetValue(property, out Color c) ? c : color;
 		}
 	}
 

@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class LessonTests {
+	static void Press(Run run, string label) {
+		run.host.PressAt(label, Time.time);
+		run.Until(Time.time + 0.1f);
+	}
+
+	static float AnimationTime(string objectName, string clip) {
+		return GameObject.Find(objectName).GetComponent<Animation>()[clip].time;
+	}
+
+	static void LeaveLessonMode() {
+		LessonManager.SetLessonIndex(-1);
+		LessonManager.EndLessonMode();
+	}
+
+	[Fact]
+	public void LessonControlsMoveTheNarrationWithItsAnimationsAndADragOrbitsTheCamera() {
+		var run = new Run("--drag", "400,300:600,300@3+0.3", "LessonL00_A01").Until(1);
+		Assert.False(LoadCharacterInto.i.loading);
+		Assert.Equal("Character", GameObject.Find("AvatarSpot").transform.GetChild(0).name);
+		LessonAudioPlayer player = LessonAudioPlayer.i;
+		Assert.True(player.IsPlaying());
+		Press(run, "Pause");
+		Assert.False(player.IsPlaying());
+		float t = player.GetTime();
+		Press(run, "Forward");
+		Assert.Equal(t + 3, player.GetTime(), 3);
+		// The animations are put back to the narration's time each frame, so they lag it by at most one.
+		Assert.InRange(AnimationTime("LessonL00_A01_FBX", "LessonL00_A01"), t + 3, t + 3 + Engine.FrameTime + 1e-4f);
+		Assert.InRange(AnimationTime("Recorder", "Recorder_LessonL00_A01"), t + 3, t + 3 + Engine.FrameTime + 1e-4f);
+		Press(run, "Reverse");
+		Press(run, "Reverse");
+		Assert.Equal(0, player.GetTime());
+		Press(run, "Play");
+		Assert.True(player.IsPlaying());
+
+		// Settled at 1.3 times the authored 5.02 from its target, not at a distance measured twice.
+		run.Until(2.9f);
+		Transform camera = Camera.main.transform, stage = GameObject.Find("Stage").transform;
+		Assert.Equal(1.3f * 5.025f, Vector3.Distance(camera.position, stage.position), 1);
+		Vector3 facing = camera.forward;
+		run.Until(4);
+		Assert.True(Vector3.Angle(facing, camera.forward) > 30);
+
+		Press(run, "SegmentButton");
+		Assert.Contains("LoadingManager: PushScene SegmentScroller", run.Output);
+		Assert.Equal(0, LoadingManager.i.nextLessonNumber);
+	}
+
+	[Fact]
+	public void AMovieSegmentShowsTheResultsScreenPopsOrRunsTheNextLessonSceneAsItsSceneSays() {
+		var review = new Run("LessonL00_REC01_Review").Until(0.5f);
+		Assert.Contains("Movie: LessonL00_REC01_Review.mp4", review.Output);
+		Assert.Contains(Gui.Controls, c => c.text == "CONGRATULATIONS!!!");
+		Assert.Equal(3, PlayerPrefs.GetInt("LessonL00_REC01_Review"));
+
+		var run = new Run("LessonL00_A01").Until(0.1f);
+		LoadingManager.i.PushScene("LessonL02_030C");
+		run.Until(0.5f);
+		Assert.Contains("Movie: LessonL02_030C.mp4", run.Output);
+		Assert.Equal("LessonL00_A01", Application.loadedLevelName);
+		LoadingManager.i.FindAndRunScene("LessonL00_IntroRecorderFlythrough", true);
+		run.Until(1);
+		Assert.Contains("Movie: LessonL00_IntroRecorderFlythrough.mp4", run.Output);
+		Assert.Contains("LoadingManager: ReplaceScene PuzzleGame", run.Output);
+		LeaveLessonMode();
+	}
+}
