@@ -22,6 +22,21 @@ public static partial class Scenes {
 		foreach (string scene in LoadingManager.lessonScenes.Concat(new[] { "LessonL00_NW_With_Tablet", "LessonL02_030C" }))
 			if ((scene.StartsWith("Lesson") || scene.StartsWith("EG_L01_")) && !scene.EndsWith("_Conclusion"))
 				Engine.SceneBuilders[scene] = () => LessonSegment(scene);
+		Engine.SceneBuilders["LessonL00_Conclusion"] = () => Conclusion(1);
+		Engine.SceneBuilders["LessonL02_Conclusion"] = () => Conclusion(2);
+		Engine.SceneBuilders["EG_L01_Conclusion"] = () => {
+			MainCamera(new Vector3(0, 0, -10));
+			Make<ConclusionGuitarUI>("ConclusionGuitarUI").skin = Skin("ConclusionSkin");
+		};
+	}
+
+	static void Conclusion(int lessonNumber) {
+		MainCamera(new Vector3(0, 0, -10));
+		var ui = Make<ConclusionUI>("ConclusionUI");
+		ui.lessonNumber = lessonNumber;
+		ui.skin = Skin("ConclusionSkin");
+		ui.winnerBG = Art("CertificateLesson" + lessonNumber, 1024, 768);
+		ui.loserBG = Art("KeepGoingLesson" + lessonNumber, 1024, 768);
 	}
 
 	static Animation Animated(string name, string clip, float seconds) {

@@ -16,7 +16,8 @@ public class LoadingManager : SingletonScript<LoadingManager> {
 
 	/// <summary>
 	/// Every lesson scene spec in the order the lessons run: recorder lesson 1, its conclusion,
-	/// recorder lesson 2, its conclusion, then the guitar lesson (as listed by SegmentScroller2).
+	/// recorder lesson 2, its conclusion, then the guitar lesson (as listed by SegmentScroller2) and its
+	/// conclusion.
 	/// </summary>
 	public static readonly string[] lessonScenes = {
 		"LessonL00_IntroIntro_001",
@@ -84,7 +85,8 @@ public class LoadingManager : SingletonScript<LoadingManager> {
 		"ChordGame?1",
 		"ChordGame?2",
 		"TabGame-Riff_01",
-		"EG_L01_099_100"
+		"EG_L01_099_100",
+		"EG_L01_Conclusion"
 	};
 
 	const string EchoGamePrefix = "EchoGame-";

@@ -70,4 +70,30 @@ public class LessonTests {
 		Assert.Contains("LoadingManager: ReplaceScene PuzzleGame", run.Output);
 		LeaveLessonMode();
 	}
+
+	[Fact]
+	public void AConclusionWithEveryActivityDoneUnlocksTheSongsAndEarnsTheCertificateElseItCounts() {
+		string[] done = { "PuzzleGameScore", "MeterGameScore", "CupGameScore", "PinwheelGameScore", "EchoGame-REC_L00_G01",
+			"EchoGame-REC_L00_G02", "EchoGame-REC_L00_A01", "EchoGame-REC_L00_A02", "EchoGame-REC_L00_B01", "EchoGame-REC_L00_B02" };
+		var win = new Run(done.SelectMany(k => new[] { "--prefs", k + "=1.0" }).Append("LessonL00_Conclusion").ToArray()).Until(0.5f);
+		Assert.Contains("Win activated", win.Output);
+		Assert.True(SongList.IsUnlocked("HotCrossBuns") && SongList.IsUnlocked("MaryHadALittleLamb"));
+		Assert.Equal(1, PlayerPrefs.GetInt("EarnedCert"));
+		Press(win, "Continue");
+		win.Until(Time.time + 1);
+		Assert.Contains(Gui.Controls, c => c.text == "Great job! Where to next?");
+		Assert.Contains(Gui.Controls, c => c.text == "Showcase");
+		Press(win, "Lesson 2");
+		Assert.Contains("LoadingManager: ReplaceScene LessonL02_001", win.Output);
+		LeaveLessonMode();
+
+		var partway = new Run("--prefs", "EchoGame-OdeToJoy=1.0", "LessonL02_Conclusion").Until(0.5f);
+		Assert.Contains("completion: 1", partway.Output);
+		Assert.False(PlayerPrefs.HasKey("EarnedCert2"));
+		Press(partway, "View Your Showcase");
+		Assert.Contains("LoadingManager: PushScene ShowcaseRecorder {ShowDialog=True}", partway.Output);
+
+		var guitar = new Run("--build", "GuitarLesson", "EG_L01_Conclusion").Until(0.5f);
+		Assert.Contains("LoadingManager: ReplaceScene ShowcaseGuitar", guitar.Output);
+	}
 }
