@@ -24,6 +24,8 @@ public static partial class Scenes {
 				Engine.SceneBuilders[scene] = () => LessonSegment(scene);
 		Engine.SceneBuilders["LessonL00_Conclusion"] = () => Conclusion(1);
 		Engine.SceneBuilders["LessonL02_Conclusion"] = () => Conclusion(2);
+		Engine.SceneBuilders["ShowcaseRecorder"] = ShowcaseRecorder;
+		Engine.SceneBuilders["ShowcaseGuitar"] = ShowcaseGuitar;
 		Engine.SceneBuilders["EG_L01_Conclusion"] = () => {
 			MainCamera(new Vector3(0, 0, -10));
 			Make<ConclusionGuitarUI>("ConclusionGuitarUI").skin = Skin("ConclusionSkin");
@@ -101,5 +103,107 @@ public static partial class Scenes {
 				ui.gameIcon = Art(scene + "Icon", 400, 400);
 				return ui.gameObject;
 			});
+	}
+
+	// ---- the showcase walls: one row of icons a lesson, wider than the screen, scrolled sideways ----
+
+	const float IconSpacing = 2, IconSize = 1.5f;
+
+	static Transform Wall() {
+		MainCamera(new Vector3(0, 0, -10));
+		var scroll = Make<FullPageScrollManager>("FullPageScrollManager");
+		scroll.clampMin = new Vector2(-1000, 0);
+		var wall = Make<WallUI>("Wall");
+		wall.skin = Skin("ShowcaseSkin");
+		wall.resetRect = new Rect(779, 668, 225, 80);
+		wall.resetDialogRect = new Rect(212, 234, 600, 300);
+		wall.resetDialogLabelRect = new Rect(232, 254, 560, 140);
+		wall.resetDialogResetRect = new Rect(232, 414, 270, 100);
+		wall.resetDialogCancelRect = new Rect(522, 414, 270, 100);
+		wall.specialAudioClipForIntro = wall.gameObject.AddComponent<AudioSource>();
+		wall.specialAudioClipForIntro.playOnAwake = false;
+		wall.boyAudio = Clip("ShowcaseIntroBoy", 4);
+		wall.girlAudio = Clip("ShowcaseIntroGirl", 4);
+		return wall.transform;
+	}
+
+	/// <summary>An icon at a place of the wall's rows, with its two images (not yet done, done) and
+	/// its best-score bar.</summary>
+	static T Icon<T>(Transform wall, string name, int row, int column, bool bar = true) where T : ShowcaseIcon {
+		GameObject go = Make(name, wall);
+		go.transform.localPosition = new Vector3(-5.6f + column * IconSpacing, 2.6f - row * 2.6f, 0);
+		go.transform.localScale = new Vector3(IconSize, IconSize, 1);
+		go.AddComponent<MeshRenderer>().sharedMaterial = new Material { name = name };
+		T icon = go.AddComponent<T>();
+		icon.sceneName = icon.songName = icon.scoreKey = "";
+		icon.imageForPoints = new[] { Art(name), Art(name + "Done") };
+		if (bar) {
+			icon.fullPivot = Make(name + "Bar", go.transform).transform;
+			icon.fullPivot.localPosition = new Vector3(-0.5f, -0.6f, -0.1f);
+			GameObject full = Make(name + "BarFull", icon.fullPivot);
+			full.transform.localPosition = new Vector3(0.5f, 0, 0);
+			full.transform.localScale = new Vector3(1, 0.1f, 1);
+			icon.full = full.AddComponent<MeshRenderer>();
+			icon.full.sharedMaterial = new Material { name = "BarFull", mainTexture = Art("BarFull") };
+		}
+		return icon;
+	}
+
+	static void Activity(Transform wall, string scene, string scoreKey, int row, int column, bool blocked = false) {
+		var icon = Icon<ShowcaseIcon>(wall, scene, row, column);
+		icon.sceneName = scene;
+		icon.scoreKey = scoreKey;
+		icon.blockedInFreeMode = blocked;
+	}
+
+	static void EchoSong(Transform wall, string song, int row, int column, bool blocked) {
+		var icon = Icon<ShowcaseIcon>(wall, song, row, column);
+		icon.songName = song;
+		icon.blockedInFreeMode = blocked;
+	}
+
+	static void Certificate(Transform wall, int lessonNumber, int row, int column) {
+		var cert = Icon<ShowcaseIconCert>(wall, "Certificate" + lessonNumber, row, column, false);
+		cert.lessonNumber = lessonNumber;
+	}
+
+	static void ShowcaseRecorder() {
+		Transform wall = Wall();
+		Activity(wall, "PinwheelGame", "PinwheelGameScore", 0, 0);
+		Activity(wall, "PuzzleGame", "PuzzleGameScore", 0, 1);
+		Activity(wall, "VUMeterRecorderGame", "MeterGameScore", 0, 2);
+		Activity(wall, "CupGame", "CupGameScore", 0, 3);
+		// Lesson 1's notes A and B and all of lesson 2 come with the lesson purchase.
+		string[] lesson1 = { "REC_L00_G01", "REC_L00_G02", "REC_L00_A01", "REC_L00_A02", "REC_L00_B01", "REC_L00_B02" };
+		for (int i = 0; i < lesson1.Length; i++) EchoSong(wall, lesson1[i], 0, 4 + i, i >= 2);
+		Certificate(wall, 0, 0, 4 + lesson1.Length);
+		string[] lesson2 = { "REC_L02_02b_BAG", "REC_L02_04_C", "REC_L02_06_CBAG", "REC_L02_08_C4", "REC_L02_10_CBAGC", "REC_L02_13_D",
+			"REC_L02_18_E", "REC_L02_15_CDBAGC", "REC_L02_20_CDEGABC", "REC_L02_23_F", "REC_L02_25_Cscale", "OdeToJoy" };
+		for (int i = 0; i < lesson2.Length; i++) EchoSong(wall, lesson2[i], 1, i, true);
+		Certificate(wall, 2, 1, lesson2.Length);
+		string[] songs = { "HotCrossBuns", "MaryHadALittleLamb", "OdeToJoy", "TwinkleTwinkleLittleStar", "On_Top_of_Old_Smokey", "Old_MacDonald" };
+		for (int i = 0; i < songs.Length; i++) Icon<ShowcaseIconSong>(wall, "Song" + songs[i], 2, i).songName = songs[i];
+	}
+
+	static void ShowcaseGuitar() {
+		Transform wall = Wall();
+		Activity(wall, "GuitarPuzzleGame", "PuzzleGameScore", 0, 0);
+		Activity(wall, "VUMeterGuitarGame", "MeterGameScore", 0, 1);
+		string[] tabs = { "GTR_L01_041_Learn_G", "GTR_L01_064_Learn_C", "GTR_L01_065b_Learn_CG", "GTR_L01_076_Learn_D7",
+			"GTR_L01_090b_Learn_Everything", "Riff_01" };
+		for (int i = 0; i < tabs.Length; i++) {
+			var icon = Icon<ShowcaseIcon>(wall, tabs[i], 1, i);
+			icon.sceneName = "TabGame";
+			icon.songName = tabs[i];
+			icon.blockedInFreeMode = false;
+		}
+		var modes = (ChordGameManager.ChordGameMode[])System.Enum.GetValues(typeof(ChordGameManager.ChordGameMode));
+		for (int i = 0; i < modes.Length; i++) {
+			var icon = Icon<ShowcaseIcon>(wall, "ChordGame" + modes[i], 2, i);
+			icon.sceneName = "ChordGame";
+			icon.scoreKey = "ChordGame" + modes[i];
+			icon.chordGameMode = modes[i];
+			icon.blockedInFreeMode = false;
+		}
 	}
 }

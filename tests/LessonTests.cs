@@ -96,4 +96,44 @@ public class LessonTests {
 		var guitar = new Run("--build", "GuitarLesson", "EG_L01_Conclusion").Until(0.5f);
 		Assert.Contains("LoadingManager: ReplaceScene ShowcaseGuitar", guitar.Output);
 	}
+
+	static string IconImage(string icon) {
+		return GameObject.Find(icon).GetComponent<Renderer>().material.mainTexture.name;
+	}
+
+	/// <summary>Taps an icon, sees what it opened, and comes back to the wall.</summary>
+	static void TapAndReturn(Run run, string icon, string opened) {
+		run.host.TapOn(icon, Time.time);
+		run.Until(Time.time + 0.2f);
+		Assert.Contains("LoadingManager: " + opened, run.Output);
+		LoadingManager.i.PopScene();
+		run.Until(Time.time + 0.2f);
+	}
+
+	[Fact]
+	public void ShowcaseIconsShowTheirBestScoresAndOpenTheirActivityTheStoreOrTheConclusion() {
+		var run = new Run("--prefs", "PuzzleGameScore=1.0", "--prefs", "EchoGame-REC_L00_G01=0.5",
+			"--drag", "900,284:100,284@2+0.5", "ShowcaseRecorder").Until(0.2f);
+		Assert.Equal("PuzzleGameDone", IconImage("PuzzleGame"));
+		Assert.Equal("REC_L00_G01", IconImage("REC_L00_G01"));
+		Assert.Equal(0.5f, GameObject.Find("REC_L00_G01Bar").transform.localScale.x);
+		TapAndReturn(run, "PuzzleGame", "PushScene PuzzleGame {}");
+		TapAndReturn(run, "REC_L00_G01", "PushScene EchoGameScene {SongFilename=REC_L00_G01, Mode=LessonExerciseMode}");
+		TapAndReturn(run, "REC_L02_04_C", "PushScene StoreLessons {}");
+		TapAndReturn(run, "SongHotCrossBuns", "PushScene EchoGameScene {SongFilename=HotCrossBuns, Mode=LessonSongMode}");
+		// The certificate ends the lesson's row, past the screen's edge until the wall is dragged.
+		run.Until(3);
+		run.host.TapOn("Certificate0", 3);
+		run.Until(3.2f);
+		Assert.Contains("LoadingManager: ReplaceScene LessonL00_Conclusion", run.Output);
+
+		var guitar = new Run("--build", "GuitarLesson", "--prefs", "PuzzleGameScore=1.0", "ShowcaseGuitar").Until(0.2f);
+		TapAndReturn(guitar, "GTR_L01_041_Learn_G", "PushScene GuitarTabPAG {SongFilename=GTR_L01_041_Learn_G, Mode=LessonExerciseMode}");
+		TapAndReturn(guitar, "ChordGamePickChord", "PushScene ChordGame {Mode=PickChord}");
+		Press(guitar, "Reset Game");
+		Assert.Contains(Gui.Controls, c => c.text == "Are you sure you want to permanently reset all data?");
+		Press(guitar, "Reset Data");
+		Assert.False(PlayerPrefs.HasKey("PuzzleGameScore"));
+		Assert.Contains("LoadingManager: ReplaceSceneAsync DressingRoomGuitar", guitar.Output);
+	}
 }
