@@ -24,6 +24,8 @@ public static partial class Scenes {
 				Engine.SceneBuilders[scene] = () => LessonSegment(scene);
 		Engine.SceneBuilders["LessonL00_Conclusion"] = () => Conclusion(1);
 		Engine.SceneBuilders["LessonL02_Conclusion"] = () => Conclusion(2);
+		Engine.SceneBuilders["DressingRoomRecorder"] = () => DressingRoom(false);
+		Engine.SceneBuilders["DressingRoomGuitar"] = () => DressingRoom(true);
 		Engine.SceneBuilders["ShowcaseRecorder"] = ShowcaseRecorder;
 		Engine.SceneBuilders["ShowcaseGuitar"] = ShowcaseGuitar;
 		Engine.SceneBuilders["EG_L01_Conclusion"] = () => {
@@ -204,6 +206,66 @@ public static partial class Scenes {
 			icon.scoreKey = "ChordGame" + modes[i];
 			icon.chordGameMode = modes[i];
 			icon.blockedInFreeMode = false;
+		}
+	}
+
+	// ---- the dressing rooms ----
+
+	/// <summary>A category's option pictures: each is named "Options_" and the element it puts on.</summary>
+	static Texture2D[] Options(params string[] elements) {
+		return elements.Select(e => Art("Options_" + e)).ToArray();
+	}
+
+	static void DressingRoom(bool guitar) {
+		Camera camera = MainCamera(new Vector3(0, 1.2f, -4));
+		camera.orthographic = false;
+		var orbit = camera.gameObject.AddComponent<MouseOrbit2>();
+		orbit.target = Make("CameraTarget").transform;
+		orbit.target.position = new Vector3(0, 1, 0);
+
+		var ui = Make<DressupUI>("DressupUI");
+		ui.skin = Skin("DressupSkin");
+		ui.iconHead = Art("IconHead", 80, 80);
+		ui.iconHair = Art("IconHair", 80, 80);
+		ui.iconShirt = Art("IconShirt", 80, 80);
+		ui.iconPants = Art("IconPants", 80, 80);
+		ui.iconShoes = Art("IconShoes", 80, 80);
+		ui.iconAccessories = Art("IconAccessories", 80, 80);
+		ui.categoryHeight = 80;
+		ui.spacingHeight = 30;
+		ui.categoryOffset = ui.palleteOffset = 240;
+		ui.optionsHair = Options("male_hairstyle", "male_hairstyle_spiky", "female_hairstyle", "female_hairstyle_ponytail", "female_hairstyle_bob");
+		ui.optionsShirt = Options("male_shirt", "male_shirt_hoodie", "female_shirt", "female_shirt_blouse", "band_tshirt");
+		ui.optionsPants = Options("male_pants", "male_pants_shorts", "female_pants", "female_skirt");
+		ui.optionsShoes = Options("male_shoes", "female_shoes", "sneakers");
+		ui.optionsAccessories = Options("glasses_round", "glasses_star");
+
+		var options = Make<CharacterOptionUI>("CharacterOptionUI");
+		options.skin = Skin("DressupWindowSkin");
+		options.style = new GUIStyle { name = "OptionButton" };
+		options.size = 60;
+		options.spacing = 6;
+		options.rows = 6;
+		var palette = Make<ColorPalleteUI>("ColorPalleteUI");
+		palette.skin = options.skin;
+		palette.style = new GUIStyle { name = "Swatch" };
+		palette.swatch = Art("Swatch", 30, 50);
+		palette.swatchOverlay = Art("SwatchOverlay", 30, 50);
+
+		if (guitar) {
+			var body = new Material { name = "GuitarBody" };
+			GameObject model = Make("Guitar");
+			model.transform.position = new Vector3(1.5f, 1, 0);
+			model.AddComponent<MeshRenderer>().sharedMaterial = body;
+			var changer = Make<GuitarTextureChanger>("GuitarTextureChanger");
+			changer.bodyMaterials = new List<Material> { body };
+			changer.bodies = new List<Texture2D> { Art("GuitarBodyRed"), Art("GuitarBodySunburst"), Art("GuitarBodyBlack") };
+			changer.iconGuitar = Art("GuitarIcon", 200, 400);
+			changer.skin = Skin("GuitarSkin");
+			changer.guitarX = 780;
+			changer.guitarY = 180;
+			changer.guitarHeight = 440;
+			changer.showGUI = true;
 		}
 	}
 }

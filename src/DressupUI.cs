@@ -414,7 +414,7 @@ internal class DressupUI : ScalableUI
 			if ( pallete.swatchOverlay )
 			{
 				GUI.color = new Color( 1, 1, 1, guiAlpha );
-				GUI.DrawTexture( new Rect( topLeft.x, y, pallete.swatch.width, pallete.swatch.height ), pallete.swatchOverlay );
+				GUI.DrawTexture( new Rect( topLeft.x, y + i * ( hi + perColorSpacing ), pallete.swatch.width, pallete.swatch.height ), pallete.swatchOverlay );
 			}
 		}
 	}

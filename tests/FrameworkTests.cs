@@ -18,7 +18,8 @@ public class FrameworkTests {
 
 	[Fact]
 	public void TouchableButtonFiresOnATapInsideItsBoxOnly() {
-		var run = new Run().Until(0.1f);
+		// The play-along's opening stays put under its flat camera (a lesson build goes on to the 3D dressing room).
+		var run = new Run("--build", "StandaloneEcho", "PAG_Opening").Until(0.1f);
 		TouchableButton button = null;
 		Engine.Build(() => {
 			button = new GameObject("Button").AddComponent<TouchableButton>();

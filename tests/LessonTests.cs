@@ -136,4 +136,73 @@ public class LessonTests {
 		Assert.False(PlayerPrefs.HasKey("PuzzleGameScore"));
 		Assert.Contains("LoadingManager: ReplaceSceneAsync DressingRoomGuitar", guitar.Output);
 	}
+
+	static string Wearing(string element, string channel) {
+		return Colorx.ToHex(GameObject.Find(element).GetComponent<Renderer>().sharedMaterial.GetColor(channel));
+	}
+
+	[Fact]
+	public void TheLessonBuildStartsInTheDressingRoomWhereTheAvatarIsChangedAndSavedForTheLessons() {
+		LeaveLessonMode();
+		var run = new Run().Until(1);
+		Assert.Equal("DressingRoomRecorder", Application.loadedLevelName);
+		Assert.NotNull(GameObject.Find("female_shirt"));
+		// Each colour swatch wears its overlay, the shoes' second one too.
+		Assert.Equal(Gui.Controls.Where(c => c.style == "Swatch").Select(c => c.rect.y),
+			Gui.Controls.Where(c => c.texture == "SwatchOverlay").Select(c => c.rect.y));
+		Press(run, "IconShirt");
+		Press(run, "Options_female_shirt_blouse");
+		Assert.Null(GameObject.Find("female_shirt"));
+		Assert.Equal("FDD835", Wearing("female_shirt_blouse", "_Color1"));
+		// The shirt's first colour swatch, then the fourth colour of the palette that opens beside it.
+		run.host.TapAt(new Vector2(205, 295), Time.time);
+		run.host.TapAt(new Vector2(422, 310), Time.time + 0.2f);
+		run.Until(Time.time + 0.4f);
+		Assert.Equal("43A047", Wearing("female_shirt_blouse", "_Color1"));
+		Press(run, "Done");
+		Assert.Contains("shirt|female_shirt_blouse:_SkinColor=E0AC69:_Color1=43A047", PlayerPrefs.GetString("GeneratedCharacter"));
+		Assert.Contains("LoadingManager: ReplaceScene LessonL00_IntroIntro_001", run.Output);
+		Assert.Equal("43A047", Wearing("female_shirt_blouse", "_Color1"));
+		LeaveLessonMode();
+
+		var again = Run.In(run.data, "DressingRoomRecorder").Until(0.5f);
+		Assert.Contains("Successful avatar load", again.Output);
+		Assert.Equal("43A047", Wearing("female_shirt_blouse", "_Color1"));
+	}
+
+	[Fact]
+	public void HeadSwitchesGenderRevertGoesBackToTheSavedAvatarAndDoneGoesToTheShowcaseOnceBothCertificatesAreEarned() {
+		const string saved = "female|face|female_face|hairstyle|female_hairstyle|shirt|female_shirt_blouse|pants|female_skirt|shoes|sneakers";
+		var run = new Run("--prefs", "GeneratedCharacter=" + saved, "--prefs", "EarnedCert=1", "--prefs", "EarnedCert2=1",
+			"DressingRoomRecorder").Until(0.5f);
+		Press(run, "IconHead");
+		Assert.True(NativeCodeManager.i.isMale);
+		Assert.NotNull(GameObject.Find("male_shirt"));
+		Press(run, "Revert");
+		run.Until(Time.time + 0.2f);
+		Assert.Equal(saved, PlayerPrefs.GetString("GeneratedCharacter"));
+		Assert.NotNull(GameObject.Find("female_skirt"));
+		Press(run, "Done");
+		Assert.Contains("LoadingManager: PushScene ShowcaseRecorder", run.Output);
+	}
+
+	[Fact]
+	public void TappingTheGuitarInTheGuitarDressingRoomCyclesItsBodyTexture() {
+		var run = new Run("--build", "GuitarLesson", "DressingRoomGuitar").Until(0.5f);
+		Material body = GameObject.Find("Guitar").GetComponent<Renderer>().sharedMaterial;
+		Assert.Equal("GuitarBodyRed", body.mainTexture.name);
+		Press(run, "GuitarIcon");
+		Assert.Equal("GuitarBodySunburst", body.mainTexture.name);
+		Press(run, "GuitarIcon");
+		Press(run, "GuitarIcon");
+		Assert.Equal("GuitarBodyRed", body.mainTexture.name);
+		Assert.Equal(0, PlayerPrefs.GetInt("GuitarTextureIndex"));
+	}
+
+	[Fact]
+	public void ASavedAvatarThatNoLongerLoadsGivesTheDefaultOne() {
+		var run = new Run("--prefs", "GeneratedCharacter=male|shirt|cape_of_doom", "DressingRoomRecorder").Until(0.5f);
+		Assert.Contains("Exception loading save", run.Output);
+		Assert.NotNull(GameObject.Find("female_shirt"));
+	}
 }

@@ -31,8 +31,16 @@ public class MenuTests {
 			("Lessons", "LessonScroller"), ("Songs", "SongScroller"), ("Games", "GameScrollerRecorder")
 		};
 		foreach (var (button, scene) in scenes) {
+			// A scene that loads closes the menu: it is opened again.
+			if (!Gui.Controls.Any(c => c.text == button)) {
+				MainMenuManager.i.FadeInNow();
+				run.Until(Time.time + 0.1f);
+				Press(run, "Pullout");
+				run.Until(Time.time + 0.4f);
+			}
 			Press(run, button);
 			Assert.Contains("LoadingManager: PushScene " + scene + " ", run.Output);
+			run.Until(Time.time + 0.5f);
 		}
 		Press(run, "FacebookIcon");
 		Press(run, "TwitterIcon");

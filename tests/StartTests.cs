@@ -5,13 +5,14 @@ using Xunit;
 public class StartTests {
 	[Fact]
 	public void LessonBuildsShowTheirTitleThenAskForTheirDressingRoom() {
-		var recorder = new Run().Until(1);
-		Assert.Equal("TitleiOSRecorder", Application.loadedLevelName);
+		// A device loads the dressing room straight away: the title shows for its first frame.
+		var recorder = new Run().Until(0.05f);
+		Assert.Contains("LoadingManager: ReplaceScene TitleiOSRecorder", recorder.Output);
 		Assert.Contains(Gui.Controls, c => c.texture == "SplashRecorder");
 		Assert.Contains("LoadingManager: ReplaceSceneAsync DressingRoomRecorder", recorder.Output);
 
-		var guitar = new Run("--build", "GuitarLesson").Until(1);
-		Assert.Equal("TitleiOSGuitar", Application.loadedLevelName);
+		var guitar = new Run("--build", "GuitarLesson").Until(0.05f);
+		Assert.Contains("LoadingManager: ReplaceScene TitleiOSGuitar", guitar.Output);
 		Assert.Contains(Gui.Controls, c => c.texture == "SplashGuitar");
 		Assert.Contains("LoadingManager: ReplaceSceneAsync DressingRoomGuitar", guitar.Output);
 	}
