@@ -252,6 +252,7 @@ public static partial class Scenes {
 		palette.swatch = Art("Swatch", 30, 50);
 		palette.swatchOverlay = Art("SwatchOverlay", 30, 50);
 
+		Room();
 		if (guitar) {
 			var body = new Material { name = "GuitarBody" };
 			GameObject model = Make("Guitar");
@@ -267,5 +268,43 @@ public static partial class Scenes {
 			changer.guitarHeight = 440;
 			changer.showGUI = true;
 		}
+	}
+
+	/// <summary>A flat unit square facing up (XZ) or towards the camera (XY), its UVs and lightmap UVs over 0..1.</summary>
+	static Mesh Square(string name, bool upright) {
+		var mesh = new Mesh { name = name };
+		mesh.vertices = upright
+			? new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0), new Vector3(0.5f, 0.5f, 0) }
+			: new[] { new Vector3(-0.5f, 0, -0.5f), new Vector3(0.5f, 0, -0.5f), new Vector3(-0.5f, 0, 0.5f), new Vector3(0.5f, 0, 0.5f) };
+		mesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
+		mesh.uv2 = (Vector2[])mesh.uv.Clone();
+		mesh.triangles = new[] { 0, 2, 1, 1, 2, 3 };
+		return mesh;
+	}
+
+	static GameObject Surface(string name, Transform parent, bool upright, Vector3 position, Vector3 scale) {
+		GameObject go = Make(name, parent);
+		go.transform.localPosition = position;
+		go.transform.localScale = scale;
+		go.AddComponent<MeshFilter>().sharedMesh = Square(name, upright);
+		go.AddComponent<MeshRenderer>().sharedMaterial = new Material { name = name, mainTexture = Art(name) };
+		return go;
+	}
+
+	/// <summary>The room around the avatar: its tiled floor and wallpaper get their lightmap UVs packed
+	/// together; the piano by the wall is left out of the lightmapped export.</summary>
+	static void Room() {
+		Transform room = Make<CreateLightmapUVs>("Room").transform;
+		Surface("Floor", room, false, Vector3.zero, new Vector3(8, 1, 6)).AddComponent<MeshUVScaler>();
+		Transform frame = Make("WallFrame", room).transform;
+		frame.localPosition = new Vector3(0, 1.5f, 3);
+		frame.localScale = new Vector3(8, 3, 1);
+		Surface("Wallpaper", frame, true, Vector3.zero, Vector3.one).AddComponent<SpecialMeshUVScaler>().orientationRelativeToParent = SpecialMeshUVScaler.Plane.XY;
+		Surface("Rug", room, false, new Vector3(0, 0.01f, 0), new Vector3(2, 1, 1.5f)).AddComponent<LightmapSizeBias>().bias = 2;
+		GameObject piano = Make("Piano");
+		piano.transform.position = new Vector3(-2.5f, 0.5f, 2.5f);
+		piano.transform.localScale = new Vector3(1.5f, 1, 0.5f);
+		piano.AddComponent<ResizePianoByAspectRatio>();
+		piano.AddComponent<DontExportToOBJ>();
 	}
 }

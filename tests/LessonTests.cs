@@ -205,4 +205,31 @@ public class LessonTests {
 		Assert.Contains("Exception loading save", run.Output);
 		Assert.NotNull(GameObject.Find("female_shirt"));
 	}
+
+	static Mesh MeshOf(string name) {
+		return GameObject.Find(name).GetComponent<MeshFilter>().sharedMesh;
+	}
+
+	static Rect Lightmapped(Mesh mesh) {
+		float x = mesh.uv2.Min(p => p.x), y = mesh.uv2.Min(p => p.y);
+		return new Rect(x, y, mesh.uv2.Max(p => p.x) - x, mesh.uv2.Max(p => p.y) - y);
+	}
+
+	[Fact]
+	public void TheRoomsToolsFitThePianoToTheScreenTileTheSurfacesAndPackTheirLightmapUVs() {
+		var run = new Run("DressingRoomRecorder").Until(0.2f);
+		// The piano is laid out for 4:3, this screen's shape, so it keeps its width.
+		Assert.Contains("currentAspect: 1.3333334", run.Output);
+		Assert.Equal(1.5f, GameObject.Find("Piano").transform.localScale.x, 4);
+		Mesh floor = MeshOf("Floor"), wallpaper = MeshOf("Wallpaper"), rug = MeshOf("Rug");
+		Assert.Equal(8, floor.uv[3].x);
+		Assert.Equal(6, floor.uv[3].y);
+		Assert.Null(GameObject.Find("Floor").GetComponent<MeshUVScaler>());
+		Assert.Equal("Rescaled to 8, 3", wallpaper.name);
+		Rect[] rects = { Lightmapped(floor), Lightmapped(wallpaper), Lightmapped(rug) };
+		Assert.All(rects, r => Assert.True(r.xMin >= 0 && r.yMin >= 0 && r.xMax <= 1 && r.yMax <= 1));
+		Assert.False(rects[0].Overlaps(rects[1]) || rects[0].Overlaps(rects[2]) || rects[1].Overlaps(rects[2]));
+		// The rug's bias of 2 doubles its 2.5 diagonal to a side of 5 in the 20-wide atlas.
+		Assert.Equal(0.25f, rects[2].width, 4);
+	}
 }
