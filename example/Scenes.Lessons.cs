@@ -95,16 +95,10 @@ public static partial class Scenes {
 		var movie = Make<PlayLessonMovie>("PlayLessonMovie");
 		movie.movieName = scene + ".mp4";
 		movie.popWhenDone = after == "pop";
-		if (after == "results")
-			movie.showEndScreen = Engine.Prefab(() => {
-				var ui = Make<EndGameUI>("EndGameUI");
-				ui.skin = Skin("EndGameSkin");
-				ui.background = Art("EndGameBackground", 1024, 768);
-				ui.emptyLozenge = Art("EmptyLozenge", 360, 40);
-				ui.fullLozenge = Art("FullLozenge", 360, 40);
-				ui.gameIcon = Art(scene + "Icon", 400, 400);
-				return ui.gameObject;
-			});
+		if (after == "results") {
+			movie.showEndScreen = EndGameUIPrefab();
+			movie.showEndScreen.GetComponent<EndGameUI>().gameIcon = Art(scene + "Icon", 400, 400);
+		}
 	}
 
 	// ---- the showcase walls: one row of icons a lesson, wider than the screen, scrolled sideways ----
