@@ -44,6 +44,7 @@ public class MenuTests {
 			Reopen(run, button);
 			Press(run, button);
 			Assert.Contains("LoadingManager: PushScene " + scene + " ", run.Output);
+			run.Until(Time.time + 0.5f);
 		}
 		Reopen(run, "Stats");
 		Press(run, "FacebookIcon");

@@ -109,7 +109,7 @@ namespace UnityEngine {
 		public bool Play(string name) {
 			AnimationState s = this[name];
 			if (s == null) return false;
-			foreach (AnimationState other in states) if (other != s) other.Halt();
+			foreach (AnimationState other in states) if (other != s && other.layer == s.layer) other.Halt();
 			// A state already playing goes on from where it is, as in Unity.
 			if (!s.Running) s.Start();
 			return true;
