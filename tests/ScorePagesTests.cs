@@ -88,16 +88,19 @@ public class ScorePagesTests {
 		Press(run, "ReplayButton");
 		Assert.Contains("ReplaceScene EchoGameScene {SongFilename=HotCrossBuns, Mode=SongMode}", run.Output);
 
-		// A lesson's song, opened from the showcase, goes on to it.
-		LoadingManager.i.PushSceneWithoutPlayingIt("ShowcaseRecorder");
+		// A lesson's chord song, played from the guitar showcase, shows a chord's chart and goes back on.
+		var lesson = new Run("--build", "GuitarLesson", "ShowcaseGuitar").Until(0.2f);
+		LoadingManager.i.PushSceneWithoutPlayingIt("ShowcaseGuitar");
 		Play("GTR_L01_041_Learn_G", mode: SingletonPAGGameScript.GameMode.LessonSongMode);
-		run.Until(Time.time + 0.3f);
+		lesson.Until(0.5f);
 		Assert.Contains("TextMesh \"G\" (LeftText) at (40,188)", Screen());
-		Tap(run, 200, 188);
-		Tap(run, 880, 300);
-		Assert.Contains("Fingering chart box tab Tapped note: ScorePageChordChart(Clone)", run.Output);
-		Press(run, "ContinueButton");
-		Assert.Contains("PopScene ShowcaseRecorder", run.Output);
+		Press(lesson, "Next");
+		Tap(lesson, 200, 188);
+		Tap(lesson, 880, 300);
+		Assert.Contains("Fingering chart box tab Tapped note: ScorePageChordChart(Clone)", lesson.Output);
+		Press(lesson, "ContinueButton");
+		Assert.Contains("PopScene ShowcaseGuitar", lesson.Output);
+		Assert.Equal("ShowcaseGuitar", Application.loadedLevelName);
 	}
 
 	[Fact]

@@ -118,8 +118,9 @@ namespace UnityEngine {
 				case "Ignore Raycast": return 2;
 				case "Water": return 4;
 				case "UI": return 5;
-				// The project's own layer, the first user layer.
+				// The project's own layers, the first user layers.
 				case "DraggyThingy": return 8;
+				case "StrummyThingy": return 9;
 				default: return -1;
 			}
 		}
