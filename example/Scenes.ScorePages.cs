@@ -2,8 +2,10 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The score page after a play, the song's play history and the stats page. Their cameras make a
-// world unit one screen pixel, with the origin at the bottom left of the screen.
+/// <summary>
+/// The score page after a play, the song's play history and the stats page. Their cameras make a world
+/// unit one screen pixel, with the origin at the bottom left of the screen.
+/// </summary>
 public static partial class Scenes {
 	static partial void RegisterScorePages() {
 		Engine.SceneBuilders["EchoScoreScene"] = ScorePage;

@@ -8,9 +8,9 @@ using Xunit;
 
 public class ScorePagesTests {
 	/// <summary>
-	/// A play of the song as the play-along scene ends it: the first notes missed, the rest played right,
+	/// A play of the song as the play-along scene ends it: the first notes played wrong, the rest right,
 	/// scored and kept in the history by SingletonPAGGameScript, then the score page asked for with the
-	/// play-along's context.
+	/// play-along's context (and its recording, when there is one).
 	/// </summary>
 	static void Play(string filename, int missed = 0, bool recorded = false, SingletonPAGGameScript.GameMode mode = SingletonPAGGameScript.GameMode.SongMode) {
 		SongParser.Song song = SongList.i.GetSong(filename);
