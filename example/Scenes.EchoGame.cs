@@ -249,15 +249,8 @@ public static partial class Scenes {
 		manager.fingeringChartSmallPrefab = Engine.Prefab(() => ChartBox<FingeringChartBox>("FingeringChartSmall").gameObject);
 		manager.wrongNotePrefab = QuadPrefab("WrongNote");
 		manager.genericRecorderPAG = Art("GenericRecorderPAG", 400, 400);
-		manager.endGameUIPrefab = Engine.Prefab(() => {
-			var end = Make<EndGameUI>("EndGameUI");
-			end.skin = Skin("EndGameSkin");
-			end.background = Art("EndGameBackground", 1024, 768);
-			end.emptyLozenge = Art("EmptyLozenge", 360, 40);
-			end.fullLozenge = Art("FullLozenge", 360, 40);
-			end.gameIcon = Art("PlayAlongIcon", 400, 400);
-			return end.gameObject;
-		});
+		manager.endGameUIPrefab = EndGameUIPrefab();
+		manager.endGameUIPrefab.GetComponent<EndGameUI>().gameIcon = Art("PlayAlongIcon", 400, 400);
 		manager.vignette = Art("Vignette", 1024, 300);
 		manager.gearIcon = Art("Gear", 80, 80);
 		manager.gearIconSubdued = Art("GearSubdued", 80, 80);

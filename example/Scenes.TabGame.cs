@@ -91,14 +91,7 @@ public static partial class Scenes {
 		manager.iconD7 = Art("IconD7");
 		manager.iconCGD7 = Art("IconCGD7");
 		manager.iconRiff1 = Art("IconRiff1");
-		manager.endGameUIPrefab = Engine.Prefab(() => {
-			var end = Make<EndGameUI>("EndGameUI");
-			end.skin = Skin("EndGameSkin");
-			end.background = Art("EndGameBackground", 1024, 768);
-			end.emptyLozenge = Art("EmptyLozenge", 360, 40);
-			end.fullLozenge = Art("FullLozenge", 360, 40);
-			return end.gameObject;
-		});
+		manager.endGameUIPrefab = EndGameUIPrefab();
 		manager.skin = Skin("PlayAlongSkin");
 		manager.testingSong = Resources.Load<TextAsset>("Songs/GTR_L01_065b_Learn_CG");
 		manager.notePlayer = NotePlayer.i;
