@@ -113,9 +113,8 @@ public static partial class Scenes {
 		game.skin = Skin("MiniGameSkin", "Font25LeftTop");
 		game.needlePivot = Drawn("Needle", new Vector3(0, -200, 0), new Vector3(10, 300, 1)).transform;
 		game.box = Art("EqualizerBox", 20, 12);
-		// A loud strum's loudest peak is about 0.01 on the detector's scale: these turn it to about 0.35.
-		game.needleLinearMult = 4;
-		game.needleExpMult = 0.3f;
+		// A segment for each quarter of the band volume's log to base 5: a held sine at half of full scale lights 3.
+		game.volumePerBar = 0.25f;
 		Make<VUMeterDetectionManager>("VUMeterDetectionManager");
 	}
 

@@ -30,6 +30,10 @@ public class PitchDetector {
 	const float CHORD_MIN_FREQ = 70;
 	const float CHORD_MAX_FREQ = 1000;
 	const string RECORDING_FILE = "/savedMailRecording.wav";
+	// Peaks are reported on the scale where a full-scale sine reads 1, as the sound check's needle
+	// and bars take them: the Hann window and the one-sided spectrum keep a quarter of a sine's
+	// amplitude and the smoothing in FindPeaks about 0.37 of that.
+	const float VOLUME_SCALE = 10.87f;
 
 	// Pitch classes (C = 0) of the natural notes C D E F G A B.
 	static readonly int[] NATURALS = { 0, 2, 4, 5, 7, 9, 11 };
@@ -211,6 +215,9 @@ public class PitchDetector {
 			analysed += HOP;
 			source.timeSamples = analysed % clip.samples;
 			source.GetSpectrumData(spectrum, 0, FFTWindow.Hanning);
+			for (int i = 0; i < spectrum.Length; i++) {
+				spectrum[i] *= VOLUME_SCALE;
+			}
 			yield return UnityFFT.FindPeaks(spectrum, scratch, threshold);
 		}
 	}

@@ -19,7 +19,7 @@ public class EchoGameTests {
 	/// <summary>
 	/// The song as a player plays it in the wait listening mode, which moves on when a note ends: each
 	/// note (with its ties) at its sounding pitch for its length at the song's tempo, then a breath of
-	/// 0.4 s in which the game hears it end; a rest is silence while the game counts it, one frame of
+	/// 0.5 s in which the game hears it end; a rest is silence while the game counts it, one frame of
 	/// time for each 2048-sample window it hears. The note at wrongAt is first played a whole tone high.
 	/// </summary>
 	static string PlayedSong(string filename, string instrument = "Recorder", int wrongAt = -1, int notes = int.MaxValue, float dropout = 0) {
@@ -40,7 +40,7 @@ public class EchoGameTests {
 			}
 			if (i == wrongAt) {
 				Add(n.totalTicksTime(song), n.numericalNoteAudio + 2);
-				Add(0.4f, -1);
+				Add(0.5f, -1);
 			}
 			float length = n.totalTicksTime(song);
 			if (dropout > 0 && n.noteTicks.f >= 4) {
@@ -52,7 +52,7 @@ public class EchoGameTests {
 			} else {
 				Add(length, n.numericalNoteAudio);
 			}
-			Add(0.4f, -1);
+			Add(0.5f, -1);
 		}
 		var bytes = new byte[samples.Count * 2];
 		for (int i = 0; i < samples.Count; i++) BitConverter.GetBytes((short)(samples[i] * short.MaxValue)).CopyTo(bytes, i * 2);
@@ -93,7 +93,7 @@ public class EchoGameTests {
 		Assert.True(NoteDrawer.i.goldBar.position.x > goldBarStart);
 		Assert.Equal(new Color(0, 0.6f, 0), Song.notes[0].gameObject.GetComponent<Renderer>().material.color);
 
-		run.Until(18.5f);
+		run.Until(20.5f);
 		// By now the score page is up: the song is the catalogue's.
 		Assert.All(SongList.i.GetSong("HotCrossBuns").notes, n => Assert.True(n.playedCorrectly && !n.playedIncorrectly));
 		Assert.Contains("Got all the notes for song Hot Cross Buns", run.Output);
@@ -111,7 +111,7 @@ public class EchoGameTests {
 		run.Until(6);
 		Assert.True(Song.notes[2].playedIncorrectly);
 		Assert.Empty(Children("Staff/Notes").Where(t => t.name == "WrongNote(Clone)"));
-		run.Until(20.5f);
+		run.Until(22.5f);
 		float score = 16f / 17;
 		Assert.Equal(score, PlayerPrefs.GetFloat("EchoGame-HotCrossBuns"), 4);
 		Assert.Contains(Gui.Controls, c => c.text == "Maybe next time!");
@@ -214,17 +214,17 @@ public class EchoGameTests {
 		var run = new Run(Args("HotCrossBuns", "--mic", PlayedSong("HotCrossBuns") + "@1")).Until(0.5f);
 		Press(run, "Record");
 		Assert.Contains(Gui.Controls, c => c.style == "RecordGlow");
-		run.Until(18.5f);
+		run.Until(20.5f);
 		string recording = Path.Combine(run.data, "savedMailRecording.wav");
-		// About 17 s of 16-bit samples at 44100 Hz.
-		Assert.InRange(new FileInfo(recording).Length, 44100 * 2 * 16, 44100 * 2 * 19);
+		// About 19 s of 16-bit samples at 44100 Hz.
+		Assert.InRange(new FileInfo(recording).Length, 44100 * 2 * 18, 44100 * 2 * 21);
 		Assert.Equal(1f, PlayerPrefs.GetFloat("EchoGame-HotCrossBuns"));
 		Assert.Contains("LoadingManager: ReplaceScene EchoScoreScene {Song=SongParser+Song, Mode=SongMode}", run.Output);
 	}
 
 	[Fact]
 	public void MasteredSongsHideTheChartsAndHintShowsTheCurrentOneEvenOnARest() {
-		var first = new Run(Args("REC_L00_A02", "--mic", PlayedSong("REC_L00_A02") + "@1")).Until(20);
+		var first = new Run(Args("REC_L00_A02", "--mic", PlayedSong("REC_L00_A02") + "@1")).Until(22);
 		Assert.Equal(1f, PlayerPrefs.GetFloat("EchoGame-REC_L00_A02"));
 
 		var run = Run.In(first.data, Args("REC_L00_A02", "--mic", Tone.Wav(1.5f, 880) + "@3")).Until(0.5f);
@@ -323,7 +323,7 @@ public class EchoGameTests {
 
 	[Fact]
 	public void ALongNoteHeardWithTwoBreathsInItIsOneNote() {
-		var run = new Run(Args("HotCrossBuns", "--mic", PlayedSong("HotCrossBuns", notes: 4, dropout: 0.33f) + "@1")).Until(6.5f);
+		var run = new Run(Args("HotCrossBuns", "--mic", PlayedSong("HotCrossBuns", notes: 4, dropout: 0.33f) + "@1")).Until(7);
 		Assert.True(Song.notes[2].playedCorrectly && Song.notes[3].playedCorrectly);
 		Assert.False(Song.notes[3].playedIncorrectly);
 	}

@@ -125,7 +125,7 @@ public class MiniGameTests {
 		for (int i = 0; i < rate; i++) {
 			double t = (double)i / rate, v = 0;
 			foreach (float f in strings)
-				for (int n = 1; n <= 8; n++) v += Math.Sin(2 * Math.PI * f * n * t) / n / 20;
+				for (int n = 1; n <= 8; n++) v += Math.Sin(2 * Math.PI * f * n * t) / n / 8;
 			v = v * Math.Exp(-2 * t) + (random.NextDouble() * 2 - 1) * 0.5 * Math.Exp(-40 * t);
 			BitConverter.GetBytes((short)(Math.Clamp(v * 0.9, -1, 1) * short.MaxValue)).CopyTo(bytes, i * 2);
 		}
@@ -140,11 +140,14 @@ public class MiniGameTests {
 		var run = new Run(args).Until(0.9f);
 		Transform needle = GameObject.Find("Needle").transform;
 		Assert.Equal(50, needle.eulerAngles.z, 2);
-		run.Until(1.3f);
-		Assert.InRange(needle.eulerAngles.z, 0, 30);
-		Assert.True(VUMeterDetectionManager.i.volumes.Skip(1).Take(6).All(v => v > 0));
-		run.host.PressAt("Continue", 1.3f);
-		run.Until(1.4f);
+		run.Until(1.5f);
+		Assert.InRange(needle.eulerAngles.z, 30, 40);
+		// The bands from 50 Hz to 900 Hz light a segment each; the bands above 3 kHz hear no peaks.
+		var segments = Gui.Controls.Where(c => c.texture == "EqualizerBox").ToLookup(c => (int)(c.rect.x - 50) / 20);
+		Assert.True(Enumerable.Range(1, 3).All(band => segments[band].Count() == 1));
+		Assert.True(Enumerable.Range(7, 5).All(band => !segments[band].Any()));
+		run.host.PressAt("Continue", 1.5f);
+		run.Until(1.6f);
 		Assert.Contains("LoadingManager: PopScene", run.Output);
 
 		LessonManager.SetLessonIndex(LoadingManager.i.LookupIndex("VUMeterGuitarGame") + 1);
