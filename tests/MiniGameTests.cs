@@ -135,7 +135,7 @@ public class MiniGameTests {
 	}
 
 	[Fact]
-	public void StrummingMovesTheSoundChecksNeedleAndContinueGoesOnInALesson() {
+	public void StrummingMovesTheSoundChecksNeedleAndLightsItsBarsAndContinueGoesOnInALesson() {
 		string[] args = { "--build", "GuitarLesson", "--prefs", "showFirstTimeVUMeterGuitarGame=1", "--mic", Strum() + "@1", "VUMeterGuitarGame" };
 		var run = new Run(args).Until(0.9f);
 		Transform needle = GameObject.Find("Needle").transform;
