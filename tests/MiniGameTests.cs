@@ -142,7 +142,7 @@ public class MiniGameTests {
 		Assert.Equal(50, needle.eulerAngles.z, 2);
 		run.Until(1.5f);
 		Assert.InRange(needle.eulerAngles.z, 30, 40);
-		// The bands from 50 Hz to 900 Hz light a segment each; the bands above 3 kHz hear no peaks.
+		// The bands from 50 Hz to 500 Hz light a segment each; the bands above 3 kHz hear no peaks.
 		var segments = Gui.Controls.Where(c => c.texture == "EqualizerBox").ToLookup(c => (int)(c.rect.x - 50) / 20);
 		Assert.True(Enumerable.Range(1, 3).All(band => segments[band].Count() == 1));
 		Assert.True(Enumerable.Range(7, 5).All(band => !segments[band].Any()));
