@@ -17,10 +17,23 @@ public static partial class Scenes {
 		Engine.SceneBuilders["InstrumentSelectionScroller"] = () => ListScene<InstrumentSelectionScroller2, InstrumentItem2>("Choose your instrument", out _);
 		Engine.SceneBuilders["SongScroller"] = SongScroller;
 		Engine.SceneBuilders["FAQ"] = Faq;
+		Engine.SceneBuilders["StoreLessons"] = StoreLessons;
 		Engine.SceneBuilders["SpecialFullScreenAd"] = () => {
 			MainCamera(new Vector3(0, 0, -10));
 			Make<SpecialFullScreenAd>("SpecialFullScreenAd").advert = Art("SpecialAdvert", 1024, 768);
 		};
+	}
+
+	/// <summary>
+	/// A stand-in for the store, a billing service that is not rebuilt here: it sells nothing and sets no
+	/// purchase; Back goes back to where the player was.
+	/// </summary>
+	static void StoreLessons() {
+		MainCamera(new Vector3(0, 0, -10));
+		RectTransform canvas = Canvas();
+		Ui<Text>("Title", canvas).text = "Store";
+		Ui<Text>("Message", canvas).text = "The store is not part of this build: nothing can be bought here.";
+		UiButton("Back", canvas, "Back", () => LoadingManager.i.PopScene());
 	}
 
 	static void SongScroller() {

@@ -46,6 +46,7 @@ public class NativeCodeManager : SingletonScript<NativeCodeManager> {
 
 	public void ResetData() {
 		PlayerPrefs.DeleteAll();
+		SingletonScript<SongList>.i.DeleteAllSongHistory();
 		PlayerPrefs.Save();
 	}
 

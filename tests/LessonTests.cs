@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -53,6 +54,29 @@ public class LessonTests {
 	}
 
 	[Fact]
+	public void ANarrationPlayedToItsEndRunsTheNextLessonSceneOnlyInLessonModeAndNotWhilePaused() {
+		LeaveLessonMode();
+		var run = new Run("SegmentScroller").Until(0.5f);
+		Press(run, "E) Holding the Recorder");
+		Press(run, "Go");
+		run.Until(1);
+		Press(run, "Pause");
+		run.Until(32);
+		Assert.Equal("LessonL00_A01", Application.loadedLevelName);
+		Press(run, "Play");
+		run.Until(Time.time + 30);
+		Assert.Contains("LoadingManager: ReplaceScene LessonL00_Ba", run.Output);
+		LeaveLessonMode();
+
+		var alone = new Run("LessonL00_A01").Until(31);
+		Assert.Equal("LessonL00_A01", Application.loadedLevelName);
+		Assert.DoesNotContain("ReplaceScene LessonL00_Ba", alone.Output);
+		// Played to its end, Play starts it again.
+		Press(alone, "Play");
+		Assert.True(LessonAudioPlayer.i.IsPlaying());
+	}
+
+	[Fact]
 	public void AMovieSegmentShowsTheResultsScreenPopsOrRunsTheNextLessonSceneAsItsSceneSays() {
 		var review = new Run("LessonL00_REC01_Review").Until(0.5f);
 		Assert.Contains("Movie: LessonL00_REC01_Review.mp4", review.Output);
@@ -102,11 +126,12 @@ public class LessonTests {
 	}
 
 	/// <summary>Opens a showcase wall, taps an icon and sees what that opened.</summary>
-	static void Tap(string icon, string opened, params string[] args) {
+	static Run Tap(string icon, string opened, params string[] args) {
 		var run = new Run(args).Until(0.2f);
 		run.host.TapOn(icon, Time.time);
 		run.Until(Time.time + 0.2f);
 		Assert.Contains("LoadingManager: " + opened, run.Output);
+		return run;
 	}
 
 	[Fact]
@@ -119,6 +144,8 @@ public class LessonTests {
 		Tap("REC_L00_G01", "PushScene EchoGameScene {SongFilename=REC_L00_G01, Mode=LessonExerciseMode}", "ShowcaseRecorder");
 		Tap("REC_L02_04_C", "PushScene StoreLessons {}", "ShowcaseRecorder");
 		Tap("SongHotCrossBuns", "PushScene EchoGameScene {SongFilename=HotCrossBuns, Mode=LessonSongMode}", "ShowcaseRecorder");
+		Assert.Contains("Current song is now: Old_MacDonald ",
+			Tap("SongOld_MacDonald", "PushScene EchoGameScene {SongFilename=Old_MacDonald, Mode=LessonSongMode}", "ShowcaseRecorder").Output);
 		Tap("GTR_L01_041_Learn_G", "PushScene GuitarTabPAG {SongFilename=GTR_L01_041_Learn_G, Mode=LessonExerciseMode}",
 			"--build", "GuitarLesson", "ShowcaseGuitar");
 		Tap("ChordGamePickChord", "PushScene ChordGame {Mode=PickChord}", "--build", "GuitarLesson", "ShowcaseGuitar");
@@ -129,11 +156,15 @@ public class LessonTests {
 		run.Until(Time.time + 0.2f);
 		Assert.Contains("LoadingManager: ReplaceScene LessonL00_Conclusion", run.Output);
 
-		var reset = new Run("--prefs", "PuzzleGameScore=1.0", "ShowcaseRecorder").Until(0.2f);
+		string data = Run.NewDataFolder();
+		Directory.CreateDirectory(data);
+		File.WriteAllText(Path.Combine(data, "SavedData-HotCrossBuns"), "currentPlayCount:1\nHighScorePlayIndex:0\nScore-0:17\n");
+		var reset = Run.In(data, "--prefs", "PuzzleGameScore=1.0", "ShowcaseRecorder").Until(0.2f);
 		Press(reset, "Reset Game");
 		Assert.Contains(Gui.Controls, c => c.text == "Are you sure you want to permanently reset all data?");
 		Press(reset, "Reset Data");
 		Assert.False(PlayerPrefs.HasKey("PuzzleGameScore"));
+		Assert.False(File.Exists(Path.Combine(data, "SavedData-HotCrossBuns")));
 		Assert.Contains("LoadingManager: ReplaceSceneAsync DressingRoomRecorder", reset.Output);
 	}
 
@@ -163,6 +194,9 @@ public class LessonTests {
 		Assert.Contains("shirt|female_shirt_blouse:_SkinColor=E0AC69:_Color1=43A047", PlayerPrefs.GetString("GeneratedCharacter"));
 		Assert.Contains("LoadingManager: ReplaceScene LessonL00_IntroIntro_001", run.Output);
 		Assert.Equal("43A047", Wearing("female_shirt_blouse", "_Color1"));
+		// The lessons go on when its narration has played to the end.
+		run.Until(Time.time + 31);
+		Assert.Contains("LoadingManager: ReplaceScene PinwheelGame", run.Output);
 		LeaveLessonMode();
 
 		var again = Run.In(run.data, "DressingRoomRecorder").Until(0.5f);

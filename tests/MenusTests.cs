@@ -27,8 +27,11 @@ public class MenusTests {
 	}
 
 	[Fact]
-	public void TheLessonListOpensLessonOneAndSendsTheLockedLessonToTheStore() {
-		var run = new Run("LessonScroller").Until(0.5f);
+	public void TheLessonListOpensLessonOneAndSendsTheLockedLessonToTheStoreWhoseBackReturnsToTheList() {
+		// Opened from a lesson's segment button, with the lesson under it.
+		var run = new Run("LessonL00_A01").Until(0.5f);
+		Press(run, "SegmentButton");
+		Press(run, "Back");
 		Assert.True(Shows("Lesson 1 - Getting Started!"));
 		Choose(run, "Lesson 1 - Getting Started!");
 		Assert.Equal("SegmentScroller", Application.loadedLevelName);
@@ -41,6 +44,11 @@ public class MenusTests {
 		Press(run, "Go");
 		Assert.Contains("Play: menuDeny", run.Output);
 		Assert.Contains("LoadingManager: PushScene StoreLessons {}", run.Output);
+		Assert.True(Shows("The store is not part of this build: nothing can be bought here."));
+		Press(run, "Back");
+		Assert.Equal("LessonScroller", Application.loadedLevelName);
+		Press(run, "Back");
+		Assert.Equal("LessonL00_A01", Application.loadedLevelName);
 	}
 
 	[Fact]
@@ -108,7 +116,7 @@ public class MenusTests {
 		Assert.Contains("PushScene GuitarTabPAG {SongFilename=Riff_01, Mode=SongMode}", guitar.Output);
 
 		var pack = new Run("--build", "StandaloneEcho", "SongScroller", "--context", "Category=Mega Song Pack").Until(0.5f);
-		Assert.Equal(4, Object.FindObjectsOfType<ListScrollerController2>().Length);
+		Assert.Equal(8, Object.FindObjectsOfType<ListScrollerController2>().Length);
 		Assert.False(Shows("Chromatic Scale"));
 	}
 

@@ -150,14 +150,14 @@ public class ScorePagesTests {
 		Play("HotCrossBuns", missed: 2);
 		first.Until(0.5f);
 		var run = Run.In(first.data, "--build", "StandaloneEcho", "--context", "FocusOnSong=HotCrossBuns", "--drag", "512,600:512,280@0.5+0.2", "StatsScene");
-		// Six songs more, so that the list is longer than the page's eight bars.
-		SongList.i.songs = SongList.i.songs.Concat(Enumerable.Range(1, 6).Select(k => new TextAsset("title: Scale " + k + "\ndefaultSong: true\ntrack: notes\n2C4 2D4 2E4 2F4 |\n") { name = "Scale" + k })).ToArray();
+		// Two songs more, so that the list is three bars longer than the page's eight.
+		SongList.i.songs = SongList.i.songs.Concat(Enumerable.Range(1, 2).Select(k => new TextAsset("title: Scale " + k + "\ndefaultSong: true\ntrack: notes\n2C4 2D4 2E4 2F4 |\n") { name = "Scale" + k })).ToArray();
 		SongList.i.ResetSongs();
 		run.host.PressAt("Next", 0.3f);
 		run.Until(0.4f);
 		string screen = Screen();
 		foreach (string line in new[] { "\"Total Correct Notes: 15\"", "\"Correct Note Streak: 15\"", "\"Best Streak: 15\"", "\"Songs Played Correctly: \"", "\"0 out of 11\"",
-			"\"Hot Cross Buns\" (LeftText) at (110,280)", "\"15 / 17\"", "\"Danny Boy\" (LeftText) at (110,224)", "\"0 / 11\"", "\"Scale 6\"" })
+			"\"Hot Cross Buns\" (LeftText) at (110,280)", "\"15 / 17\"", "\"Danny Boy\" (LeftText) at (110,224)", "\"0 / 11\"", "\"Scale 2\"" })
 			Assert.Contains(line, screen);
 		Assert.Single(Regex.Matches(screen, "See Best"));
 

@@ -14,6 +14,15 @@ public class SongTests {
 		Assert.Equal("Hot Cross Buns", SongList.i.GetSong("HOTCROSSBUNS").title);
 		Assert.Contains(SongList.i.GetSong("HotCrossBuns"), SongList.i.songsByCategory["Folk"]);
 		Assert.Contains(SongList.i.GetSong("OdeToJoy"), SongList.i.GetSongPack("Mega Song Pack").songs);
+		// The songs that the conclusions unlock, by their opening notes.
+		Assert.Equal("B4 A4 G4 A4 B4 B4 B4", Opening("MaryHadALittleLamb"));
+		Assert.Equal("G4 G4 D5 D5 E5 E5 D5", Opening("TwinkleTwinkleLittleStar"));
+		Assert.Equal("C4 C4 E4 G4 C5 A4 F4", Opening("On_Top_of_Old_Smokey"));
+		Assert.Equal("G4 G4 G4 D4 E4 E4 D4", Opening("Old_MacDonald"));
+	}
+
+	static string Opening(string filename) {
+		return string.Join(" ", SongList.i.GetSong(filename).notations.Take(7).Select(n => n.NotationName()));
 	}
 
 	static TextAsset Song(string name, string text) {

@@ -59,6 +59,7 @@ namespace UnityEngine {
 		public bool playOnAwake = true;
 		public bool bypassEffects;
 		[NonSerialized] bool playing;
+		[NonSerialized] bool paused;
 		[NonSerialized] float startedAt;
 		[NonSerialized] float offset;
 
@@ -66,15 +67,21 @@ namespace UnityEngine {
 			return playing ? (Time.time - startedAt) * pitch : 0;
 		}
 
+		/// <summary>A clip that doesn't loop stops at its end, its place back at the start, as Unity's does.</summary>
+		void StopAtEnd() {
+			if (playing && !loop && clip != null && offset + Elapsed() >= clip.length) Stop();
+		}
+
 		public bool isPlaying {
-			get { return playing && clip != null && (loop || offset + Elapsed() < clip.length); }
+			get { StopAtEnd(); return playing && clip != null; }
 		}
 
 		public float time {
 			get {
+				StopAtEnd();
 				if (clip == null) return 0;
 				float t = offset + Elapsed();
-				return loop && clip.length > 0 ? t % clip.length : Mathf.Min(t, clip.length);
+				return loop && clip.length > 0 ? t % clip.length : t;
 			}
 			set {
 				offset = value;
@@ -94,6 +101,7 @@ namespace UnityEngine {
 			offset = 0;
 			startedAt = Time.time;
 			playing = true;
+			paused = false;
 		}
 
 		public void PlayOneShot(AudioClip oneShot) {
@@ -106,17 +114,23 @@ namespace UnityEngine {
 
 		public void Stop() {
 			playing = false;
+			paused = false;
 			offset = 0;
 		}
 
 		public void Pause() {
+			if (!isPlaying) return;
 			offset += Elapsed();
 			playing = false;
+			paused = true;
 		}
 
+		/// <summary>Plays on a paused source from where it was; one that is stopped stays so.</summary>
 		public void UnPause() {
+			if (!paused) return;
 			startedAt = Time.time;
 			playing = true;
+			paused = false;
 		}
 
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) {
