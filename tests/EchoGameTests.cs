@@ -19,8 +19,8 @@ public class EchoGameTests {
 	/// <summary>
 	/// The song as a player plays it in the wait listening mode, which moves on when a note ends: each
 	/// note (with its ties) at its sounding pitch for its length at the song's tempo, then a breath of
-	/// 0.5 s in which the game hears it end; a rest is silence while the game counts it, one frame of
-	/// time for each 2048-sample window it hears. The note at wrongAt is first played a whole tone high.
+	/// 0.5 s in which the game hears it end; a rest is silence for its length while the game counts it.
+	/// The note at wrongAt is first played a whole tone high.
 	/// </summary>
 	static string PlayedSong(string filename, string instrument = "Recorder", int wrongAt = -1, int notes = int.MaxValue, float dropout = 0) {
 		new Run("--instrument", instrument).Until(0);
@@ -35,7 +35,7 @@ public class EchoGameTests {
 			SongParser.Note n = song.notes[i];
 			if (n.isLaterNoteInATie) continue;
 			if (n.isRest()) {
-				Add(n.tickTime(song) * (2048f / rate) / Engine.FrameTime + 0.2f, -1);
+				Add(n.tickTime(song) + 0.2f, -1);
 				continue;
 			}
 			if (i == wrongAt) {
@@ -220,6 +220,16 @@ public class EchoGameTests {
 		Assert.InRange(new FileInfo(recording).Length, 44100 * 2 * 18, 44100 * 2 * 21);
 		Assert.Equal(1f, PlayerPrefs.GetFloat("EchoGame-HotCrossBuns"));
 		Assert.Contains("LoadingManager: ReplaceScene EchoScoreScene {Song=SongParser+Song, Mode=SongMode}", run.Output);
+	}
+
+	[Fact]
+	public void ARestPlayedInTimePassesInItsWrittenLength() {
+		var run = new Run(Args("REC_L00_A02", "--mic", PlayedSong("REC_L00_A02", notes: 3) + "@1")).Until(0.5f);
+		// The rest after the first note is 4 ticks of 0.375 s.
+		while (!PitchDetectionManager.i.GetCurrentNote().isRest() && Time.time < 5) run.Until(Time.time + Engine.FrameTime);
+		float start = Time.time;
+		while (PitchDetectionManager.i.GetCurrentNote().isRest() && Time.time < start + 3) run.Until(Time.time + Engine.FrameTime);
+		Assert.InRange(Time.time - start, 1.5f - 0.1f, 1.5f + 0.1f);
 	}
 
 	[Fact]

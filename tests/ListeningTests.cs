@@ -61,9 +61,11 @@ public class ListeningTests {
 	}
 
 	[Fact]
-	public void TheChordJudgementKnowsAGChordFromACChord() {
-		// G major: G2 B2 D3 G3 B3 G4; C major: C3 E3 G3 C4 E4.
+	public void TheChordJudgementKnowsAGChordFromOneOfItsNotesAndFromACChord() {
+		// G major: G2 B2 D3 G3 B3 G4; its G3 and B3 alone; C major: C3 E3 G3 C4 E4.
 		Assert.True(ChordOutput("GElectric.nn", 98f, 123.47f, 146.83f, 196f, 246.94f, 392f) > 0);
+		Assert.True(ChordOutput("GElectric.nn", 196f) <= 0);
+		Assert.True(ChordOutput("GElectric.nn", 246.94f) <= 0);
 		Assert.True(ChordOutput("GElectric.nn", 130.81f, 164.81f, 196f, 261.63f, 329.63f) <= 0);
 	}
 }
