@@ -97,7 +97,6 @@ namespace UnityEngine {
 		public void Play() {
 			if (clip == null) return;
 			Debug.Log("Play: " + clip.name + (pitch != 1 ? " pitch " + pitch.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) : ""));
-			if (!isPlaying) offset = 0;
 			offset = 0;
 			startedAt = Time.time;
 			playing = true;
