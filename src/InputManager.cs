@@ -18,7 +18,7 @@ public class InputManager : SingletonScript<InputManager> {
 			// Kept sorted by ascending z, so BestTouchable returns the lowest-z hit. The order
 			// only changes when an item is added, so later moves are not reflected.
 			gadgets.Sort((a, b) => {
-				return (int)Mathf.Sign(a.transform.position.z- b.transform.position.z);
+				return a.transform.position.z.CompareTo(b.transform.position.z);
 			});
 		}
 	}

@@ -315,6 +315,8 @@ public class NotePlayer : SingletonScript<NotePlayer>
 		}
 		
 		chordParentGameObject = new GameObject("Chord parent: " + c.name);
+		// Each delayed note joins this chord's own parent, even after a newer chord has started.
+		GameObject chordParent = chordParentGameObject;
 		
 		foreach (var g in c.AllFingerings())
 		{
@@ -329,10 +331,14 @@ public class NotePlayer : SingletonScript<NotePlayer>
 			// of struck all at once.
 			AddDelayed(chordTime, () =>
 			{
+				// A chord cut off by a newer one plays none of its notes still to come.
+				if (chordParent == null)
+					return;
+
 				GameObject singleNote = NotePlayer.i.PlayNotation(playTime, note, true, chordVolumeOverride);
 
 				if (singleNote != null)
-					singleNote.transform.parent = chordParentGameObject.transform;
+					singleNote.transform.parent = chordParent.transform;
 			});
 			
 			chordTime += delayBetweenChordNotes;

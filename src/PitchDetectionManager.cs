@@ -335,7 +335,8 @@ public class PitchDetectionManager : SingletonScript<PitchDetectionManager>
 
 	void Start()
 	{
-		useCSharpFFT = Application.platform == RuntimePlatform.Android;
+		// The C# FFT finds peaks only, so chords are judged by the native detector everywhere.
+		useCSharpFFT = Application.platform == RuntimePlatform.Android && SingletonPAGGameScript.NoteMode();
 		
 		coloredNoteIndicators = new Color[TRACKED_NNs];
 		tabWrongEndTime = SingletonScript<BuildMode>.i.tabWrongEndTime;
@@ -576,8 +577,13 @@ public class PitchDetectionManager : SingletonScript<PitchDetectionManager>
 
 	public void InjectEndPianoKey(float freq)
 	{
-		// Throws if no piano key is currently started.
+		// Only the key that started the piano note ends it; a key pressed before it was released
+		// is ignored.
 		NotePD note = pianoNote;
+		if(note == null || note.numericalNote != new NotePD(freq, 0).numericalNote)
+		{
+			return;
+		}
 		int key = note.numericalNote;
 		
 		// This shouldn't happen

@@ -59,13 +59,14 @@ public class SongList : SingletonScript<SongList>
 
 
     /// <summary>
-    /// Lists are cleared before SingletonCreated runs, because it returns early while songs are
-    /// already loaded. Categories are not cleared, so reloading can add songs to a category again.
+    /// Lists and categories are cleared before SingletonCreated runs, because it returns early
+    /// while songs are already loaded.
     /// </summary>
     public void ResetSongs()
     {
         _songList.Clear();
         _songPacks.Clear();
+        songsByCategory.Clear();
         SingletonCreated();
     }
 
@@ -234,20 +235,25 @@ public class SongList : SingletonScript<SongList>
 	}
 
 	/// <summary>
-	/// The two named packs always sort first. A leading "The" is ignored, so "The Cure" sorts as
-	/// "Cure".
+	/// The two named packs always sort first, the Mega pack before the other. A leading "The" is
+	/// ignored, so "The Cure" sorts as "Cure".
 	/// </summary>
 	public static int TitularCompare(string aa, string bb)
 	{
 		
 		string a = aa;
 		string b = bb;
+			if(a == b)
+			{
+				return 0;
+			}
+			
 			if(a == "Mega Song Pack")
 			{
 				return -1;
 			}
 			
-			if(a == "Major Scale Song Pack")
+			if(a == "Major Scale Song Pack" && b != "Mega Song Pack")
 			{
 				return -1;
 			}

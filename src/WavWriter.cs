@@ -24,9 +24,9 @@ public class WavWriter {
 			
 			byte[] temp = Encoding.UTF8.GetBytes("RIFF");
 			writeStream.Write(temp, 0, 4);
-			// totalSamplesToWrite is used as the data byte count here, so the RIFF size is data
-			// bytes plus the 36 header bytes that follow this field.
-			byte[] recordSizeBytes = BitConverter.GetBytes(totalSamplesToWrite + 36);
+			// totalSamplesToWrite is used as the data byte count of one channel here, so the RIFF
+			// size is the data chunk's size plus the 36 header bytes that follow this field.
+			byte[] recordSizeBytes = BitConverter.GetBytes(totalSamplesToWrite * numChannels + 36);
 			writeStream.Write(recordSizeBytes, 0, 4);
 			byte[] strWave = Encoding.UTF8.GetBytes("WAVE");
 			writeStream.Write(strWave, 0, 4);

@@ -121,6 +121,17 @@ public class MenusTests {
 	}
 
 	[Fact]
+	public void TheTwoNamedPacksLeadTheSongListMegaFirst() {
+		var run = new Run("--build", "StandaloneEcho", "SongScroller", "--context", "Category=All");
+		SongList.i.songs = new[] { "Major Scale Song Pack", "Blues Pack", "Mega Song Pack" }.Select(pack =>
+			new TextAsset("showInALZ: true\nsongpacks: " + pack + "\ntrack: notes\n2C4 2D4 2E4 2F4 |\n") { name = pack }).ToArray();
+		SongList.i.ResetSongs();
+		run.Until(0.5f);
+		float[] y = new[] { "Mega Song Pack", "Major Scale Song Pack", "Blues Pack" }.Select(p => Row(p).GetComponent<RectTransform>().anchoredPosition.y).ToArray();
+		Assert.True(y[0] > y[1] && y[1] > y[2]);
+	}
+
+	[Fact]
 	public void RowsExpandOneAtATimeAndTheListComesBackAsItWasLeft() {
 		var run = new Run("SegmentScroller", "--drag", "500,650:500,250@1+0.5").Until(0.5f);
 		Press(run, "C) Recorder Fly-Through");

@@ -14,6 +14,9 @@ public class SongTests {
 		Assert.Equal("Hot Cross Buns", SongList.i.GetSong("HOTCROSSBUNS").title);
 		Assert.Contains(SongList.i.GetSong("HotCrossBuns"), SongList.i.songsByCategory["Folk"]);
 		Assert.Contains(SongList.i.GetSong("OdeToJoy"), SongList.i.GetSongPack("Mega Song Pack").songs);
+		// Loading again, as a change of instrument does, lists each song once in its categories.
+		SongList.i.ResetSongs();
+		Assert.Single(SongList.i.songsByCategory["Folk"], s => s.filename == "HotCrossBuns");
 		// The songs that the conclusions unlock, by their opening notes.
 		Assert.Equal("B4 A4 G4 A4 B4 B4 B4", Opening("MaryHadALittleLamb"));
 		Assert.Equal("G4 G4 D5 D5 E5 E5 D5", Opening("TwinkleTwinkleLittleStar"));

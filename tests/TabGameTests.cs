@@ -107,6 +107,14 @@ public class TabGameTests {
 	}
 
 	[Fact]
+	public void OnAndroidAStrumIsHeardAndTheManualListeningModeRunsWithoutTheDetector() {
+		Play("GTR_L01_065b_Learn_CG", "--platform", "Android", "--mic", Strums(70, "8C") + "@1").Until(5.5f);
+		Assert.True(Song("GTR_L01_065b_Learn_CG").tabs[0].playedCorrectly);
+		var run = Play("GTR_L01_065b_Learn_CG", "--platform", "Android", "--context", "ListeningMode=1").Until(2);
+		Assert.DoesNotContain("Exception", run.Output);
+	}
+
+	[Fact]
 	public void TappingAChordNameOrAChordChartPlaysTheChord() {
 		var run = Play("GTR_L01_076_Learn_D7").Until(1);
 		run.host.TapOn("TabName(Clone)", 1);
@@ -119,6 +127,12 @@ public class TabGameTests {
 		foreach (int tap in new[] { name, chart })
 			Assert.Equal(new[] { "_050_", "_057_", "_060_", "_066_" }, lines.Skip(tap + 1).Take(4).Select(l => l.Substring(l.IndexOf("Play: ") + 6, 5)));
 		Assert.False(NotePlayer.i.isPlaying());
+
+		// Struck again while its last notes are still to come, each strum keeps its own four notes.
+		run.host.TapOn("TabName(Clone)", 4);
+		run.host.TapOn("TabName(Clone)", 4.2f);
+		run.Until(4.7f);
+		Assert.Equal(new[] { 4, 4 }, Named("Chord parent: D7").Select(g => g.transform.childCount));
 	}
 
 	[Fact]
