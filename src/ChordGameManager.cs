@@ -196,8 +196,10 @@ public class ChordGameManager : BaseGame {
     public bool CheckVictoryCondition() {
         corrects = 0;
         incorrects = 0;
+        List<GameObject> stringsCounted = new List<GameObject>();
         foreach (PlacedFingerPosition fingerArt in fingerArts) {
-            if (GradePlacedFinger(fingerArt, false)) {
+            if (GradePlacedFinger(fingerArt, false) && !stringsCounted.Contains(fingerArt.placedOnStringObject)) {
+                stringsCounted.Add(fingerArt.placedOnStringObject);
                 corrects++;
             }
             else {
@@ -205,8 +207,8 @@ public class ChordGameManager : BaseGame {
             }
         }
         Debug.Log("Correct: " + corrects + " incorrect: " + incorrects);
-        // Passes at six correct markers, one per string; extra wrong markers count as incorrect
-        // but do not block the pass.
+        // Passes at six correct markers, one per string; a second correct marker on a string and
+        // extra wrong markers count as incorrect but do not block the pass.
         return corrects >= 6;
     }
 

@@ -262,11 +262,11 @@ public class EchoScoreUI : SingletonScript<EchoScoreUI>
 
             Debug.Log("Loading complete. " + www.isDone + " error: <" + www.error + ">");
 
-            // On a load error the button goes back to the play sprite, but the clip is still
-            // fetched and played after this.
+            // On a load error the button goes back to the play sprite and nothing is played.
             if (!string.IsNullOrEmpty(www.error))
             {
                 UpdateButtonState(true);
+                yield break;
             }
 
 

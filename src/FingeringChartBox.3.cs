@@ -158,9 +158,10 @@ public partial class FingeringChartBox : Touchable {
 				continue;
 			}
 
-			// The last spot on a string is shown as an open string with no finger. NumberOfStrings
-			// is never reached after the clamp, so the second test always holds.
-			if ((which_spot == ppls-1) && (instr_string != SingletonScript<BuildMode>.i.NumberOfStrings()))
+			// A note on the first spot of a string (spot -1 here) is that string played open, with
+			// no finger; the spot past the top string has no string of its own and lights the top
+			// string's last hole.
+			if ((which_spot == -1) && (inst_note_index + 1 < SingletonScript<BuildMode>.i.NumberOfStrings()*ppls))
 				touchHoles[i].enabled = false;
 			else {
 				touchHoles[i].enabled = i == inst_note_index;

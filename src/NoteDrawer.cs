@@ -186,7 +186,7 @@ public class NoteDrawer : MusicDrawerSingleton
 		if (!n.isRest()) {
 			// Flipping negates both the x and y scale, which mirrors the stem and flag around the
 			// note head.
-			gameObject.transform.localScale = Vector3.Scale(noteScale * gameObject.transform.localScale, flipTransform);
+			gameObject.transform.localScale = Vector3.Scale(gameObject.transform.localScale, flipTransform);
 			GameObject accidentalGameObject = null;
 			if (n.accidental == SongParser.Note.Accidental.FLAT) {
 				accidentalGameObject = flatPrefab;

@@ -240,7 +240,7 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 			// Make sure there are at least the required number of repetitions...
 			for (int k = 0; k < 3; ++k)
 			{
-				// Reshuffle until the first note of the current set is not the same as the last note of the previous set
+				// Reshuffle until the first note of the current set is not the same as the last note of the previous set, unless the set has one note
 				do
 				{
 					for (int i = 0; i < notes.Count; ++i)
@@ -252,7 +252,7 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 						notes[j] = temp;
 					}
 				}
-				while (lastNoteOfPreviousSet != null && notes[0].numericalNote == lastNoteOfPreviousSet.numericalNote);
+				while (notes.Count > 1 && lastNoteOfPreviousSet != null && notes[0].numericalNote == lastNoteOfPreviousSet.numericalNote);
 
 				totalNotes.AddRange(notes);
 

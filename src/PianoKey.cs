@@ -26,14 +26,19 @@ public class PianoKey : Touchable
 	public float offsetX;
 	public float offsetY;
 
+	// The note is built from noteString on waking, so it is there for the keyboard's manager
+	// whichever Start runs first.
+	void Awake()
+	{
+		note = SongParser.Note.CreateNote(noteString, 12, true, SongParser.ForceAccidentalMode.Normal);
+	}
+
 	protected override void Start()
 	{
 		// Read before anything swaps the texture, so it holds the resting image for touch end or
 		// cancel.
 		upKey = GetComponent<Renderer>().material.mainTexture;
 		base.Start();
-		// Note is built from noteString at start; it is null before Start runs.
-		note = SongParser.Note.CreateNote(noteString, 12, true, SongParser.ForceAccidentalMode.Normal);
 	}
 
 	/// <summary>

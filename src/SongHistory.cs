@@ -324,6 +324,8 @@ public class SongHistory
             timesPlayed.TryGetValue(recordNum, out mins);
             string quit = string.Empty;
             playerQuits.TryGetValue(recordNum, out quit);
+            string date = string.Empty;
+            dates.TryGetValue(recordNum, out date);
             string notes = string.Empty;
             // Throws if a scored play has no note records.
             foreach (string noteStuff in individualNotes[recordNum]) {
@@ -332,7 +334,7 @@ public class SongHistory
             // Commas in the title are replaced with spaces so they do not split the row.
             string songTitle = song.title.Replace(",", " ");
             string newText = string.Format("{0},{1},{2},{3},{4},{5},{6},{7}\n",
-                                           songTitle, dates[recordNum], timeOfDay, statPerc, correct, mins, quit, notes);
+                                           songTitle, date, timeOfDay, statPerc, correct, mins, quit, notes);
             ret += newText;
         }
         ret += "\n";

@@ -136,6 +136,17 @@ public class EchoGameTests {
 	}
 
 	[Fact]
+	public void OnAViolinAnOpenStringShowsNoFingerAndLightsItsOwnString() {
+		new Run(Args("HotCrossBuns", "--instrument", "Violin")).Until(0.5f);
+		// From the violin's G3, A4 is the A string (the third) open and B4 its second spot.
+		var open = GameObject.Find("<2A4 (In Tie?: False)>").GetComponent<FingeringChartBox>();
+		Assert.DoesNotContain(open.touchHoles, h => h.enabled);
+		Assert.Equal("StringBlack", open.colorableViolinStrings[2].sharedMaterial.name);
+		var fingered = GameObject.Find("<2B4 (In Tie?: False)>").GetComponent<FingeringChartBox>();
+		Assert.Equal(new[] { "Hole15" }, fingered.touchHoles.Where(h => h.enabled).Select(h => h.name));
+	}
+
+	[Fact]
 	public void OnAPianoATappedKeyPlaysAndIsHeardAsItsNote() {
 		var run = new Run(Args("HotCrossBuns", "--instrument", "Piano")).Until(0.5f);
 		run.host.TapOn("PianoKey B4", 1, 0.7f);
@@ -146,6 +157,26 @@ public class EchoGameTests {
 		Assert.Contains("Play: _071_3", run.Output);
 		Assert.True(Song.notes[0].playedCorrectly && Song.notes[1].playedCorrectly);
 		Assert.Same(Song.notes[2], PitchDetectionManager.i.GetCurrentNote());
+	}
+
+	[Fact]
+	public void AKeyboardWhoseManagerStartsBeforeItsKeysStillLightsTheKeyUnderTheGoldBar() {
+		var run = new Run(Args("HotCrossBuns", "--instrument", "Piano")).Until(0.5f);
+		PianoFingeringManager keyboard = null;
+		PianoKey key = null;
+		Engine.Build(() => {
+			keyboard = new GameObject("Keyboard").AddComponent<PianoFingeringManager>();
+			keyboard.pianoKeyParent = keyboard.transform;
+			var go = new GameObject("Key");
+			go.transform.SetParent(keyboard.transform);
+			go.AddComponent<MeshRenderer>().sharedMaterial = new Material();
+			key = go.AddComponent<PianoKey>();
+			key.noteString = "1B3";
+		});
+		run.Until(0.6f);
+		keyboard.SetCurrentNote(key.note);
+		keyboard.WrongNoteWasPlayed();
+		Assert.Equal(Color.yellow, key.GetComponent<Renderer>().material.color);
 	}
 
 	[Fact]
@@ -166,6 +197,15 @@ public class EchoGameTests {
 		// Each play sounds B4 (on the recorder an octave up) three times; the loop has begun the second.
 		Assert.Equal(4, lines.Count(l => l.Contains("Play: _083_")));
 		Assert.Contains("Main track played last note.", run.Output);
+	}
+
+	[Fact]
+	public void ANoteScaleSizesEachNoteOnce() {
+		new Run(Args("HotCrossBuns")).Until(0.3f);
+		float one = Mathf.Abs(Song.notes[0].gameObject.transform.localScale.y);
+		NoteDrawer.i.noteScale = 2;
+		NoteDrawer.i.LayoutNotes(Song);
+		Assert.Equal(2 * one, Mathf.Abs(Song.notes[0].gameObject.transform.localScale.y), 4);
 	}
 
 	[Fact]

@@ -64,6 +64,19 @@ public class RacersTests {
 	}
 
 	[Fact]
+	public void CopiesOfTheOpenMarkerOnOneStringCountAsOneRightString() {
+		var run = ChordGame(0);
+		var game = Object.FindObjectOfType<ChordGameManager>();
+		string chord = game.selectedChordName;
+		ChordList.GuitarFingering open = game.selectedChord.AllFingerings().First(f => f.finger == "O");
+		Vector3 spot = game.GetFingeringPosition(open, open.correctStringObject.transform.position.x);
+		PlacedFingerPosition supply = Object.FindObjectsOfType<PlacedFingerPosition>().First(p => p.finger == "O" && p.makesMultiple);
+		for (int k = 0; k < 6; k++) Drag(run, supply.transform.position, spot + new Vector3(0.2f, -0.25f, 0));
+		Press(run, "Check your answer");
+		Assert.Equal((1, chord), (game.corrects, game.selectedChordName));
+	}
+
+	[Fact]
 	public void IdentifyingAChordCountsOnlyTheRightPicture() {
 		var run = ChordGame(1, true);
 		// The first visit explains this mode, not the first one.
@@ -157,6 +170,16 @@ public class RacersTests {
 		var run = NoteRace("--mic", Tones(new[] { (shown * Mathf.Pow(2, 1 / 12f), 3f) }) + "@4.9");
 		run.Until(8);
 		Assert.Equal((0, 0), (NoteRacerGameManager.i.noteIndex, NoteRacerGameManager.i.carsPassed));
+	}
+
+	[Fact]
+	public void ARampOfOneNoteGivesThatNoteThreeTimes() {
+		NoteRace();
+		NoteRacerGameManager race = NoteRacerGameManager.i;
+		race.ratingRamp = new[] { new NoteRacerGameManager.RatingRamp { numberOfNotes = 1 } };
+		// Aside from the test's thread, so that a reshuffle that never ends fails the test.
+		Assert.True(System.Threading.Tasks.Task.Run(() => race.CreateNotePalette(0)).Wait(5000));
+		Assert.Equal(3, race.notes.Count);
 	}
 
 	[Fact]

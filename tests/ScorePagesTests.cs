@@ -221,6 +221,17 @@ public class ScorePagesTests {
 	}
 
 	[Fact]
+	public void ThePreviewButtonWithTheRecordingGoneGoesBackToPlay() {
+		var run = PlayAlong();
+		Play("HotCrossBuns", recorded: true);
+		run.Until(0.5f);
+		File.Delete(Application.persistentDataPath + "/savedMailRecording.wav");
+		Press(run, "PreviewRecordingButton");
+		Assert.DoesNotContain("Exception", run.Output);
+		Assert.Contains("UIButton PreviewRecordingButton sprite=PlayPerformanceUp", Screen());
+	}
+
+	[Fact]
 	public void AnEleventhPlayLeavesTheSecondPlaysDateAlone() {
 		var first = PlayAlong();
 		for (int k = 0; k < 10; k++) Play("HotCrossBuns");
@@ -233,6 +244,17 @@ public class ScorePagesTests {
 		Press(run, "HistoryButton");
 		Assert.Equal(11, Regex.Matches(Screen(), "\\(Date\\)").Count);
 		Assert.Single(Regex.Matches(Screen(), "01-02-03"));
+	}
+
+	[Fact]
+	public void AnOlderPlayWithNoDateIsStillInTheSongReport() {
+		var run = PlayAlong();
+		Play("HotCrossBuns");
+		SongList.i.GetSong("HotCrossBuns").songHistory.GetData().Remove("Date-0");
+		run.Until(0.5f);
+		Press(run, "HistoryButton");
+		Press(run, "MailButton");
+		Assert.Matches("Song History:\n\nSong Title,Date,.*\n\nHot Cross Buns,,[^,]*,100.00%,17,", run.Output);
 	}
 
 	[Fact]
