@@ -84,7 +84,7 @@ public class EchoScoreUI : SingletonScript<EchoScoreUI>
         continueButton.gameObject.SetActive(mode == SingletonPAGGameScript.GameMode.LessonExerciseMode ||
                                             mode == SingletonPAGGameScript.GameMode.LessonSongMode);
 
-        // These handlers are added on every Start and never removed in the code shown.
+        // These handlers are added on every Start and removed in OnDestroy.
         AudioRecorderManager.audioRecorderDidFinish += audioRecorderDidFinish;
         AudioRecorderManager.audioRecorderFailed += audioRecorderFailed;
 
@@ -112,6 +112,12 @@ public class EchoScoreUI : SingletonScript<EchoScoreUI>
         // Rechecked every frame because the history button must hide whenever a fingering chart is
         // open.
         historyButton.gameObject.SetActive(canShowHistory && SingletonScript<EchoScorePageManager>.i.fingeringChart == null);
+    }
+
+    void OnDestroy()
+    {
+        AudioRecorderManager.audioRecorderDidFinish -= audioRecorderDidFinish;
+        AudioRecorderManager.audioRecorderFailed -= audioRecorderFailed;
     }
 
     /// <summary>

@@ -260,7 +260,7 @@ public partial class FingeringChartBox : Touchable
 		trumpetFingerings[79] = "120";
 		trumpetFingerings[80] = "100";
 		// Repeat the beginning note becase of rare usage
-		trumpetFingerings[81] = "010";
+		trumpetFingerings[81] = "020";
 		trumpetFingerings[82] = "000";
 
 

@@ -258,7 +258,7 @@ public class JumpDuckGameManager : SingletonScript<JumpDuckGameManager> {
 
     if(SceneryScroller.i.status == SceneryScroller.Status.Ready) {
       _detector.ProcessNN(ProcessNN);
-    } else if(SceneryScroller.i.status == SceneryScroller.Status.Discard) {
+    } else {
       // Audio heard outside the Ready state is dropped, so sound from an animation is not scored
       // later.
       _detector.ClearQueue();

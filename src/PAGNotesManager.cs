@@ -138,6 +138,7 @@ public class PAGNotesManager : SingletonPAGGameScript
 	
 	void OnDisable ()
 	{
+		InputManager.i.touchedNothing -= TouchedNothing;
 		if (NoteDrawer.i != null)
 		{
 			NoteDrawer.i.noteNotifiers.Remove(HandleNotePlaced);

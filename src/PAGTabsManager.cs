@@ -99,6 +99,7 @@ public class PAGTabsManager : SingletonPAGGameScript {
 	}
 
 	void OnDisable() {
+		SingletonScript<InputManager>.i.touchedNothing -= TouchedNothing;
 		if (TabDrawer.i != null) {
 			TabDrawer.i.tabNotifiers.Remove(this.HandleTabPlaced);
 		}

@@ -126,11 +126,11 @@ public class StatsPageManager : SingletonScript<StatsPageManager>
 			stopDrift = true;
 		}
 
-		// Drift only starts once Time.time passes the delay, and it ramps from zero to full speed
-		// over the next two seconds.
-		if (Time.time > barHolderDriftDelay && !stopDrift)
+		// Drift only starts once the page has been open for the delay, and it ramps from zero to
+		// full speed over the next two seconds.
+		if (Time.timeSinceLevelLoad > barHolderDriftDelay && !stopDrift)
 		{
-			barHolderDriftCurrentSpeed = Mathf.Lerp(0, barHolderDriftSpeed, (Time.time-barHolderDriftDelay)/2.0f);
+			barHolderDriftCurrentSpeed = Mathf.Lerp(0, barHolderDriftSpeed, (Time.timeSinceLevelLoad-barHolderDriftDelay)/2.0f);
 			barScroller.scrollPos += Vector3.up * barHolderDriftCurrentSpeed;
 		}
 		// Scroll position is kept in pixel-scale units and converted to world units here; negative
