@@ -240,6 +240,8 @@ public static partial class Scenes {
 		options.size = 60;
 		options.spacing = 6;
 		options.rows = 6;
+		// The list the popup shows, empty until a category opens it, as Unity loads an unset array.
+		options.options = new Texture2D[0];
 		var palette = Make<ColorPalleteUI>("ColorPalleteUI");
 		palette.skin = options.skin;
 		palette.style = new GUIStyle { name = "Swatch" };

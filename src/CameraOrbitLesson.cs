@@ -133,9 +133,10 @@ public class CameraOrbitLesson : SingletonScript<CameraOrbitLesson> {
 		   speedTouch0 = Input.GetTouch(0).deltaPosition.magnitude / Input.GetTouch(0).deltaTime;
 		   speedTouch1 = Input.GetTouch(1).deltaPosition.magnitude / Input.GetTouch(1).deltaTime;
 		   
-		   // The fingers closing by at least 4 pixels in a frame (with a variance of 5) zooms out.
-		   // Any other change zooms in. Both fingers must move faster than minPinchSpeed pixels
-		   // per second.
+		   // The fingers closing by at least 4 pixels in a frame (with a variance of 5) zooms out,
+		   // and spreading by at least 4 zooms in; a smaller change, as when two fingers drag side
+		   // by side, does neither. Both fingers must move faster than minPinchSpeed pixels per
+		   // second.
 		   if((((touchDelta + varianceInDistances) <= 1))  && (speedTouch0 > minPinchSpeed) && ( speedTouch1 > minPinchSpeed))
 		   {
 
@@ -144,7 +145,7 @@ public class CameraOrbitLesson : SingletonScript<CameraOrbitLesson> {
 
 		   }
 		   
-		   if((((touchDelta + varianceInDistances) > 1))  && (speedTouch0 > minPinchSpeed) && ( speedTouch1 > minPinchSpeed))
+		   if((((touchDelta - varianceInDistances) >= -1))  && (speedTouch0 > minPinchSpeed) && ( speedTouch1 > minPinchSpeed))
 		   {
 
 			desiredDistance -= pinchZoomSpeed;

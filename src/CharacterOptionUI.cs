@@ -45,8 +45,9 @@ internal class CharacterOptionUI : AnimatedWindow
 		// Width fits one full row of rows buttons plus a margin each side, e.g. 12 * (4 + 20) + 30
 		// = 318.
 		width = rows * ( spacing + size ) + margin + margin;
-		// Height is sized for a single row; options beyond rows wrap below the window rect.
-		height = ( spacing + size ) + margin + margin;
+		// Height fits as many rows as the options fill, rows buttons to a row, e.g. 13 options
+		// give 2 * (4 + 20) + 30 = 78.
+		height = Mathf.CeilToInt( options.Length / (float)rows ) * ( spacing + size ) + margin + margin;
 
 		float x = topLeft.x;
 		float y = topLeft.y;

@@ -146,8 +146,10 @@ public class CreateLightmapUVs : MonoBehaviour {
 		
 		// compute rectangle sizes
 		foreach( Item i in items ) {
-			// The cast truncates the size, so any size under 1 gives a zero-sized rect.
-			i.rect = new IntRect( 0, 0, (int)i.size, (int)i.size );
+			// The cast truncates the size; a size under 1 still gets a side of 1, so each mesh gets
+			// room of its own in an atlas at least 1 wide.
+			int side = Mathf.Max( 1, (int)i.size );
+			i.rect = new IntRect( 0, 0, side, side );
 		}
 		
 		// pack it with ever increasing rect if things don't fit

@@ -44,13 +44,12 @@ public class CupGame : MicrophoneGame
     {
 
         if (SingletonScript<SoundEffectManager>.i.happyBellSound) AudioSourcex.PlayClip(SingletonScript<SoundEffectManager>.i.happyBellSound);
-        LightNotes(currentCup+1);
+        LightNotes(NotesAwarded()+1);
     }
     public void DingBellNoPoints()
     {
 
         if (SingletonScript<SoundEffectManager>.i.happyBellSound) AudioSourcex.PlayClip(SingletonScript<SoundEffectManager>.i.happyBellSound);
-        LightNotes(currentCup+1);
     }
 
     public float ReachedAutofillTime() {
@@ -148,9 +147,10 @@ public class CupGame : MicrophoneGame
         }
 
         if (canWinOrLose) {
-            // After the third cup the game is won, but only if winning is enabled.
+            // After the third cup the game ends with a third for each cup filled without failing,
+            // but only if winning is enabled.
             if (currentCup >= 3) {
-                WinGame(1f, "CupGameScore");
+                WinGame(NotesAwarded()/3f, "CupGameScore");
             }
         }
     }

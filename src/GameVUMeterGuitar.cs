@@ -110,7 +110,8 @@ public class GameVUMeterGuitar : BaseGame {
             volumePerBar = GUI.HorizontalSlider(new Rect(10, 40, 420, 40), volumePerBar, 0.0025f, 1f);
             GUI.Label(new Rect(440, 40, 400, 40), string.Format("volumePerBar: {0:0.00}", volumePerBar), "Font25LeftTop");
 
-            logBase = GUI.HorizontalSlider(new Rect(10, 70, 420, 40), logBase, 1, 50);
+            // A base of 1 would make every log infinite and the segment loop above endless.
+            logBase = GUI.HorizontalSlider(new Rect(10, 70, 420, 40), logBase, 1.1f, 50);
             GUI.Label(new Rect(440, 70, 400, 40), string.Format("Logarithmic base scale: {0:0.00}", logBase), "Font25LeftTop");
 
             needleLinearMult = GUI.HorizontalSlider(new Rect(10, 600, 420, 40), needleLinearMult, 0.5f, 4);

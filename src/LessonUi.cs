@@ -50,7 +50,7 @@ internal class LessonUI : ScalableUI {
        
 		// The three transport buttons sit side by side around the horizontal center of the
 		// 1024-unit base. Reverse and Forward move the audio by 3 seconds.
-		if (GUI.Button(new Rect((baseWidth - w - w - buttonSpacing) / 2, y, w, h), "", "Reverse")) {
+		if (GUI.Button(new Rect((baseWidth - w - w - buttonSpacing * multiplier) / 2, y, w, h), "", "Reverse")) {
 			SingletonScript<LessonAudioPlayer>.i.SetTime(SingletonScript<LessonAudioPlayer>.i.GetTime() - 3.0f);
 		}
 		
@@ -59,7 +59,7 @@ internal class LessonUI : ScalableUI {
 			SingletonScript<LessonAudioPlayer>.i.TogglePlayPause();
 		}
 			
-		if (GUI.Button(new Rect((baseWidth + buttonSpacing) / 2, y, w, h), "", "Forward")) {
+		if (GUI.Button(new Rect((baseWidth + buttonSpacing * multiplier) / 2, y, w, h), "", "Forward")) {
 			SingletonScript<LessonAudioPlayer>.i.SetTime(SingletonScript<LessonAudioPlayer>.i.GetTime() + 3.0f);
 		}
 			

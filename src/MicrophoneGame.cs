@@ -29,8 +29,8 @@ public abstract class MicrophoneGame : BaseGame
 	private bool microphoneEnabled = false;
 	
 	/// <summary>
-	/// Runs once per enable; the flag is never cleared here, so later calls do nothing even after
-	/// EndRecording.
+	/// Runs once until EndRecording clears the flag, so after a stop (a disable, say) the next
+	/// UpdateGame starts the recorder again.
 	/// </summary>
 	public void EnableMicrophone()
 	{
@@ -68,6 +68,7 @@ public abstract class MicrophoneGame : BaseGame
 	
 	public override void EndRecording ()
 	{
+		microphoneEnabled = false;
 		AudioRecorderBinding.enableMetering(false);
 		AudioRecorderBinding.stop(true);
 	}

@@ -147,7 +147,7 @@ public class MouseOrbit2 : SingletonScript<MouseOrbit2>
 			//if this is a game, and it uses multiple cameras, then ignore mouse clicks to
 			// low pixel area
 			
-			if( ! supportMultipleCameraZones && this.GetComponent<Camera>().pixelRect.Contains( Input.mousePosition ) ) {
+			if( ! supportMultipleCameraZones || this.GetComponent<Camera>().pixelRect.Contains( Input.mousePosition ) ) {
 				if( Input.GetMouseButtonUp(0) ) {
 					MouseUped();
 				}

@@ -266,4 +266,37 @@ public class LessonTests {
 		// The rug's bias of 2 doubles its 2.5 diagonal to a side of 5 in the 20-wide atlas.
 		Assert.Equal(0.25f, rects[2].width, 4);
 	}
+
+	[Fact]
+	public void AMeshUnderAUnitAcrossGetsItsLightmapUVsInsideTheAtlas() {
+		var run = new Run("DressingRoomRecorder").Until(0.2f);
+		var mesh = new Mesh { name = "Book" };
+		mesh.vertices = new[] { new Vector3(0, 0, 0), new Vector3(0.5f, 0, 0), new Vector3(0, 0.5f, 0), new Vector3(0.5f, 0.5f, 0) };
+		mesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
+		Engine.Build(() => {
+			var shelf = new GameObject("Shelf").AddComponent<CreateLightmapUVs>();
+			var book = new GameObject("Book");
+			book.transform.SetParent(shelf.transform, false);
+			book.AddComponent<MeshFilter>().sharedMesh = mesh;
+			book.AddComponent<MeshRenderer>();
+		});
+		run.Until(0.3f);
+		Rect r = Lightmapped(mesh);
+		Assert.True(r.xMin >= 0 && r.yMin >= 0 && r.xMax <= 1 && r.yMax <= 1 && r.width > 0);
+	}
+
+	[Fact]
+	public void TheOptionWindowHoldsEveryRowOfOptions() {
+		var run = new Run("DressingRoomRecorder").Until(0.2f);
+		// Two options to a row: the three hairstyles take two rows.
+		CharacterOptionUI.inst.rows = 2;
+		Press(run, "IconHair");
+		run.Until(Time.time + 0.5f);
+		Rect window = Gui.Controls.Single(c => c.kind == "Window").rect;
+		var options = Gui.Controls.Where(c => c.style == "OptionButton").ToList();
+		Assert.Equal(3, options.Count);
+		Assert.All(options, o => Assert.True(o.rect.yMax <= window.yMax && o.rect.xMax <= window.xMax));
+		// Closed again, as the open category is kept across scenes.
+		Press(run, "IconHair");
+	}
 }

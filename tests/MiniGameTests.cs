@@ -76,6 +76,18 @@ public class MiniGameTests {
 		Assert.Contains("Score for this game: 1", run.Output);
 	}
 
+	[Fact]
+	public void ThePinwheelListensAgainWhenItsScreenComesBack() {
+		var run = new Run("--prefs", "showFirstTimePinwheelGame=1", "--mic", Breath((3, -30)) + "@1", "PinwheelGame").Until(0.5f);
+		var game = UnityEngine.Object.FindObjectOfType<PinwheelGame>();
+		game.gameObject.SetActive(false);
+		run.Until(0.7f);
+		game.gameObject.SetActive(true);
+		run.Until(2.5f);
+		Assert.Equal(2, Count(run.Output, "Microphone hardware init"));
+		Assert.True(game.timer > 1);
+	}
+
 	static string Texture(string objectName) {
 		return GameObject.Find(objectName).GetComponent<Renderer>().material.mainTexture.name;
 	}
@@ -114,6 +126,17 @@ public class MiniGameTests {
 
 		run = new Run("--prefs", seen, "--mic", Breath(note) + "@0.5", "--press", "Continue@4", "CupGame").Until(5);
 		Assert.Contains("Score for this game: 0.33333334", run.Output);
+	}
+
+	[Fact]
+	public void ACupFailedByGoingQuietRingsWithoutLightingANote() {
+		(float, float?) note = (2.5f, -25), rest = (0.6f, null);
+		var run = new Run("--prefs", "showFirstTimeCupGame=1", "--mic", Breath((0.5f, -25), (0.3f, null), note, rest, note, rest, note) + "@0.5", "CupGame").Until(3.5f);
+		Assert.Contains("failed cup detected", run.Output);
+		Assert.Equal(1, Count(run.Output, "Play: happyBellSound"));
+		Assert.Equal(0, UnityEngine.Object.FindObjectOfType<CupGame>().NotesAwarded());
+		run.Until(11);
+		Assert.Contains("Score for this game: 0.6666667", run.Output);
 	}
 
 	/// <summary>A strummed G chord: six strings with their overtones and a pick's click, dying away.</summary>
@@ -157,6 +180,23 @@ public class MiniGameTests {
 		Assert.Contains("LoadingManager: ReplaceScene EG_L01_013_015a", run.Output);
 		LessonManager.SetLessonIndex(-1);
 		LessonManager.EndLessonMode();
+	}
+
+	[Fact]
+	public void TheSoundChecksLogBaseSliderStopsAboveOneSoAStrumStillDrawsItsBars() {
+		NativeCodeManager.DEBUG_MODE = true;
+		try {
+			var run = new Run("--build", "GuitarLesson", "--prefs", "showFirstTimeVUMeterGuitarGame=1", "--mic", Strum() + "@1", "VUMeterGuitarGame").Until(0.5f);
+			// The third slider is the log base; its left end is the least base.
+			Rect slider = Gui.Controls.Where(c => c.kind == "Slider").ElementAt(2).rect;
+			run.host.TapAt(new Vector2(slider.xMin, slider.center.y), 0.5f, 0.1f);
+			run.Until(0.7f);
+			Assert.True(UnityEngine.Object.FindObjectOfType<GameVUMeterGuitar>().logBase > 1);
+			run.Until(1.5f);
+			Assert.Contains(Gui.Controls, c => c.texture == "EqualizerBox");
+		} finally {
+			NativeCodeManager.DEBUG_MODE = false;
+		}
 	}
 
 	/// <summary>Drags with the mouse, as a player does, from an object to a little off another's middle.</summary>
