@@ -108,9 +108,8 @@ public class ConclusionUI : SingletonScript<ConclusionUI>
 
 	void MakeDebug( float x, float y, string key )
 	{
-		// This reads the keys as ints while Completed reads them as floats, so the debug colouring
-		// can differ from the real result.
-		bool complete = PlayerPrefs.GetInt( key, 0 ) > 0;
+		// The debug colouring uses the same test as the real result.
+		bool complete = Completed( key );
 		GUI.Label(new Rect(x, y, Screen.width, 200), key, ( complete ) ? "Font35LeftBlack" : "Font35Left" );
 	}
 

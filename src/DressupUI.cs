@@ -457,9 +457,11 @@ internal class DressupUI : ScalableUI
 		List<Color> l = Colorx.GetColors( p );
 		int count = l.Count;
 
-		int nextResult = colorIndex;
-		// Wraps the index into the palette, e.g. 14 with 12 colours gives 2; an empty palette
+		// Steps from the current colour's place in the palette (-1 when it is not there) and wraps
+		// into the palette, e.g. 12 with 12 colours gives 0 and reports looped; an empty palette
 		// divides by zero.
+		int nextResult = l.IndexOf( element.GetColorFor( colorPropertyIds[ modelColorIndex ] ) ) + ( next ? 1 : -1 );
+		looped = nextResult < 0 || nextResult >= count;
 		nextResult = ( nextResult + count ) % count;
 
 		Debug.Log( "Color index of " + category + " changed to " + nextResult + "/" + count + " on material. looped = " + looped );

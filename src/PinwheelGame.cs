@@ -90,6 +90,7 @@ public class PinwheelGame : MicrophoneGame {
 			failTimer+=Time.deltaTime;
 			if(!canWinOrLose){
 						timer = 0;
+						lastBellTime = 0;
 					}
 		
 

@@ -49,12 +49,12 @@ public class ShowcaseIcon : Touchable
         else
             score = Mathf.Max( PlayerPrefs.GetFloat(scoreKey, 0),PlayerPrefs.GetFloat("EchoGame-"+songName));
         
-        // Clamping to 0..1 makes (int)score 0 for any score below 1, so the last image shows only
-        // at a full score of 1.
+        // The score, clamped to 0..1, is spread over the images, so the last image shows only at a
+        // full score of 1; with two images, any score below 1 shows the first.
         score = Mathf.Clamp01(score);
         if (imageForPoints.Length > 0)
         {
-            int index = (int)(score);
+            int index = (int)(score * (imageForPoints.Length - 1));
             if (index >= imageForPoints.Length)
                 index = imageForPoints.Length - 1;
 
