@@ -135,7 +135,7 @@ public abstract class MicrophoneGame : BaseGame
 		
 	}
 	
-	float lols = 0.0f;
+	float debugSweepLevel = 0.0f;
 	
 	float micLevelDirect;
 	float micLevelOffset;
@@ -164,12 +164,12 @@ public abstract class MicrophoneGame : BaseGame
 			
 			if(this.useDebugSweep)
 			{
-				lols = lols + 0.3f;
-				if(lols > 0.0f)
+				debugSweepLevel = debugSweepLevel + 0.3f;
+				if(debugSweepLevel > 0.0f)
 				{
-					lols = -120.0f;
+					debugSweepLevel = -120.0f;
 				}
-				micLevelDirect = lols;
+				micLevelDirect = debugSweepLevel;
 			}
 			else
 			{
