@@ -50,7 +50,7 @@ public class ChordGameManager : BaseGame {
     /// Order matters: a finger name's index here picks the prefab in fingerArtPrefabs, so "O" uses
     /// prefab 0 and "X" uses prefab 6.
     /// </summary>
-    private string[] arr = new string[] {
+    private string[] fingerNames = new string[] {
             "O",
             "1",
             "2",
@@ -405,10 +405,10 @@ public class ChordGameManager : BaseGame {
         ChordList.GuitarFingering gf = new ChordList.GuitarFingering();
         gf.finger = fingerName;
         int fingerArtIndex = -1;
-        for(int i = 0; i < arr.Length; i++){
-            if(fingerName.Equals(arr[i])){fingerArtIndex=i;}
+        for(int i = 0; i < fingerNames.Length; i++){
+            if(fingerName.Equals(fingerNames[i])){fingerArtIndex=i;}
         }
-        // fingerName must be one of the names in arr, or the index stays -1 and the lookup throws.
+        // fingerName must be one of the names in fingerNames, or the index stays -1 and the lookup throws.
         GameObject prefab = fingerArtPrefabs[fingerArtIndex];
         float yPlace = placementIndex * fingerArtSpacing;
         Vector3 pos = new Vector3(xTransform.position.x + xOffsetFingerPositions, yPlace + xTransform.transform.position.y, 0);
@@ -454,8 +454,8 @@ public class ChordGameManager : BaseGame {
 
     public void DrawFingering(ChordList.GuitarFingering gf, GameObject guitarString) {
         int fingerArtIndex = -1;
-        for(int i = 0; i < arr.Length; i++){
-            if(gf.finger.Equals(arr[i])){fingerArtIndex=i;}
+        for(int i = 0; i < fingerNames.Length; i++){
+            if(gf.finger.Equals(fingerNames[i])){fingerArtIndex=i;}
         }
         GameObject prefab = fingerArtPrefabs[fingerArtIndex];
         Vector3 pos = GetFingeringPosition(gf, guitarString.transform.position.x);
