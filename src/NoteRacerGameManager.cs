@@ -184,7 +184,7 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 	{
 		int[] scaleSteps = new int[] { 2, 2, 1, 2, 2, 2, 1 };
 		if (includeAllSemitones) scaleSteps = new int[] { 1 };
-		int twoOctaves = 0; // interval in semitones
+		int interval = 0; // interval in semitones
 
 		int sign = (int)Mathf.Sign(steps);
 		// Downward walks start one step below zero, so going down from the tonic first uses the
@@ -194,11 +194,11 @@ public class NoteRacerGameManager : SingletonScript<NoteRacerGameManager>
 		{
 			// Adding five whole scale lengths keeps the index non-negative for negative steps
 			// before the modulo, so it holds for steps down to about minus five scale lengths.
-			int zero = (i + scaleSteps.Length * 5) % scaleSteps.Length;
-			twoOctaves += scaleSteps[zero] * sign;
+			int scaleIndex = (i + scaleSteps.Length * 5) % scaleSteps.Length;
+			interval += scaleSteps[scaleIndex] * sign;
 		}
 
-		return twoOctaves;
+		return interval;
 	}
 
 	public List<SongParser.Note> CreateNotePaletteFromRamp(RatingRamp r)
