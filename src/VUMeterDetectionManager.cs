@@ -50,9 +50,9 @@ public class VUMeterDetectionManager : SingletonScript<VUMeterDetectionManager>
             }
 
             var bandPointer = 0;
-            foreach (var tdx in bands)
+            foreach (var bandEdge in bands)
             {
-                if (p.freq < tdx)
+                if (p.freq < bandEdge)
                 {
                     volumes[bandPointer] += p.volume;
                     break;
