@@ -143,8 +143,8 @@ public class PuzzleGame : BaseGame {
 		
 		if(GUI.Button(new Rect(716,657,280,101),"Continue"))
 		{
-			float type = CheckEm(false);
-			Debug.Log("Count: " + type + " of " + pieces.Length);
+			float count = CheckEm(false);
+			Debug.Log("Count: " + count + " of " + pieces.Length);
 			Winnar();
 		}
 	}
