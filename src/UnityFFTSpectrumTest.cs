@@ -118,11 +118,10 @@ public class UnityFFTSpectrumTest : SingletonScript<UnityFFTSpectrumTest> {
     public static Vector3 offset;
     private void DrawSpectrum(float dt, float[] spectrum)
     {
-		float bc = yScale;
 		// Uses the same yScale as the cubes so the bars line up with bin heights. The + 1 keeps a
 		// zero threshold visible.
-		threshMinLine.transform.localScale = new Vector3 (cubeCount, bc * PitchThresholdManager.i.threshMin + 1, 0.5f);
-		threshMaxLine.transform.localScale = new Vector3 (cubeCount, bc * PitchThresholdManager.i.threshMax + 1, 0.6f);
+		threshMinLine.transform.localScale = new Vector3 (cubeCount, yScale * PitchThresholdManager.i.threshMin + 1, 0.5f);
+		threshMaxLine.transform.localScale = new Vector3 (cubeCount, yScale * PitchThresholdManager.i.threshMax + 1, 0.6f);
         for (int spectrumIndex = 0; spectrumIndex < cubeCount; spectrumIndex++) {
 			float amplitude = 0;
 			for (int subIndex = 0; subIndex < elementsPerCube; subIndex ++) {
