@@ -227,13 +227,13 @@ public class MainMenuManager : SingletonScript<MainMenuManager>
 		st.normal.background = menuBackground;
 		
 		// Screen x of the panel's left edge; equals x - scrollWidth when open and x when closed.
-		float Xboi = this.scrollX + x - this.scrollWidth;
+		float panelX = this.scrollX + x - this.scrollWidth;
 		
 		if( this.creditScrollX > 0.0f )
 		{
 			// The credits panel slides out to the left from behind the menu by creditScrollX.
 			Rect creditRect = new Rect(
-			    Xboi + this.scrollWidth - this.creditScrollX,
+			    panelX + this.scrollWidth - this.creditScrollX,
 			    this.creditY,
 				this.creditsWidth,
 				this.creditHeight
@@ -264,7 +264,7 @@ public class MainMenuManager : SingletonScript<MainMenuManager>
 		{
 			// Debug buttons follow the credits slide so they move out along with the credits
 			// panel.
-			float cheatButtonX = Xboi + this.scrollWidth - this.creditScrollX - 40.0f;
+			float cheatButtonX = panelX + this.scrollWidth - this.creditScrollX - 40.0f;
 			float chatButtonWidth = 415.0f;
 			float cheatButtonHeight = 60.0f;
 			float cheatButtonSpacing = 65.0f;
@@ -298,7 +298,7 @@ public class MainMenuManager : SingletonScript<MainMenuManager>
 		}
 		
 		//draw the scroll bar
-		GUI.Box(new Rect(Xboi, 0, this.scrollWidth, this.menuBackground.height),"",st);
+		GUI.Box(new Rect(panelX, 0, this.scrollWidth, this.menuBackground.height),"",st);
 		
 		//how wide to draw the buttons?
 		float w2 = scrollWidth - this.spacingXL - this.spacingXR;
@@ -307,14 +307,14 @@ public class MainMenuManager : SingletonScript<MainMenuManager>
 		{
 			// Display if the "free app" is displayed or the Lesson 1 and 2 contents have been purchased
 			GUI.Label (
-				new Rect(Xboi + this.spacingXL -  300.0f,
+				new Rect(panelX + this.spacingXL -  300.0f,
 			         this.buttonStartY - this.spacingY - this.buttonHeight,
 			         w2,
 			         this.buttonHeight / 2f),
 				(NativeCodeManager.i.freeVersion) ? "Free app version" : "Paid app version",
 				"Font25LeftTop");
 			GUI.Label (
-				new Rect(Xboi + this.spacingXL -  300.0f,
+				new Rect(panelX + this.spacingXL -  300.0f,
 			         this.buttonStartY - this.spacingY - (this.buttonHeight / 2f),
 			         w2,
 			         this.buttonHeight / 2f),
@@ -327,7 +327,7 @@ public class MainMenuManager : SingletonScript<MainMenuManager>
 		float y = this.buttonStartY - this.spacingY - this.buttonHeight;
 		
 		// Icons are indented one and a half spacingXL from the panel edge.
-		float xCommon = Xboi + this.spacingXL + this.spacingXL / 2f;
+		float xCommon = panelX + this.spacingXL + this.spacingXL / 2f;
 
 		// help and game center links
 		if ( this.Button ( new Rect(xCommon - 10.0f,
@@ -373,25 +373,25 @@ public class MainMenuManager : SingletonScript<MainMenuManager>
 
 		string statButton = "Stats";
 		
-		if(this.Button( new Rect (Xboi + this.spacingXL, y, w2, this.buttonHeight), statButton))
+		if(this.Button( new Rect (panelX + this.spacingXL, y, w2, this.buttonHeight), statButton))
 		{
 			LoadingManager.i.PushScene("StatsScene");
 		}
 		y += this.buttonHeight + this.spacingY;
 
-		if ( this.Button ( new Rect (Xboi + this.spacingXL, y, w2, this.buttonHeight), "Showcase") )
+		if ( this.Button ( new Rect (panelX + this.spacingXL, y, w2, this.buttonHeight), "Showcase") )
 		{
 			LoadingManager.i.PushScene( BuildMode.i.ShowcaseScene() );
 		}
 		y += this.buttonHeight + this.spacingY;
 		
-		if ( this.Button ( new Rect (Xboi + this.spacingXL, y, w2, this.buttonHeight), "Dressing Room" ) )
+		if ( this.Button ( new Rect (panelX + this.spacingXL, y, w2, this.buttonHeight), "Dressing Room" ) )
 		{
 			LoadingManager.i.PushScene( BuildMode.i.DressingRoomScene() );
 		}
 		y += this.buttonHeight + this.spacingY;
 		
-		if ( this.Button ( new Rect (Xboi + this.spacingXL, y, w2, this.buttonHeight), "Lessons" ) )
+		if ( this.Button ( new Rect (panelX + this.spacingXL, y, w2, this.buttonHeight), "Lessons" ) )
 		{
 			if (BuildMode.i.buildMode == BuildMode.BuildTypeMode.GuitarLesson) {
 				LoadingManager.i.PushScene( "SegmentScroller" );
@@ -402,13 +402,13 @@ public class MainMenuManager : SingletonScript<MainMenuManager>
 		y += this.buttonHeight + this.spacingY;
 		
 		string songButton = (BuildMode.i.buildMode == BuildMode.BuildTypeMode.GuitarLesson) ? "Exercises" : "Songs";
-		if ( this.Button ( new Rect (Xboi + this.spacingXL, y, w2, this.buttonHeight), songButton ) )
+		if ( this.Button ( new Rect (panelX + this.spacingXL, y, w2, this.buttonHeight), songButton ) )
 		{
 			LoadingManager.i.PushScene("SongScroller");
 		}
 		y += this.buttonHeight + this.spacingY;
 		
-		if ( this.Button ( new Rect (Xboi + this.spacingXL, y, w2, this.buttonHeight), "Games" ) )
+		if ( this.Button ( new Rect (panelX + this.spacingXL, y, w2, this.buttonHeight), "Games" ) )
 		{			
 			LoadingManager.i.PushScene( BuildMode.i.buildMode == BuildMode.BuildTypeMode.GuitarLesson ? "GameScrollerGuitar" : "GameScrollerRecorder" );
 		}
@@ -417,7 +417,7 @@ public class MainMenuManager : SingletonScript<MainMenuManager>
 		
 		// Audio is suppressed here because each branch below plays its own open or close clip
 		// instead.
-		if ( this.Button ( new Rect (Xboi + this.spacingXL, y, w2, this.buttonHeight), "Credits", null, true ) )
+		if ( this.Button ( new Rect (panelX + this.spacingXL, y, w2, this.buttonHeight), "Credits", null, true ) )
 		{
 			if ( this.creditScrollX > 0.0f )
 			{
