@@ -127,13 +127,13 @@ public class ListViewScroller2<ItemType> : Script, IScroller where ItemType : Li
 	/// </summary>
 	private static Rect TransformRect(Matrix4x4 m, Rect r) {
 		// from http://answers.unity3d.com/questions/732905/ui-image-rect-transformation-to-world-coordinates.html
-		Vector4 error = m.MultiplyPoint(new Vector4(r.x + 0.5f * r.width, r.y + 0.5f * r.height, 0.0f, 1.0f));
+		Vector4 center = m.MultiplyPoint(new Vector4(r.x + 0.5f * r.width, r.y + 0.5f * r.height, 0.0f, 1.0f));
 		
 		float xm = 0.5f * Mathf.Max (Mathf.Abs (r.width * m[0] + r.height * m[4]), Mathf.Abs(r.width * m[0] - r.height * m[4]));
 		float ym = 0.5f * Mathf.Max (Mathf.Abs (r.width * m[1] + r.height * m[5]), Mathf.Abs(r.width * m[1] - r.height * m[5]));
-		float d = Mathf.Abs(error.w) + Mathf.Min (Mathf.Abs (r.width * m[3] + r.height * m[7]), Mathf.Abs(r.width * m[3] - r.height * m[7])) + m[15];
+		float d = Mathf.Abs(center.w) + Mathf.Min (Mathf.Abs (r.width * m[3] + r.height * m[7]), Mathf.Abs(r.width * m[3] - r.height * m[7])) + m[15];
 		
-		return new Rect ((error.x - xm) / d, (error.y - ym) / d, 2.0f * xm / d, 2.0f * ym / d);
+		return new Rect ((center.x - xm) / d, (center.y - ym) / d, 2.0f * xm / d, 2.0f * ym / d);
 	}
 	
 	private static Rect WorldRect(RectTransform t) {
