@@ -49,8 +49,8 @@ public class PlayLessonMovie : Script
 			// replayed.
 			string scoreSaveString = Application.loadedLevelName;
 			
-			int oldDays = PlayerPrefs.GetInt(scoreSaveString,0);
-			PlayerPrefs.SetInt(scoreSaveString, Mathf.Max(oldDays,3));
+			int oldScore = PlayerPrefs.GetInt(scoreSaveString,0);
+			PlayerPrefs.SetInt(scoreSaveString, Mathf.Max(oldScore,3));
 		}
 		else if(popWhenDone)
 		{
