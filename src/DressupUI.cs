@@ -204,9 +204,9 @@ internal class DressupUI : ScalableUI
 		int btnHeight = typeWidth;
 		
 		float leftEdge = (ScalableUI.baseWidth - btnwidth - btnwidth - 10) / 2;
-		float rightEdge = ScalableUI.baseHeight - btnHeight - 10;
+		float topEdge = ScalableUI.baseHeight - btnHeight - 10;
 		
-		if (GUI.Button( new Rect( leftEdge, rightEdge , btnwidth, btnHeight), "Revert" ))
+		if (GUI.Button( new Rect( leftEdge, topEdge , btnwidth, btnHeight), "Revert" ))
 		{
 			reverting = true;
 			// Revert reloads the scene without saving; the flag stops SaveContext from writing the
@@ -214,7 +214,7 @@ internal class DressupUI : ScalableUI
 			LoadingManager.i.ReplaceScene( Application.loadedLevelName, true );
 		}
 
-		if ( GUI.Button( new Rect( leftEdge + btnwidth + 10, rightEdge , btnwidth, btnHeight), "Done" ) )
+		if ( GUI.Button( new Rect( leftEdge + btnwidth + 10, topEdge , btnwidth, btnHeight), "Done" ) )
 		{
 			Save();
 			// Once both certificates are earned Done goes to the showcase; otherwise it continues
