@@ -81,7 +81,7 @@ public class MainMenuManager : SingletonScript<MainMenuManager>
 		{
 			AddAnimation( 0.4f, delegate( float a )
 			{
-				this.scrollX = (float) Mathfx.Hermite( 0.0f, this.scrollWidth, a );
+				this.scrollX = Mathfx.Hermite( 0.0f, this.scrollWidth, a );
 			} );
 		}
 		
@@ -194,7 +194,7 @@ public class MainMenuManager : SingletonScript<MainMenuManager>
 				
 				AddAnimation( 0.4f, delegate( float f )
 				{
-					this.scrollX = (float) Mathfx.Hermite( this.scrollWidth, 0.0f, f );
+					this.scrollX = Mathfx.Hermite( this.scrollWidth, 0.0f, f );
 				} );
 			}
 			else

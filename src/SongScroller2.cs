@@ -29,7 +29,7 @@ public class SongScroller2 : ListViewScroller2<SongScroller2.SongItem2> {
 		if (category == "All" && !SingletonScript<BuildMode>.i.HideSongPacks) {
 			List<SongList.SongPack> packs = new List<SongList.SongPack>(SingletonScript<SongList>.i.GetSongPacks());
 			packs.Sort((a, b) => SongList.TitularCompare(a.name, b.name));
-			items.AddRange(packs.Select(pack => (SongItem2)new SongPackItem2(pack, packIcon)));
+			items.AddRange(packs.Select(pack => new SongPackItem2(pack, packIcon)));
 		}
 
 		// A category names the songs filed under it or in the pack of that name.
