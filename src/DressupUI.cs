@@ -95,8 +95,7 @@ internal class DressupUI : ScalableUI
 
 	public void LoadDefaultForGender()
 	{
-		string d = SingletonScript<NativeCodeManager>.i.GetDefaultCharacterString();
-		generator = CharacterGenerator.CreateWithConfig( d );
+		generator = CharacterGenerator.CreateWithConfig( SingletonScript<NativeCodeManager>.i.GetDefaultCharacterString() );
 
 		// Clearing this makes Update rebuild the character once the new config has loaded.
 		usingLatestConfig = false;
@@ -239,8 +238,7 @@ internal class DressupUI : ScalableUI
 			return;
 		}
 
-		string d = generator.GetConfig();
-		PlayerPrefs.SetString( SingletonScript<NativeCodeManager>.i.currentUser + prefName, d );
+		PlayerPrefs.SetString( SingletonScript<NativeCodeManager>.i.currentUser + prefName, generator.GetConfig() );
 	}
 
 
