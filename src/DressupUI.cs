@@ -95,8 +95,7 @@ internal class DressupUI : ScalableUI
 
 	public void LoadDefaultForGender()
 	{
-		string d = SingletonScript<NativeCodeManager>.i.GetDefaultCharacterString();
-		generator = CharacterGenerator.CreateWithConfig( d );
+		generator = CharacterGenerator.CreateWithConfig( SingletonScript<NativeCodeManager>.i.GetDefaultCharacterString() );
 
 		// Clearing this makes Update rebuild the character once the new config has loaded.
 		usingLatestConfig = false;
@@ -204,9 +203,9 @@ internal class DressupUI : ScalableUI
 		int btnHeight = typeWidth;
 		
 		float leftEdge = (ScalableUI.baseWidth - btnwidth - btnwidth - 10) / 2;
-		float rightEdge = ScalableUI.baseHeight - btnHeight - 10;
+		float topEdge = ScalableUI.baseHeight - btnHeight - 10;
 		
-		if (GUI.Button( new Rect( leftEdge, rightEdge , btnwidth, btnHeight), "Revert" ))
+		if (GUI.Button( new Rect( leftEdge, topEdge , btnwidth, btnHeight), "Revert" ))
 		{
 			reverting = true;
 			// Revert reloads the scene without saving; the flag stops SaveContext from writing the
@@ -214,7 +213,7 @@ internal class DressupUI : ScalableUI
 			LoadingManager.i.ReplaceScene( Application.loadedLevelName, true );
 		}
 
-		if ( GUI.Button( new Rect( leftEdge + btnwidth + 10, rightEdge , btnwidth, btnHeight), "Done" ) )
+		if ( GUI.Button( new Rect( leftEdge + btnwidth + 10, topEdge , btnwidth, btnHeight), "Done" ) )
 		{
 			Save();
 			// Once both certificates are earned Done goes to the showcase; otherwise it continues
@@ -239,8 +238,7 @@ internal class DressupUI : ScalableUI
 			return;
 		}
 
-		string d = generator.GetConfig();
-		PlayerPrefs.SetString( SingletonScript<NativeCodeManager>.i.currentUser + prefName, d );
+		PlayerPrefs.SetString( SingletonScript<NativeCodeManager>.i.currentUser + prefName, generator.GetConfig() );
 	}
 
 
