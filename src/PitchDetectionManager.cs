@@ -213,18 +213,18 @@ public class PitchDetectionManager : SingletonScript<PitchDetectionManager>
 			NotePD notePD = _notes[numericalNote];
 
 			if (notePD != null) {
-				NotePD octaveUp = null;
-				// numericalNote - 12 is the octave below in this numbering, even though the name
-				// says up; index 0 is skipped by the > 0 test.
-				int upOctave = numericalNote - 12;
-				if(upOctave > 0)
+				NotePD octaveDown = null;
+				// numericalNote - 12 is the octave below in this numbering; index 0 is skipped by
+				// the > 0 test.
+				int downOctave = numericalNote - 12;
+				if(downOctave > 0)
 				{
-					octaveUp = _notes[upOctave];
+					octaveDown = _notes[downOctave];
 				}
 
-				// If we didn't even see the higher octave, then this note counts.
-				// If we saw the higher octave, this note counts if we've hit the minimum on it anyway
-				if(octaveUp == null || notePD.DurationPlayed > 0.5f * octaveUp.DurationPlayed)
+				// If we didn't even see the octave below, then this note counts.
+				// If we saw the octave below, this note counts if we've hit the minimum on it anyway
+				if(octaveDown == null || notePD.DurationPlayed > 0.5f * octaveDown.DurationPlayed)
 				return notePD;
 			}
 			
