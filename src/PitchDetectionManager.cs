@@ -1115,13 +1115,13 @@ bool chordStarted = false;
 			// higher peak, so harmonic folding can credit very low notes the microphone misses. If
 			// no peak is higher it is not added.
 			float freq = noteToPlay.GetFrequency();
-			PitchDetector.FFTPeak debugPeak = new PitchDetector.FFTPeak(freq, 0);
-			for(int debugP2 = 0; debugP2 < peaks.Count; debugP2++)
+			PitchDetector.FFTPeak falsePeak = new PitchDetector.FFTPeak(freq, 0);
+			for(int i = 0; i < peaks.Count; i++)
 			{
-				PitchDetector.FFTPeak peakOfInterest2 = peaks[debugP2];
-				if(peakOfInterest2.freq > debugPeak.freq)
+				PitchDetector.FFTPeak peakOfInterest2 = peaks[i];
+				if(peakOfInterest2.freq > falsePeak.freq)
 				{
-					peaks.Insert(debugP2, debugPeak);
+					peaks.Insert(i, falsePeak);
 					break;
 				}
 			}
