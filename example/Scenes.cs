@@ -197,8 +197,7 @@ public static partial class Scenes {
 		sounds.cheer = Clip("cheer", 1);
 		Make<MsgBox>("MsgBox", root.transform).skin = Skin("MsgBoxSkin");
 		Make<NoteWriterSamples>("NoteWriterSamples", root.transform);
-		var player = Make<NotePlayer>("NotePlayer", root.transform);
-		player.metronomeTick = Clip("metronomeTick", 0.1f);
+		Make<NotePlayer>("NotePlayer", root.transform).metronomeTick = Clip("metronomeTick", 0.1f);
 		Make<SongList>("SongList", root.transform).songs = Resources.LoadAll<TextAsset>("Songs");
 		if (ProfileFor(instrument).guitarChart) MakeChordList(root.transform);
 		if (build == BuildMode.BuildTypeMode.StandaloneEcho) TopDownMenu(root.transform);

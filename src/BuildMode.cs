@@ -376,8 +376,7 @@ public class BuildMode : SingletonScript<BuildMode> {
             k += 2; //Shift up 2 semitones because piccolos sound an octave above recorders
         }
 
-		int ret = k - sound;
-		return ret;
+		return k - sound;
 	}
 
 	public int highestNNForFingeringCharts() {

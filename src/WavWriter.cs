@@ -45,8 +45,7 @@ public class WavWriter {
 			// ByteRate example: 44100 Hz mono gives 44100 * 1 * 2 = 88200 bytes per second.
 			writeStream.Write(BitConverter.GetBytes(sampleRate * numChannels * bytesPerSample), 0, 4); //ByteRate
 			writeStream.Write(BitConverter.GetBytes((ushort)(numChannels * bytesPerSample)), 0, 2); //BlockAlign
-			UInt16 two = 16;
-			byte[] bitsPerSample = BitConverter.GetBytes(two);
+			byte[] bitsPerSample = BitConverter.GetBytes((ushort)16);
 			writeStream.Write(bitsPerSample, 0, 2);
 			byte[] data = Encoding.UTF8.GetBytes("data");
 			writeStream.Write(data, 0, 4);

@@ -33,8 +33,7 @@ namespace UnityEngine {
 
 		/// <summary>A number in [min, max], both ends included.</summary>
 		public static float Range(float min, float max) {
-			float t = value;
-			return min + (max - min) * t;
+			return min + (max - min) * value;
 		}
 
 		/// <summary>A number in [min, max), or in (max, min] when max is less than min; min when they are equal.</summary>
