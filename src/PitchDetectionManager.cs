@@ -1215,7 +1215,7 @@ bool chordStarted = false;
 			}else if(peakOfInterest.volume > SingletonScript<PitchThresholdManager>.i.threshMin && _notes[key] != null){
 				coloredNoteIndicators[key] = new Color(0,0.7f,0f,1f);
 			}else{
-				float yellow = Mathf.Clamp01(peakOfInterest.volume / (float)SingletonScript<PitchThresholdManager>.i.threshMax);
+				float yellow = Mathf.Clamp01(peakOfInterest.volume / SingletonScript<PitchThresholdManager>.i.threshMax);
 				coloredNoteIndicators[key] = new Color(yellow, yellow, 0, 1);
 			}
 			
