@@ -45,7 +45,7 @@ public class UnityFFT : SingletonScript<UnityFFT> {
 	/// <summary>
 	/// 44100 * 2 = 88200 samples. Every read position below is taken modulo this value.
 	/// </summary>
-	public static int MICROPHONE_BUFFER_SAMPLE_COUNT = (int)(44100 * MICROPHONE_BUFFER_DURATION);
+	public static int MICROPHONE_BUFFER_SAMPLE_COUNT = (int)(INPUT_SAMPLE_RATE * MICROPHONE_BUFFER_DURATION);
 
 	[HideInInspector]
 	public float[] spectrum = new float[WINDOW_SIZE];
