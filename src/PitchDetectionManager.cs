@@ -213,18 +213,18 @@ public class PitchDetectionManager : SingletonScript<PitchDetectionManager>
 			NotePD notePD = _notes[numericalNote];
 
 			if (notePD != null) {
-				NotePD octaveUp = null;
-				// numericalNote - 12 is the octave below in this numbering, even though the name
-				// says up; index 0 is skipped by the > 0 test.
-				int upOctave = numericalNote - 12;
-				if(upOctave > 0)
+				NotePD octaveDown = null;
+				// numericalNote - 12 is the octave below in this numbering; index 0 is skipped by
+				// the > 0 test.
+				int downOctave = numericalNote - 12;
+				if(downOctave > 0)
 				{
-					octaveUp = _notes[upOctave];
+					octaveDown = _notes[downOctave];
 				}
 
-				// If we didn't even see the higher octave, then this note counts.
-				// If we saw the higher octave, this note counts if we've hit the minimum on it anyway
-				if(octaveUp == null || notePD.DurationPlayed > 0.5f * octaveUp.DurationPlayed)
+				// If we didn't even see the octave below, then this note counts.
+				// If we saw the octave below, this note counts if we've hit the minimum on it anyway
+				if(octaveDown == null || notePD.DurationPlayed > 0.5f * octaveDown.DurationPlayed)
 				return notePD;
 			}
 			
@@ -1115,13 +1115,13 @@ bool chordStarted = false;
 			// higher peak, so harmonic folding can credit very low notes the microphone misses. If
 			// no peak is higher it is not added.
 			float freq = noteToPlay.GetFrequency();
-			PitchDetector.FFTPeak debugPeak = new PitchDetector.FFTPeak(freq, 0);
-			for(int debugP2 = 0; debugP2 < peaks.Count; debugP2++)
+			PitchDetector.FFTPeak falsePeak = new PitchDetector.FFTPeak(freq, 0);
+			for(int i = 0; i < peaks.Count; i++)
 			{
-				PitchDetector.FFTPeak peakOfInterest2 = peaks[debugP2];
-				if(peakOfInterest2.freq > debugPeak.freq)
+				PitchDetector.FFTPeak peakOfInterest2 = peaks[i];
+				if(peakOfInterest2.freq > falsePeak.freq)
 				{
-					peaks.Insert(debugP2, debugPeak);
+					peaks.Insert(i, falsePeak);
 					break;
 				}
 			}
@@ -1215,7 +1215,7 @@ bool chordStarted = false;
 			}else if(peakOfInterest.volume > SingletonScript<PitchThresholdManager>.i.threshMin && _notes[key] != null){
 				coloredNoteIndicators[key] = new Color(0,0.7f,0f,1f);
 			}else{
-				float yellow = Mathf.Clamp01(peakOfInterest.volume / (float)SingletonScript<PitchThresholdManager>.i.threshMax);
+				float yellow = Mathf.Clamp01(peakOfInterest.volume / SingletonScript<PitchThresholdManager>.i.threshMax);
 				coloredNoteIndicators[key] = new Color(yellow, yellow, 0, 1);
 			}
 			
