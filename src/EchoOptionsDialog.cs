@@ -127,16 +127,16 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 			GUI.color = origColor;
 			GUI.Label(new Rect(x, y+spacing, w, h), "Listening Mode", "Font35");
 			y += h+spacing;
-			GUI.color = listeningMode == 0 ? origColor : accompanyingOptionColumn ;
+			GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_WAIT ? origColor : accompanyingOptionColumn ;
 			if(Button(new Rect(x,y, w, h), "Wait"))
 			{
-				listeningMode = 0;
+				listeningMode = SingletonPAGGameScript.LISTENING_MODE_WAIT;
 			}
 			y += h+spacing;
-			GUI.color = listeningMode == 1 ? origColor : accompanyingOptionColumn ;
+			GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_MANUAL ? origColor : accompanyingOptionColumn ;
 			if(Button(new Rect(x,y, w, h), "Manual"))
 			{
-				listeningMode = 1;
+				listeningMode = SingletonPAGGameScript.LISTENING_MODE_MANUAL;
 			}
 			
 			y += 40;
@@ -152,17 +152,17 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 				GUI.color = origColor;
 				GUI.Label(new Rect(x + w / 2 + 20, y+spacing, w, h), "Listening Mode", "Font35");
 				y += h+spacing;
-				GUI.color = listeningMode == 0 ? origColor : accompanyingOptionColumn ;
+				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_WAIT ? origColor : accompanyingOptionColumn ;
 				if(Button(new Rect(x+20,y, w, h), "Wait"))
 				{
-					listeningMode = 0;
+					listeningMode = SingletonPAGGameScript.LISTENING_MODE_WAIT;
 				}
 				// Puts the Manual button in the right column, on the same row as Wait.
 				x = width - w - 40 - 20;
-				GUI.color = listeningMode == 1 ? origColor : accompanyingOptionColumn ;
+				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_MANUAL ? origColor : accompanyingOptionColumn ;
 				if(Button(new Rect(x,y, w, h), "Manual"))
 				{
-					listeningMode = 1;
+					listeningMode = SingletonPAGGameScript.LISTENING_MODE_MANUAL;
 				}
 				y += h+spacing;
 				y += (h+spacing) /3;
@@ -173,29 +173,29 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 			{		
 				GUI.Label(new Rect(x, y+spacing, w, h), "Display Mode", "Font35");
 				y += h+spacing;
-				GUI.color = displayMode == 0 ? origColor : accompanyingOptionColumn ;
+				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS ? origColor : accompanyingOptionColumn ;
 				if(Button(new Rect(x,y, w, h), "Smart Charts"))
 				{
-					displayMode = 0;
+					displayMode = SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS;
 				}
 				
 				y += h+spacing;
-				GUI.color = displayMode == 3 ? origColor : accompanyingOptionColumn ;
+				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_ALWAYS_CHART ? origColor : accompanyingOptionColumn ;
 				if(Button(new Rect(x,y, w, h), "Finger Charts On"))
 				{
-					displayMode = 3;
+					displayMode = SingletonPAGGameScript.DISPLAY_MODE_ALWAYS_CHART;
 				}
 				y += h+spacing;
-				GUI.color = displayMode == 1 ? origColor : accompanyingOptionColumn ;
+				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_NOTE_NAMES ? origColor : accompanyingOptionColumn ;
 				if(Button(new Rect(x,y, w, h), "Note Names"))
 				{
-					displayMode = 1;
+					displayMode = SingletonPAGGameScript.DISPLAY_MODE_NOTE_NAMES;
 				}
 				y += h+spacing;
-				GUI.color = displayMode == 2 ? origColor : accompanyingOptionColumn ;
+				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_STAFF_ONLY ? origColor : accompanyingOptionColumn ;
 				if(Button(new Rect(x,y, w, h), "Staff Only"))
 				{
-					displayMode = 2;
+					displayMode = SingletonPAGGameScript.DISPLAY_MODE_STAFF_ONLY;
 				}
 				
 				y += h+spacing;
@@ -208,16 +208,16 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 				GUI.color = origColor;
 				GUI.Label(new Rect(x, y+spacing, w, h), "Listening Mode", "Font35");
 				y += h+spacing;
-				GUI.color = listeningMode == 0 ? origColor : accompanyingOptionColumn ;
+				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_WAIT ? origColor : accompanyingOptionColumn ;
 				if(Button(new Rect(x,y, w, h), "Wait"))
 				{
-					listeningMode = 0;
+					listeningMode = SingletonPAGGameScript.LISTENING_MODE_WAIT;
 				}
 				y += h+spacing;
-				GUI.color = listeningMode == 1 ? origColor : accompanyingOptionColumn ;
+				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_MANUAL ? origColor : accompanyingOptionColumn ;
 				if(Button(new Rect(x,y, w, h), "Manual"))
 				{
-					listeningMode = 1;
+					listeningMode = SingletonPAGGameScript.LISTENING_MODE_MANUAL;
 				}
 				y += h+spacing;
 				GUI.color = origColor;
@@ -312,8 +312,8 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 		{
 			tempoOverride = song.originalTempo;
 			SingletonScript<BuildMode>.i.UserSettingsTransposeOnParse = 0;
-			displayMode = 0;
-			listeningMode = 0;
+			displayMode = SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS;
+			listeningMode = SingletonPAGGameScript.LISTENING_MODE_WAIT;
 		} 
 		
 		if(Button(new Rect(leftChoptionCenter + buttonOffset* 2,windowOffset, buttonWidth, h), "End Song"))  

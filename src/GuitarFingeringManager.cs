@@ -84,9 +84,9 @@ public class GuitarFingeringManager : SingletonScript<GuitarFingeringManager> {
 
 	public void SetDisplayMode(int dm) {
 		displayMode = dm;
-		// Modes 0 and 3 are the ones that show the guitar chart; ShowIndicatorForCurrentNote uses
+		// The chart modes are the ones that show the guitar chart; ShowIndicatorForCurrentNote uses
 		// the same test.
-		bool guitarMustShow = displayMode == 3 || displayMode == 0;
+		bool guitarMustShow = displayMode == SingletonPAGGameScript.DISPLAY_MODE_ALWAYS_CHART || displayMode == SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS;
 		guitarBG.SetActive(guitarMustShow && SingletonScript<BuildMode>.i.CurrentInstrumentGuitarChart());
 	}
 
@@ -229,7 +229,7 @@ public class GuitarFingeringManager : SingletonScript<GuitarFingeringManager> {
 		SongParser.Note prevNote = currentNote;
 
 
-		bool displayGuitarChart = displayMode == 0 || displayMode == 3;
+		bool displayGuitarChart = displayMode == SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS || displayMode == SingletonPAGGameScript.DISPLAY_MODE_ALWAYS_CHART;
 
 		if(prevNote != null && displayGuitarChart) {
 			if(!prevNote.isRest()) {

@@ -82,10 +82,10 @@ public abstract class MusicDrawerSingleton : Script {
 
 	public float GetLineSpacing() {
 		int displayMode = SingletonPAGGameScript.parentInstance.displayMode;
-		// Modes 0 and 3 use easy spacing and 1 uses medium; every other mode uses hard.
-		if(displayMode == 3 || displayMode == 0) {
+		// The chart modes use easy spacing and note names medium; every other mode uses hard.
+		if(displayMode == SingletonPAGGameScript.DISPLAY_MODE_ALWAYS_CHART || displayMode == SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS) {
 			return lineSpacingEasy;
-		} else if(displayMode == 1) {
+		} else if(displayMode == SingletonPAGGameScript.DISPLAY_MODE_NOTE_NAMES) {
 			return lineSpacingMed;
 		} else {
 			return lineSpacingHard;

@@ -133,8 +133,8 @@ public class PAGTabsManager : SingletonPAGGameScript {
 		if (tab.isRest()) {
 			return;
 		}
-		// Display mode 2 shows no tab names.
-		if (i.displayMode == 2) {
+		// Staff-only mode shows no tab names.
+		if (i.displayMode == DISPLAY_MODE_STAFF_ONLY) {
 			return;
 		}
 		// Z is left at zero; only x and y get the offset.

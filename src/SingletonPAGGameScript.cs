@@ -80,7 +80,7 @@ abstract public class SingletonPAGGameScript : Script {
 
 		// Keyboard builds always draw charts, whatever mode was chosen or stored.
 		if(SingletonScript<BuildMode>.i.UsesKeyboard()) {
-			displayMode = 3;
+			displayMode = DISPLAY_MODE_ALWAYS_CHART;
 		}
 
 		string songFilenameAnalytics = null;
