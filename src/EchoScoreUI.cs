@@ -94,7 +94,7 @@ public class EchoScoreUI : SingletonScript<EchoScoreUI>
         playSpriteDown = previewRecordingButton.spriteState.pressedSprite;
         playSpriteUp = previewRecordingButton.image.sprite;
 
-        ((Component)previewRecordingButton).gameObject.SetActive(showRecordedStuff);
+        previewRecordingButton.gameObject.SetActive(showRecordedStuff);
 
         // The |= keeps a hide flag that SetupForMail set earlier, and research-report builds
         // always hide the mail button.

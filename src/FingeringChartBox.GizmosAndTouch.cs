@@ -11,11 +11,11 @@ public partial class FingeringChartBox : Touchable {
 		float width = 4.65f;
 		float height = boxHeight;
 		Rect r = new Rect(-width / 2, ChartYOffset() - height, width, height);
-		Gizmos.DrawWireCube((Vector2)transform.position + (Vector2)r.center, new Vector3(r.width, r.height, 1));
+		Gizmos.DrawWireCube((Vector2)transform.position + r.center, new Vector3(r.width, r.height, 1));
 		
 		Gizmos.color = Color.red;
 		r = new Rect(-width, ChartYOffset() - height, width * 2, height);
-		Gizmos.DrawWireCube((Vector2)transform.position + (Vector2)r.center, new Vector3(r.width, r.height, 1));
+		Gizmos.DrawWireCube((Vector2)transform.position + r.center, new Vector3(r.width, r.height, 1));
 		
 	}
 

@@ -97,9 +97,7 @@ public partial class FingeringChartBox : Touchable {
 					touchHoles[st].enabled = false;
 				}
 
-				Texture texToUse = holeTextures[texIndex];
-
-				touchHoles[st].material.mainTexture = texToUse;
+				touchHoles[st].material.mainTexture = holeTextures[texIndex];
 			}
 
 		}

@@ -117,8 +117,7 @@ public class NoteDrawer : MusicDrawerSingleton
 	
 	public void DrawNote(SongParser.Note n, float x, int notePositionOnStaff, bool flip, float barYTop)
 	{
-		int staffPosition = notePositionOnStaff;
-		float noteY = staffPosition * staffSpaceWidth / 2f + barYTop;
+		float noteY = notePositionOnStaff * staffSpaceWidth / 2f + barYTop;
 		Vector3 startPoint = new Vector3(noteStartingPoint.x + x, noteY, noteStartingPoint.z - .1f);
 		GameObject g = null;
 		int prefabIndex = -1;
@@ -297,8 +296,7 @@ public class NoteDrawer : MusicDrawerSingleton
             clefPrefab = bassClefPrefab;
         }
 
-        GameObject g = Instantiate(clefPrefab, new Vector3(x, y, 0f) + offset, Quaternion.Euler(0f,180f, 0f)) as GameObject;
-		return g;
+        return Instantiate(clefPrefab, new Vector3(x, y, 0f) + offset, Quaternion.Euler(0f,180f, 0f)) as GameObject;
 	}
 
 	/// <summary>
@@ -352,8 +350,7 @@ public class NoteDrawer : MusicDrawerSingleton
 			}
 
 			int staffPosition = n.CurrentClefStaffPosition();
-			bool FlippedYDirResult = FlippedYDir(n);
-			DrawNote(n, noteX, staffPosition, FlippedYDirResult, noteY);
+			DrawNote(n, noteX, staffPosition, FlippedYDir(n), noteY);
 			ticksSoFar += n.noteTicks;
 		}
 		return i_note;

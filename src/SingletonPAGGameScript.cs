@@ -679,9 +679,7 @@ abstract public class SingletonPAGGameScript : Script {
 	public int GetCurrentNoteTickCount()
 	{
 		float t = SingletonScript<TimeManager>.i.GetTime();
-		int u = (int) (t / currentSong.secondsPerNoteTick);
-
-		return u;
+		return (int) (t / currentSong.secondsPerNoteTick);
 	}
 
 	public void BackToStart()
@@ -752,11 +750,10 @@ abstract public class SingletonPAGGameScript : Script {
 
 	public int GetPageCount()
 	{
-		float c = (float) currentSong.totalTicks.f / (MusicDrawerSingleton.MEASURES_PER_LINE * currentSong.ticksPerMeasure * GetLinesPerPage());
+		float c = currentSong.totalTicks.f / (MusicDrawerSingleton.MEASURES_PER_LINE * currentSong.ticksPerMeasure * GetLinesPerPage());
 		// A partial last page counts as a page. For example, 250 ticks at 100 ticks per page gives
 		// 3 pages.
-		int d = Mathf.CeilToInt(c);
-		return d;
+		return Mathf.CeilToInt(c);
 	}
 
 	public float GetCurrentPageAsFloat()

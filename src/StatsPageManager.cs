@@ -168,8 +168,7 @@ public class StatsPageManager : SingletonScript<StatsPageManager>
 		int numberCorrect = song.songHistory.GetBestCorrectNotes();
 		int numberTotal = song.GetTotalNoteCount();
 		string bottomText = numberCorrect + " / " + numberTotal;
-		float x = barX;
-		GameObject bar =GameObject.Instantiate(progressBarPrefab, new Vector2(x,y), Quaternion.identity) as GameObject;
+		GameObject bar =GameObject.Instantiate(progressBarPrefab, new Vector2(barX,y), Quaternion.identity) as GameObject;
 		EchoProgressBar prog = bar.GetComponent<EchoProgressBar>();
 		if (!song.Unlocked())
 		{
