@@ -706,10 +706,9 @@ abstract public class SingletonPAGGameScript : Script {
 
 	public void SetPage(int page)
 	{
-		// Despite its name, this value is ticks per page: measures per line times ticks per
-		// measure times lines per page.
-		int measuresPerLine = MusicDrawerSingleton.MEASURES_PER_LINE * currentSong.ticksPerMeasure * GetLinesPerPage();
-		float amountPerPage = measuresPerLine * currentSong.secondsPerNoteTick;
+		// Ticks per page: measures per line times ticks per measure times lines per page.
+		int ticksPerPage = MusicDrawerSingleton.MEASURES_PER_LINE * currentSong.ticksPerMeasure * GetLinesPerPage();
+		float amountPerPage = ticksPerPage * currentSong.secondsPerNoteTick;
 		// A small offset lands just past the page boundary, so floor-based page math reads the new
 		// page and not the previous one.
 		float grace = .001f;
