@@ -69,9 +69,9 @@ public class TabDrawer : MusicDrawerSingleton {
 
 	public void DrawTab(SongParser.Tab tab, float x, float barYTop)
 	{
-		int thisOne = 0;
-		// thisOne is always 0, so the fingering column starts at barYTop.
-		float lineStartingPoint = thisOne * staffSpaceWidth / 2 + barYTop;
+		int staffPosition = 0;
+		// staffPosition is always 0, so the fingering column starts at barYTop.
+		float lineStartingPoint = staffPosition * staffSpaceWidth / 2 + barYTop;
 		// The small z offset keeps notes drawn in front of the tab numbers.
 		Vector3 pos = new Vector3(noteStartingPoint.x + x, lineStartingPoint, noteStartingPoint.z - 0.1f); //0.1f means notes will be above the tab
 
@@ -131,16 +131,16 @@ public class TabDrawer : MusicDrawerSingleton {
 		// Top to bottom, high string to low, as the frets are placed.
 		string[] lineNames = new string[]{"E", "B", "G", "D", "A", "E"};
 
-		float z = staffLineWidth;
+		float lineWidth = staffLineWidth;
 		for (int i = 0; i < numLines; i++)
 		{
 			Vector2 startPoint,endPoint;
 			startPoint = staffCorner.position + Vector3.up * staffSpaceWidth * (-i) - Vector3.up * GetLineSpacingForLine(line);
 			endPoint = startPoint + new Vector2(lineLength, 0);
-			Util.CreateLine(startPoint, endPoint, z, blackMat, "StaffLine" + i, noteDestination);
+			Util.CreateLine(startPoint, endPoint, lineWidth, blackMat, "StaffLine" + i, noteDestination);
 			// Each lower string's line is thicker than the one above it; the final thickness also
 			// extends the bottom of the bar lines.
-			z *= lineGrowthRate;
+			lineWidth *= lineGrowthRate;
 
 			//add text
 			GameObject go = GameObject.Instantiate(generic3DTextPrefab, startPoint - Vector2.right*stringTextOffsetX, Quaternion.identity) as GameObject;
@@ -152,7 +152,7 @@ public class TabDrawer : MusicDrawerSingleton {
 			go.transform.parent = noteDestination;
 		}
 
-		barBottom -= z;
+		barBottom -= lineWidth;
 		Util.CreateLine(new Vector2(staffCorner.position.x, lineCurrentBottom), 
 		                new Vector2(staffCorner.position.x, barBottom), 
 		                staffLineWidth, blackMat, "MeasureBar0", noteDestination);
