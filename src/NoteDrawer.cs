@@ -200,9 +200,9 @@ public class NoteDrawer : MusicDrawerSingleton
 				accidentalG.transform.localScale = flipTransform;
 			}
 			if (n.isDotted()) {
-				GameObject accidentalG = Instantiate(dotPrefab, startPoint + new Vector3(noteDotXOffset, noteDotYOffset, 0f), Quaternion.Euler(0f,180f, 0f)) as GameObject;
-				accidentalG.transform.localScale = flipTransform * dotScale;
-				accidentalG.transform.parent = noteBase;
+				GameObject dotG = Instantiate(dotPrefab, startPoint + new Vector3(noteDotXOffset, noteDotYOffset, 0f), Quaternion.Euler(0f,180f, 0f)) as GameObject;
+				dotG.transform.localScale = flipTransform * dotScale;
+				dotG.transform.parent = noteBase;
 			}
 			if (n.tiedNote != null) {
 				// The tie length is proportional to the note's ticks. It is centred by shifting
@@ -263,14 +263,14 @@ public class NoteDrawer : MusicDrawerSingleton
 			float width = duration;
 			GameObject barG = Instantiate(tupletBarPrefab, Vector3.zero, Quaternion.Euler(0f,180f, 0f)) as GameObject;
 			barG.transform.parent = noteDestination;
-			Vector3 tieScale = barG.transform.localScale;
-			barG.transform.position = startPoint + new Vector3(startOffset + tieScale.x * width / 2f, flipOffsetY * tupletOffset.y, 0f);
-			barG.transform.localScale = new Vector3(tieScale.x * width, -flipOffsetY * tieScale.y, 1f);
+			Vector3 barScale = barG.transform.localScale;
+			barG.transform.position = startPoint + new Vector3(startOffset + barScale.x * width / 2f, flipOffsetY * tupletOffset.y, 0f);
+			barG.transform.localScale = new Vector3(barScale.x * width, -flipOffsetY * barScale.y, 1f);
 			barG.transform.parent = noteBase;
 			
 			GameObject numberG = Instantiate(tupletNumberPrefab, Vector3.zero, Quaternion.Euler(0f,180f, 0f)) as GameObject;
 			numberG.transform.parent = noteDestination;
-			numberG.transform.position = startPoint + new Vector3(startOffset + tieScale.x * width / 2f, flipOffsetY * tupletOffset.y + tuplet3OffsetY*flipOffsetY, 0f);
+			numberG.transform.position = startPoint + new Vector3(startOffset + barScale.x * width / 2f, flipOffsetY * tupletOffset.y + tuplet3OffsetY*flipOffsetY, 0f);
 			numberG.transform.parent = noteBase;
 		}
 		
