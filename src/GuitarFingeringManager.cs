@@ -102,12 +102,12 @@ public class GuitarFingeringManager : SingletonScript<GuitarFingeringManager> {
 
 		int numFrets = 5;
 
-		int maxFretIndex = 5;
+		int maxStringIndex = 5;
 		if(SingletonScript<BuildMode>.i.currentInstrument == BuildMode.Instrument.GuitarBass) {
-			maxFretIndex = 3;
+			maxStringIndex = 3;
 		}
 
-		int numStrings = 5;
+		int fretsPerString = 5;
 
 		// On non-bass guitars every position above 18 moves up one, skipping one slot in the
 		// five-per-string layout.
@@ -119,13 +119,13 @@ public class GuitarFingeringManager : SingletonScript<GuitarFingeringManager> {
 
 
 		// Positions fill five to a string: position 7 is string 1, fret 2.
-		int stringForThisNote = zeroIndexedPositionOnNeck / numStrings;
-		int fretForThisNote = zeroIndexedPositionOnNeck % numStrings;
+		int stringForThisNote = zeroIndexedPositionOnNeck / fretsPerString;
+		int fretForThisNote = zeroIndexedPositionOnNeck % fretsPerString;
 
 		// Notes past the last string stay on it with higher frets; on bass position 17 becomes
 		// string 3, fret 7.
-		if(stringForThisNote > maxFretIndex) {
-			stringForThisNote = maxFretIndex;
+		if(stringForThisNote > maxStringIndex) {
+			stringForThisNote = maxStringIndex;
 			fretForThisNote += numFrets;
 		}
 
@@ -226,19 +226,19 @@ public class GuitarFingeringManager : SingletonScript<GuitarFingeringManager> {
 
 	public void ShowIndicatorForCurrentNote(bool andNextNote = false) {
 
-		SongParser.Note prevNote = currentNote;
+		SongParser.Note note = currentNote;
 
 
 		bool displayGuitarChart = displayMode == SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS || displayMode == SingletonPAGGameScript.DISPLAY_MODE_ALWAYS_CHART;
 
-		if(prevNote != null && displayGuitarChart) {
-			if(!prevNote.isRest()) {
-				CreateIndicatorForNote(prevNote, false);
+		if(note != null && displayGuitarChart) {
+			if(!note.isRest()) {
+				CreateIndicatorForNote(note, false);
 				
 				if(andNextNote) {
-					if(prevNote.nextNote != null) {
-						if(!prevNote.nextNote.isRest()) {
-							CreateIndicatorForNote(prevNote.nextNote, true);
+					if(note.nextNote != null) {
+						if(!note.nextNote.isRest()) {
+							CreateIndicatorForNote(note.nextNote, true);
 						}
 					}
 				}
