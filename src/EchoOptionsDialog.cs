@@ -62,10 +62,10 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 		tempoOverride = SingletonPAGGameScript.parentInstance.currentSong.tempo;
 		
 	}
-	public void SetDefaults(int disp, int score)
+	public void SetDefaults(int disp, int listenM)
 	{
 		displayMode = disp;
-		listeningMode = score;
+		listeningMode = listenM;
 	}
 	
 	/// <summary>
@@ -93,7 +93,7 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 		float x = 40;
 		float y = windowOffset;
 		
-		Color accompanyingOptionColumn = new Color(0.75f,0.75f,0.75f, guiAlpha);
+		Color unselectedColor = new Color(0.75f,0.75f,0.75f, guiAlpha);
 
 		if(showAccompanyment)
 		{
@@ -127,13 +127,13 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 			GUI.color = origColor;
 			GUI.Label(new Rect(x, y+spacing, w, h), "Listening Mode", "Font35");
 			y += h+spacing;
-			GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_WAIT ? origColor : accompanyingOptionColumn ;
+			GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_WAIT ? origColor : unselectedColor ;
 			if(Button(new Rect(x,y, w, h), "Wait"))
 			{
 				listeningMode = SingletonPAGGameScript.LISTENING_MODE_WAIT;
 			}
 			y += h+spacing;
-			GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_MANUAL ? origColor : accompanyingOptionColumn ;
+			GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_MANUAL ? origColor : unselectedColor ;
 			if(Button(new Rect(x,y, w, h), "Manual"))
 			{
 				listeningMode = SingletonPAGGameScript.LISTENING_MODE_MANUAL;
@@ -152,14 +152,14 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 				GUI.color = origColor;
 				GUI.Label(new Rect(x + w / 2 + 20, y+spacing, w, h), "Listening Mode", "Font35");
 				y += h+spacing;
-				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_WAIT ? origColor : accompanyingOptionColumn ;
+				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_WAIT ? origColor : unselectedColor ;
 				if(Button(new Rect(x+20,y, w, h), "Wait"))
 				{
 					listeningMode = SingletonPAGGameScript.LISTENING_MODE_WAIT;
 				}
 				// Puts the Manual button in the right column, on the same row as Wait.
 				x = width - w - 40 - 20;
-				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_MANUAL ? origColor : accompanyingOptionColumn ;
+				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_MANUAL ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Manual"))
 				{
 					listeningMode = SingletonPAGGameScript.LISTENING_MODE_MANUAL;
@@ -173,26 +173,26 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 			{		
 				GUI.Label(new Rect(x, y+spacing, w, h), "Display Mode", "Font35");
 				y += h+spacing;
-				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS ? origColor : accompanyingOptionColumn ;
+				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Smart Charts"))
 				{
 					displayMode = SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS;
 				}
 				
 				y += h+spacing;
-				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_ALWAYS_CHART ? origColor : accompanyingOptionColumn ;
+				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_ALWAYS_CHART ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Finger Charts On"))
 				{
 					displayMode = SingletonPAGGameScript.DISPLAY_MODE_ALWAYS_CHART;
 				}
 				y += h+spacing;
-				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_NOTE_NAMES ? origColor : accompanyingOptionColumn ;
+				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_NOTE_NAMES ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Note Names"))
 				{
 					displayMode = SingletonPAGGameScript.DISPLAY_MODE_NOTE_NAMES;
 				}
 				y += h+spacing;
-				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_STAFF_ONLY ? origColor : accompanyingOptionColumn ;
+				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_STAFF_ONLY ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Staff Only"))
 				{
 					displayMode = SingletonPAGGameScript.DISPLAY_MODE_STAFF_ONLY;
@@ -208,13 +208,13 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 				GUI.color = origColor;
 				GUI.Label(new Rect(x, y+spacing, w, h), "Listening Mode", "Font35");
 				y += h+spacing;
-				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_WAIT ? origColor : accompanyingOptionColumn ;
+				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_WAIT ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Wait"))
 				{
 					listeningMode = SingletonPAGGameScript.LISTENING_MODE_WAIT;
 				}
 				y += h+spacing;
-				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_MANUAL ? origColor : accompanyingOptionColumn ;
+				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_MANUAL ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Manual"))
 				{
 					listeningMode = SingletonPAGGameScript.LISTENING_MODE_MANUAL;
@@ -296,9 +296,9 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 		float buttonOffset = buttonWidth + 10;
 		// Four buttons are laid out from two button offsets left of centre; the help button uses a
 		// narrower width.
-		float leftChoptionCenter = (width/2f) - buttonOffset*2;
+		float buttonsLeft = (width/2f) - buttonOffset*2;
 		
-		if(Button(new Rect(leftChoptionCenter + spacing,windowOffset, h*1.6f, h), "?"))  
+		if(Button(new Rect(buttonsLeft + spacing,windowOffset, h*1.6f, h), "?"))  
 		{
 			// Options are logged before closing, since the help view replaces this dialog.
 			SendAnalyticsOfOptions();
@@ -308,7 +308,7 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 
 		} 
 		
-		if(Button(new Rect(leftChoptionCenter + buttonOffset* 1,windowOffset, buttonWidth, h), "Defaults"))  
+		if(Button(new Rect(buttonsLeft + buttonOffset* 1,windowOffset, buttonWidth, h), "Defaults"))  
 		{
 			tempoOverride = song.originalTempo;
 			SingletonScript<BuildMode>.i.UserSettingsTransposeOnParse = 0;
@@ -316,7 +316,7 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 			listeningMode = SingletonPAGGameScript.LISTENING_MODE_WAIT;
 		} 
 		
-		if(Button(new Rect(leftChoptionCenter + buttonOffset* 2,windowOffset, buttonWidth, h), "End Song"))  
+		if(Button(new Rect(buttonsLeft + buttonOffset* 2,windowOffset, buttonWidth, h), "End Song"))  
 		{
 			Deactivate ();
 			
@@ -329,7 +329,7 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 		} 
 		
 		// Done button
-		if(Button(new Rect(leftChoptionCenter + buttonOffset* 3,windowOffset, buttonWidth, h), "OK"))  
+		if(Button(new Rect(buttonsLeft + buttonOffset* 3,windowOffset, buttonWidth, h), "OK"))  
 		{
 			Deactivate ();
 
@@ -360,15 +360,15 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 		
 		
 		string[] options = new string[]{"Smart Charts", "Note Names", "Staff Only", "Finger Charts"};
-		string[] choptions = new string[]{"Auto", "Manual", "Chase"};
+		string[] listeningModeNames = new string[]{"Auto", "Manual", "Chase"};
 		
 		// Display mode indexes this array directly, so the order must match the values 0 to 3 used
 		// by the buttons: 3 maps to Finger Charts.
 		string disp = options[displayMode];
-		string choption = choptions[listeningMode];
+		string listeningModeName = listeningModeNames[listeningMode];
 		
 		parameters ["DisplayMode"] = string.Empty + disp;
-		parameters ["ListeningMode"] = string.Empty + choption;
+		parameters ["ListeningMode"] = string.Empty + listeningModeName;
 		parameters ["ChangedTempo"] = string.Empty + (tempoOverride != song.originalTempo);
 		parameters ["UserSetTranspose"] = string.Empty +SingletonScript<BuildMode>.i.UserSettingsTransposeOnParse;
 		parameters ["MuteMainTrack"] = string.Empty + SingletonScript<BuildMode>.i.userMuteMainTrack;
