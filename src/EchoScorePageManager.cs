@@ -132,17 +132,17 @@ public class EchoScorePageManager : SingletonScript<EchoScorePageManager> {
 		} else {
 			touchAnythingText.text = "Touch any note to hear the tone";
 		}
-		string tt = currentSong.songHistory.GetValueFor(SavedDataType.TimePlayed, findHistoryFor, songHistoryIndex);
-		string qq = currentSong.songHistory.GetValueFor(SavedDataType.PlayerQuit, findHistoryFor, songHistoryIndex);
-		Debug.Log(" Time: " + tt + " playerQuit: " + qq);
+		string timePlayed = currentSong.songHistory.GetValueFor(SavedDataType.TimePlayed, findHistoryFor, songHistoryIndex);
+		string playerQuit = currentSong.songHistory.GetValueFor(SavedDataType.PlayerQuit, findHistoryFor, songHistoryIndex);
+		Debug.Log(" Time: " + timePlayed + " playerQuit: " + playerQuit);
 		// Missing time or quit data leaves the time line blank instead of showing partial text.
-		if(tt == null || qq == null)
+		if(timePlayed == null || playerQuit == null)
 		{
 			timeText.text = string.Empty;
 		}
-		else if(qq.Equals("False"))
+		else if(playerQuit.Equals("False"))
 		{
-			timeText.text = string.Format("Time: " + tt + " seconds");
+			timeText.text = string.Format("Time: " + timePlayed + " seconds");
 		} 
 		else
 		{
@@ -362,9 +362,9 @@ public class EchoScorePageManager : SingletonScript<EchoScorePageManager> {
 		else{
 			// The last character must be a single octave digit; "C#4" gives octave 4 and label
 			// "C#".
-			int note_num = int.Parse(""+ note_str[System.Linq.Enumerable.Count<char>(note_str) - 1]);
+			int octave = int.Parse(""+ note_str[System.Linq.Enumerable.Count<char>(note_str) - 1]);
 			string note_cln = note_str.Substring(0, System.Linq.Enumerable.Count<char>(note_str) - 1);
-			bar.Setup((a/b), note_cln + note_num, outOfText, false);
+			bar.Setup((a/b), note_cln + octave, outOfText, false);
 			bar.clickAction = delegate() { 
 				Destroy(fingeringChart);
 				fingeringChart = null;
@@ -383,10 +383,10 @@ public class EchoScorePageManager : SingletonScript<EchoScorePageManager> {
 				else{
 					fingeringChart = (GameObject)Instantiate(singlePrefab, pos, Quaternion.identity);
 					fingeringChart.transform.localScale = Vector3.one * scoreFingerChartScale;
-					FingeringChartBoxSingle v = fingeringChart.GetComponent<FingeringChartBoxSingle>();
-					v.scaleForChart = this.scoreFingerChartScale;
-					v.note = note;
-					v.UpdateImageTo(pos, 0.0075f);
+					FingeringChartBoxSingle chart = fingeringChart.GetComponent<FingeringChartBoxSingle>();
+					chart.scaleForChart = this.scoreFingerChartScale;
+					chart.note = note;
+					chart.UpdateImageTo(pos, 0.0075f);
 
 					Debug.Log("Showing score finger chart for: " + note + " ( created via: " + note_str +") Calculated octave: "+ note.octave);
 
