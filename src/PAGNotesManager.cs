@@ -280,12 +280,12 @@ public class PAGNotesManager : SingletonPAGGameScript
 		string saveString = "EchoGame-" + currentSong.filename;
 		// Only the best score is kept: the stored value is replaced only if the new score is
 		// higher.
-		float oldResult = Mathf.Max(PlayerPrefs.GetFloat(saveString, 0f), finalScore);
+		float bestResult = Mathf.Max(PlayerPrefs.GetFloat(saveString, 0f), finalScore);
 		
 		// score should always be 0.0-1.0, but just in case
-		oldResult = Mathf.Clamp01(oldResult);
-		PlayerPrefs.SetFloat(saveString, oldResult);
-		Debug.Log ("Saving score string: " + saveString + " to " + oldResult);
+		bestResult = Mathf.Clamp01(bestResult);
+		PlayerPrefs.SetFloat(saveString, bestResult);
+		Debug.Log ("Saving score string: " + saveString + " to " + bestResult);
 		
 		if (i.gameMode == GameMode.LessonExerciseMode)
 		{
@@ -299,7 +299,7 @@ public class PAGNotesManager : SingletonPAGGameScript
 				egui.gameIcon = genericRecorderPAG;
 			}
 			
-			egui.Setup(oldResult);
+			egui.Setup(bestResult);
 			// The end-of-game UI replaces the game, so this manager, the staff, the finger boxes
 			// and pitch detection are destroyed.
 			Destroy(gameObject);
