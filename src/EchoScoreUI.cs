@@ -123,11 +123,11 @@ public class EchoScoreUI : SingletonScript<EchoScoreUI>
     /// <summary>
     /// Must be called before SendEmailButton, or the title and report in the mail body are null.
     /// </summary>
-    public void SetupForMail(string title, string str, bool b)
+    public void SetupForMail(string title, string report, bool hideMail)
     {
         songTitle = title;
-        songSummaryTextReport = str;
-        hideMailButton = b;
+        songSummaryTextReport = report;
+        hideMailButton = hideMail;
     }
 
 
