@@ -48,14 +48,14 @@ public partial class FingeringChartBox : Touchable {
 		
 		// The rectangle is centred on x and hangs down from ChartYOffset.
 		Rect r = new Rect(-w / 2, ChartYOffset() - h, w, h);
-		GameObject mom = HighlightableQuad(r, boxBorderRadius, name+"Q", transform); 
+		GameObject whiteQuad = HighlightableQuad(r, boxBorderRadius, name+"Q", transform); 
 
-		colorableRenderer = mom.GetComponent<Renderer>();
-		outlineRenderer = mom.transform.parent.GetComponent<Renderer>();
+		colorableRenderer = whiteQuad.GetComponent<Renderer>();
+		outlineRenderer = whiteQuad.transform.parent.GetComponent<Renderer>();
 
-		mom.transform.parent.position = pos;
+		whiteQuad.transform.parent.position = pos;
 		UpdateImage();		
-		return mom;
+		return whiteQuad;
 	}
 
 	
@@ -72,14 +72,14 @@ public partial class FingeringChartBox : Touchable {
 			name, parent, blackMaterial);
 		
 		
-		GameObject whiteQuadParent = Util.MakeGameObject(
+		GameObject whiteQuad = Util.MakeGameObject(
 			new Vector3(r.xMax - radius, r.yMax - radius, -radius),
 			new Vector3(r.xMax - radius, r.yMin + radius, -radius),
 			new Vector3(r.xMin + radius, r.yMax - radius, -radius),
 			new Vector3(r.xMin + radius, r.yMin + radius, -radius),
 			name, result.transform, whiteMaterial);
 		
-		return whiteQuadParent;
+		return whiteQuad;
 		
 	}
 
