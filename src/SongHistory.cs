@@ -320,8 +320,8 @@ public class SongHistory
             string statPerc = string.Format("{0:0.00}%", correct * 100f / (float)perfectScore);
             string timeOfDay = string.Empty;
             timeOfDays.TryGetValue(recordNum, out timeOfDay);
-            string mins = string.Empty;
-            timesPlayed.TryGetValue(recordNum, out mins);
+            string duration = string.Empty;
+            timesPlayed.TryGetValue(recordNum, out duration);
             string quit = string.Empty;
             playerQuits.TryGetValue(recordNum, out quit);
             string date = string.Empty;
@@ -334,7 +334,7 @@ public class SongHistory
             // Commas in the title are replaced with spaces so they do not split the row.
             string songTitle = song.title.Replace(",", " ");
             string newText = string.Format("{0},{1},{2},{3},{4},{5},{6},{7}\n",
-                                           songTitle, date, timeOfDay, statPerc, correct, mins, quit, notes);
+                                           songTitle, date, timeOfDay, statPerc, correct, duration, quit, notes);
             ret += newText;
         }
         ret += "\n";
