@@ -62,10 +62,10 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 		tempoOverride = SingletonPAGGameScript.parentInstance.currentSong.tempo;
 		
 	}
-	public void SetDefaults(int disp, int score)
+	public void SetDefaults(int disp, int listenM)
 	{
 		displayMode = disp;
-		listeningMode = score;
+		listeningMode = listenM;
 	}
 	
 	/// <summary>
@@ -93,7 +93,7 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 		float x = 40;
 		float y = windowOffset;
 		
-		Color accompanyingOptionColumn = new Color(0.75f,0.75f,0.75f, guiAlpha);
+		Color unselectedColor = new Color(0.75f,0.75f,0.75f, guiAlpha);
 
 		if(showAccompanyment)
 		{
@@ -127,16 +127,16 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 			GUI.color = origColor;
 			GUI.Label(new Rect(x, y+spacing, w, h), "Listening Mode", "Font35");
 			y += h+spacing;
-			GUI.color = listeningMode == 0 ? origColor : accompanyingOptionColumn ;
+			GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_WAIT ? origColor : unselectedColor ;
 			if(Button(new Rect(x,y, w, h), "Wait"))
 			{
-				listeningMode = 0;
+				listeningMode = SingletonPAGGameScript.LISTENING_MODE_WAIT;
 			}
 			y += h+spacing;
-			GUI.color = listeningMode == 1 ? origColor : accompanyingOptionColumn ;
+			GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_MANUAL ? origColor : unselectedColor ;
 			if(Button(new Rect(x,y, w, h), "Manual"))
 			{
-				listeningMode = 1;
+				listeningMode = SingletonPAGGameScript.LISTENING_MODE_MANUAL;
 			}
 			
 			y += 40;
@@ -152,17 +152,17 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 				GUI.color = origColor;
 				GUI.Label(new Rect(x + w / 2 + 20, y+spacing, w, h), "Listening Mode", "Font35");
 				y += h+spacing;
-				GUI.color = listeningMode == 0 ? origColor : accompanyingOptionColumn ;
+				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_WAIT ? origColor : unselectedColor ;
 				if(Button(new Rect(x+20,y, w, h), "Wait"))
 				{
-					listeningMode = 0;
+					listeningMode = SingletonPAGGameScript.LISTENING_MODE_WAIT;
 				}
 				// Puts the Manual button in the right column, on the same row as Wait.
 				x = width - w - 40 - 20;
-				GUI.color = listeningMode == 1 ? origColor : accompanyingOptionColumn ;
+				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_MANUAL ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Manual"))
 				{
-					listeningMode = 1;
+					listeningMode = SingletonPAGGameScript.LISTENING_MODE_MANUAL;
 				}
 				y += h+spacing;
 				y += (h+spacing) /3;
@@ -173,29 +173,29 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 			{		
 				GUI.Label(new Rect(x, y+spacing, w, h), "Display Mode", "Font35");
 				y += h+spacing;
-				GUI.color = displayMode == 0 ? origColor : accompanyingOptionColumn ;
+				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Smart Charts"))
 				{
-					displayMode = 0;
+					displayMode = SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS;
 				}
 				
 				y += h+spacing;
-				GUI.color = displayMode == 3 ? origColor : accompanyingOptionColumn ;
+				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_ALWAYS_CHART ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Finger Charts On"))
 				{
-					displayMode = 3;
+					displayMode = SingletonPAGGameScript.DISPLAY_MODE_ALWAYS_CHART;
 				}
 				y += h+spacing;
-				GUI.color = displayMode == 1 ? origColor : accompanyingOptionColumn ;
+				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_NOTE_NAMES ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Note Names"))
 				{
-					displayMode = 1;
+					displayMode = SingletonPAGGameScript.DISPLAY_MODE_NOTE_NAMES;
 				}
 				y += h+spacing;
-				GUI.color = displayMode == 2 ? origColor : accompanyingOptionColumn ;
+				GUI.color = displayMode == SingletonPAGGameScript.DISPLAY_MODE_STAFF_ONLY ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Staff Only"))
 				{
-					displayMode = 2;
+					displayMode = SingletonPAGGameScript.DISPLAY_MODE_STAFF_ONLY;
 				}
 				
 				y += h+spacing;
@@ -208,16 +208,16 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 				GUI.color = origColor;
 				GUI.Label(new Rect(x, y+spacing, w, h), "Listening Mode", "Font35");
 				y += h+spacing;
-				GUI.color = listeningMode == 0 ? origColor : accompanyingOptionColumn ;
+				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_WAIT ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Wait"))
 				{
-					listeningMode = 0;
+					listeningMode = SingletonPAGGameScript.LISTENING_MODE_WAIT;
 				}
 				y += h+spacing;
-				GUI.color = listeningMode == 1 ? origColor : accompanyingOptionColumn ;
+				GUI.color = listeningMode == SingletonPAGGameScript.LISTENING_MODE_MANUAL ? origColor : unselectedColor ;
 				if(Button(new Rect(x,y, w, h), "Manual"))
 				{
-					listeningMode = 1;
+					listeningMode = SingletonPAGGameScript.LISTENING_MODE_MANUAL;
 				}
 				y += h+spacing;
 				GUI.color = origColor;
@@ -296,9 +296,9 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 		float buttonOffset = buttonWidth + 10;
 		// Four buttons are laid out from two button offsets left of centre; the help button uses a
 		// narrower width.
-		float leftChoptionCenter = (width/2f) - buttonOffset*2;
+		float buttonsLeft = (width/2f) - buttonOffset*2;
 		
-		if(Button(new Rect(leftChoptionCenter + spacing,windowOffset, h*1.6f, h), "?"))  
+		if(Button(new Rect(buttonsLeft + spacing,windowOffset, h*1.6f, h), "?"))  
 		{
 			// Options are logged before closing, since the help view replaces this dialog.
 			SendAnalyticsOfOptions();
@@ -308,15 +308,15 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 
 		} 
 		
-		if(Button(new Rect(leftChoptionCenter + buttonOffset* 1,windowOffset, buttonWidth, h), "Defaults"))  
+		if(Button(new Rect(buttonsLeft + buttonOffset* 1,windowOffset, buttonWidth, h), "Defaults"))  
 		{
 			tempoOverride = song.originalTempo;
 			SingletonScript<BuildMode>.i.UserSettingsTransposeOnParse = 0;
-			displayMode = 0;
-			listeningMode = 0;
+			displayMode = SingletonPAGGameScript.DISPLAY_MODE_SMART_FINGERINGS;
+			listeningMode = SingletonPAGGameScript.LISTENING_MODE_WAIT;
 		} 
 		
-		if(Button(new Rect(leftChoptionCenter + buttonOffset* 2,windowOffset, buttonWidth, h), "End Song"))  
+		if(Button(new Rect(buttonsLeft + buttonOffset* 2,windowOffset, buttonWidth, h), "End Song"))  
 		{
 			Deactivate ();
 			
@@ -329,7 +329,7 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 		} 
 		
 		// Done button
-		if(Button(new Rect(leftChoptionCenter + buttonOffset* 3,windowOffset, buttonWidth, h), "OK"))  
+		if(Button(new Rect(buttonsLeft + buttonOffset* 3,windowOffset, buttonWidth, h), "OK"))  
 		{
 			Deactivate ();
 
@@ -360,15 +360,15 @@ public class EchoOptionsDialog : SingletonDialog<EchoOptionsDialog>
 		
 		
 		string[] options = new string[]{"Smart Charts", "Note Names", "Staff Only", "Finger Charts"};
-		string[] choptions = new string[]{"Auto", "Manual", "Chase"};
+		string[] listeningModeNames = new string[]{"Auto", "Manual", "Chase"};
 		
 		// Display mode indexes this array directly, so the order must match the values 0 to 3 used
 		// by the buttons: 3 maps to Finger Charts.
 		string disp = options[displayMode];
-		string choption = choptions[listeningMode];
+		string listeningModeName = listeningModeNames[listeningMode];
 		
 		parameters ["DisplayMode"] = string.Empty + disp;
-		parameters ["ListeningMode"] = string.Empty + choption;
+		parameters ["ListeningMode"] = string.Empty + listeningModeName;
 		parameters ["ChangedTempo"] = string.Empty + (tempoOverride != song.originalTempo);
 		parameters ["UserSetTranspose"] = string.Empty +SingletonScript<BuildMode>.i.UserSettingsTransposeOnParse;
 		parameters ["MuteMainTrack"] = string.Empty + SingletonScript<BuildMode>.i.userMuteMainTrack;

@@ -94,7 +94,7 @@ public class EchoScoreUI : SingletonScript<EchoScoreUI>
         playSpriteDown = previewRecordingButton.spriteState.pressedSprite;
         playSpriteUp = previewRecordingButton.image.sprite;
 
-        ((Component)previewRecordingButton).gameObject.SetActive(showRecordedStuff);
+        previewRecordingButton.gameObject.SetActive(showRecordedStuff);
 
         // The |= keeps a hide flag that SetupForMail set earlier, and research-report builds
         // always hide the mail button.
@@ -123,11 +123,11 @@ public class EchoScoreUI : SingletonScript<EchoScoreUI>
     /// <summary>
     /// Must be called before SendEmailButton, or the title and report in the mail body are null.
     /// </summary>
-    public void SetupForMail(string title, string str, bool b)
+    public void SetupForMail(string title, string report, bool hideMail)
     {
         songTitle = title;
-        songSummaryTextReport = str;
-        hideMailButton = b;
+        songSummaryTextReport = report;
+        hideMailButton = hideMail;
     }
 
 

@@ -117,8 +117,7 @@ public class NoteDrawer : MusicDrawerSingleton
 	
 	public void DrawNote(SongParser.Note n, float x, int notePositionOnStaff, bool flip, float barYTop)
 	{
-		int staffPosition = notePositionOnStaff;
-		float noteY = staffPosition * staffSpaceWidth / 2f + barYTop;
+		float noteY = notePositionOnStaff * staffSpaceWidth / 2f + barYTop;
 		Vector3 startPoint = new Vector3(noteStartingPoint.x + x, noteY, noteStartingPoint.z - .1f);
 		GameObject g = null;
 		int prefabIndex = -1;
@@ -201,9 +200,9 @@ public class NoteDrawer : MusicDrawerSingleton
 				accidentalG.transform.localScale = flipTransform;
 			}
 			if (n.isDotted()) {
-				GameObject accidentalG = Instantiate(dotPrefab, startPoint + new Vector3(noteDotXOffset, noteDotYOffset, 0f), Quaternion.Euler(0f,180f, 0f)) as GameObject;
-				accidentalG.transform.localScale = flipTransform * dotScale;
-				accidentalG.transform.parent = noteBase;
+				GameObject dotG = Instantiate(dotPrefab, startPoint + new Vector3(noteDotXOffset, noteDotYOffset, 0f), Quaternion.Euler(0f,180f, 0f)) as GameObject;
+				dotG.transform.localScale = flipTransform * dotScale;
+				dotG.transform.parent = noteBase;
 			}
 			if (n.tiedNote != null) {
 				// The tie length is proportional to the note's ticks. It is centred by shifting
@@ -264,14 +263,14 @@ public class NoteDrawer : MusicDrawerSingleton
 			float width = duration;
 			GameObject barG = Instantiate(tupletBarPrefab, Vector3.zero, Quaternion.Euler(0f,180f, 0f)) as GameObject;
 			barG.transform.parent = noteDestination;
-			Vector3 tieScale = barG.transform.localScale;
-			barG.transform.position = startPoint + new Vector3(startOffset + tieScale.x * width / 2f, flipOffsetY * tupletOffset.y, 0f);
-			barG.transform.localScale = new Vector3(tieScale.x * width, -flipOffsetY * tieScale.y, 1f);
+			Vector3 barScale = barG.transform.localScale;
+			barG.transform.position = startPoint + new Vector3(startOffset + barScale.x * width / 2f, flipOffsetY * tupletOffset.y, 0f);
+			barG.transform.localScale = new Vector3(barScale.x * width, -flipOffsetY * barScale.y, 1f);
 			barG.transform.parent = noteBase;
 			
 			GameObject numberG = Instantiate(tupletNumberPrefab, Vector3.zero, Quaternion.Euler(0f,180f, 0f)) as GameObject;
 			numberG.transform.parent = noteDestination;
-			numberG.transform.position = startPoint + new Vector3(startOffset + tieScale.x * width / 2f, flipOffsetY * tupletOffset.y + tuplet3OffsetY*flipOffsetY, 0f);
+			numberG.transform.position = startPoint + new Vector3(startOffset + barScale.x * width / 2f, flipOffsetY * tupletOffset.y + tuplet3OffsetY*flipOffsetY, 0f);
 			numberG.transform.parent = noteBase;
 		}
 		
@@ -297,8 +296,7 @@ public class NoteDrawer : MusicDrawerSingleton
             clefPrefab = bassClefPrefab;
         }
 
-        GameObject g = Instantiate(clefPrefab, new Vector3(x, y, 0f) + offset, Quaternion.Euler(0f,180f, 0f)) as GameObject;
-		return g;
+        return Instantiate(clefPrefab, new Vector3(x, y, 0f) + offset, Quaternion.Euler(0f,180f, 0f)) as GameObject;
 	}
 
 	/// <summary>
@@ -352,8 +350,7 @@ public class NoteDrawer : MusicDrawerSingleton
 			}
 
 			int staffPosition = n.CurrentClefStaffPosition();
-			bool FlippedYDirResult = FlippedYDir(n);
-			DrawNote(n, noteX, staffPosition, FlippedYDirResult, noteY);
+			DrawNote(n, noteX, staffPosition, FlippedYDir(n), noteY);
 			ticksSoFar += n.noteTicks;
 		}
 		return i_note;

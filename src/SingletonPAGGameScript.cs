@@ -80,7 +80,7 @@ abstract public class SingletonPAGGameScript : Script {
 
 		// Keyboard builds always draw charts, whatever mode was chosen or stored.
 		if(SingletonScript<BuildMode>.i.UsesKeyboard()) {
-			displayMode = 3;
+			displayMode = DISPLAY_MODE_ALWAYS_CHART;
 		}
 
 		string songFilenameAnalytics = null;
@@ -679,9 +679,7 @@ abstract public class SingletonPAGGameScript : Script {
 	public int GetCurrentNoteTickCount()
 	{
 		float t = SingletonScript<TimeManager>.i.GetTime();
-		int u = (int) (t / currentSong.secondsPerNoteTick);
-
-		return u;
+		return (int) (t / currentSong.secondsPerNoteTick);
 	}
 
 	public void BackToStart()
@@ -708,10 +706,9 @@ abstract public class SingletonPAGGameScript : Script {
 
 	public void SetPage(int page)
 	{
-		// Despite its name, this value is ticks per page: measures per line times ticks per
-		// measure times lines per page.
-		int measuresPerLine = MusicDrawerSingleton.MEASURES_PER_LINE * currentSong.ticksPerMeasure * GetLinesPerPage();
-		float amountPerPage = measuresPerLine * currentSong.secondsPerNoteTick;
+		// Ticks per page: measures per line times ticks per measure times lines per page.
+		int ticksPerPage = MusicDrawerSingleton.MEASURES_PER_LINE * currentSong.ticksPerMeasure * GetLinesPerPage();
+		float amountPerPage = ticksPerPage * currentSong.secondsPerNoteTick;
 		// A small offset lands just past the page boundary, so floor-based page math reads the new
 		// page and not the previous one.
 		float grace = .001f;
@@ -752,11 +749,10 @@ abstract public class SingletonPAGGameScript : Script {
 
 	public int GetPageCount()
 	{
-		float c = (float) currentSong.totalTicks.f / (MusicDrawerSingleton.MEASURES_PER_LINE * currentSong.ticksPerMeasure * GetLinesPerPage());
+		float c = currentSong.totalTicks.f / (MusicDrawerSingleton.MEASURES_PER_LINE * currentSong.ticksPerMeasure * GetLinesPerPage());
 		// A partial last page counts as a page. For example, 250 ticks at 100 ticks per page gives
 		// 3 pages.
-		int d = Mathf.CeilToInt(c);
-		return d;
+		return Mathf.CeilToInt(c);
 	}
 
 	public float GetCurrentPageAsFloat()
