@@ -5,7 +5,7 @@ public abstract class BaseGame : Script {
 
 	public AudioClip introClip;
 
-	AudioSource ass;
+	AudioSource introSource;
 
 	public GameObject note1;
 	public GameObject note2;
@@ -111,7 +111,7 @@ public abstract class BaseGame : Script {
 	}
 
 	public bool isIntroPlaying() {
-		return ass != null && ass.isPlaying;
+		return introSource != null && introSource.isPlaying;
 	}
 
 	public void StartIntroClip() {
@@ -120,14 +120,14 @@ public abstract class BaseGame : Script {
 			return;
 		
 		// The AudioSource is added once and then reused for later intro plays.
-		if(ass==null) {
-			ass = gameObject.AddComponent<AudioSource>();
-			ass.loop = false;
+		if(introSource==null) {
+			introSource = gameObject.AddComponent<AudioSource>();
+			introSource.loop = false;
 		}
         // Subclasses may return a different clip or null. A null clip leaves the source silent.
-        ass.clip = GetIntroClip();
-        if(ass.clip != null)
-		    ass.Play();
+        introSource.clip = GetIntroClip();
+        if(introSource.clip != null)
+		    introSource.Play();
 	}
 
     public virtual AudioClip GetIntroClip() {
