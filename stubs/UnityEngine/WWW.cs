@@ -39,37 +39,19 @@ namespace UnityEngine {
 			get { return address; }
 		}
 
-		/// <summary>The downloaded data as a clip: a PCM WAV file (8, 16 or 32-bit integer or 32-bit float samples) is decoded; anything else gives null.</summary>
+		/// <summary>The downloaded data as a clip: a PCM WAV file is decoded (see Wav); anything else gives null.</summary>
 		public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType) {
-			if (data == null || data.Length < 12 || System.Text.Encoding.ASCII.GetString(data, 0, 4) != "RIFF") return null;
-			int format = 0, channels = 0, rate = 0, bits = 0;
-			for (int at = 12; at + 8 <= data.Length; ) {
-				string id = System.Text.Encoding.ASCII.GetString(data, at, 4);
-				int size = Math.Min(BitConverter.ToInt32(data, at + 4), data.Length - at - 8);
-				at += 8;
-				if (id == "fmt ") {
-					format = BitConverter.ToInt16(data, at);
-					channels = BitConverter.ToInt16(data, at + 2);
-					rate = BitConverter.ToInt32(data, at + 4);
-					bits = BitConverter.ToInt16(data, at + 14);
-				} else if (id == "data" && channels > 0 && (bits == 8 || bits == 16 || bits == 32)) {
-					int bytes = bits / 8;
-					var samples = new float[size / bytes / channels * channels];
-					for (int i = 0; i < samples.Length; i++) samples[i] = Sample(at + i * bytes, format, bits);
-					AudioClip clip = AudioClip.Create(Path.GetFileNameWithoutExtension(address), samples.Length / channels, channels, rate, stream);
-					clip.SetData(samples, 0);
-					return clip;
-				}
-				at += size + (size & 1);
+			if (data == null) return null;
+			float[] samples;
+			int channels, rate;
+			try {
+				samples = Wav.Decode(data, address, out channels, out rate);
+			} catch (ArgumentException) {
+				return null;
 			}
-			return null;
-		}
-
-		float Sample(int at, int format, int bits) {
-			if (format == 3 && bits == 32) return BitConverter.ToSingle(data, at);
-			if (bits == 8) return (data[at] - 128) / 128f;
-			if (bits == 16) return BitConverter.ToInt16(data, at) / 32768f;
-			return BitConverter.ToInt32(data, at) / 2147483648f;
+			AudioClip clip = AudioClip.Create(Path.GetFileNameWithoutExtension(address), samples.Length / channels, channels, rate, stream);
+			clip.SetData(samples, 0);
+			return clip;
 		}
 
 		public void Dispose() {}
