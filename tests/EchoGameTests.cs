@@ -25,7 +25,7 @@ public class EchoGameTests {
 	static string PlayedSong(string filename, string instrument = "Recorder", int wrongAt = -1, int notes = int.MaxValue, float dropout = 0) {
 		new Run("--instrument", instrument).Until(0);
 		SongParser.Song song = SongList.i.GetSong(filename);
-		const int rate = 44100;
+		const int rate = Tone.Rate;
 		var samples = new List<float>();
 		void Add(float seconds, int nn) {
 			double f = 440 * Math.Pow(2, (nn - 69) / 12.0);
@@ -54,11 +54,7 @@ public class EchoGameTests {
 			}
 			Add(0.5f, -1);
 		}
-		var bytes = new byte[samples.Count * 2];
-		for (int i = 0; i < samples.Count; i++) BitConverter.GetBytes((short)(samples[i] * short.MaxValue)).CopyTo(bytes, i * 2);
-		string path = Path.Combine(Path.GetTempPath(), "song-" + Guid.NewGuid().ToString("N") + ".wav");
-		WavWriter.WriteWavFile(bytes, bytes.Length, rate, path);
-		return path;
+		return Tone.WavFile("song", samples.Select(v => (double)v));
 	}
 
 	static SongParser.Song Song {

@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -8,18 +8,15 @@ public class MiniGameTests {
 	/// <summary>Microphone input for the breath games: white noise at a level in dB of full scale for
 	/// each stretch of seconds, silence where the level is null.</summary>
 	static string Breath(params (float seconds, float? dB)[] stretches) {
-		const int rate = 44100;
 		var random = new System.Random(1);
-		var bytes = new MemoryStream();
+		var samples = new List<double>();
 		foreach (var (seconds, dB) in stretches) {
 			// Uniform noise in -a..a has an RMS of a/sqrt(3).
 			double a = dB.HasValue ? Math.Pow(10, dB.Value / 20) * Math.Sqrt(3) : 0;
-			for (int i = 0; i < (int)(seconds * rate); i++)
-				bytes.Write(BitConverter.GetBytes((short)((random.NextDouble() * 2 - 1) * a * short.MaxValue)), 0, 2);
+			for (int i = 0; i < (int)(seconds * Tone.Rate); i++)
+				samples.Add((random.NextDouble() * 2 - 1) * a);
 		}
-		string path = Path.Combine(Path.GetTempPath(), "breath-" + Guid.NewGuid().ToString("N") + ".wav");
-		WavWriter.WriteWavFile(bytes.ToArray(), (int)bytes.Length, rate, path);
-		return path;
+		return Tone.WavFile("breath", samples);
 	}
 
 	static bool Shows(string text) {
@@ -141,20 +138,18 @@ public class MiniGameTests {
 
 	/// <summary>A strummed G chord: six strings with their overtones and a pick's click, dying away.</summary>
 	static string Strum() {
-		const int rate = 44100;
+		const int rate = Tone.Rate;
 		float[] strings = { 98, 123.47f, 146.83f, 196, 246.94f, 392 };
 		var random = new System.Random(1);
-		var bytes = new byte[rate * 2];
+		var samples = new double[rate];
 		for (int i = 0; i < rate; i++) {
 			double t = (double)i / rate, v = 0;
 			foreach (float f in strings)
 				for (int n = 1; n <= 8; n++) v += Math.Sin(2 * Math.PI * f * n * t) / n / 8;
 			v = v * Math.Exp(-2 * t) + (random.NextDouble() * 2 - 1) * 0.5 * Math.Exp(-40 * t);
-			BitConverter.GetBytes((short)(Math.Clamp(v * 0.9, -1, 1) * short.MaxValue)).CopyTo(bytes, i * 2);
+			samples[i] = Math.Clamp(v * 0.9, -1, 1);
 		}
-		string path = Path.Combine(Path.GetTempPath(), "strum-" + Guid.NewGuid().ToString("N") + ".wav");
-		WavWriter.WriteWavFile(bytes, bytes.Length, rate, path);
-		return path;
+		return Tone.WavFile("strum", samples);
 	}
 
 	[Fact]

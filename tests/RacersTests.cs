@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -104,18 +103,11 @@ public class RacersTests {
 		Assert.Contains(Gui.Controls, c => c.text == "Hearing Chords");
 	}
 
-	const int Rate = 44100;
-
-	static string WavFile(float[] samples) {
-		byte[] bytes = samples.SelectMany(v => BitConverter.GetBytes((short)(v * short.MaxValue))).ToArray();
-		string path = Path.Combine(Path.GetTempPath(), "racers-" + Guid.NewGuid().ToString("N") + ".wav");
-		WavWriter.WriteWavFile(bytes, bytes.Length, Rate, path);
-		return path;
-	}
+	const int Rate = Tone.Rate;
 
 	/// <summary>A WAV of sine tones one after another, each (frequency, seconds).</summary>
 	static string Tones(IEnumerable<(float freq, float seconds)> tones) {
-		return WavFile(tones.SelectMany(t => Enumerable.Range(0, (int)(t.seconds * Rate)).Select(i => (float)(0.4 * Math.Sin(2 * Math.PI * t.freq * i / Rate)))).ToArray());
+		return Tone.WavFile("racers", tones.SelectMany(t => Enumerable.Range(0, (int)(t.seconds * Rate)).Select(i => 0.4 * Math.Sin(2 * Math.PI * t.freq * i / Rate))));
 	}
 
 	/// <summary>A chord strummed on the guitar, low string first, each string dying away.</summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -19,7 +18,7 @@ public class TabGameTests {
 	/// struck a second after the last one's length, once the game has come to it.
 	/// </summary>
 	static string Strums(float tempo, string track) {
-		const int rate = 44100;
+		const int rate = Tone.Rate;
 		float tick = 60f / tempo / 2;
 		var strums = new List<(string chord, float at, float until)>();
 		float t = 0;
@@ -43,11 +42,7 @@ public class TabGameTests {
 				foreach (int n in notes) samples[i] += (float)(ring * Math.Sin(2 * Math.PI * 440 * Math.Pow(2, (n - 69) / 12.0) * s));
 			}
 		}
-		var bytes = new byte[samples.Length * 2];
-		for (int i = 0; i < samples.Length; i++) BitConverter.GetBytes((short)(samples[i] * 0.5 * short.MaxValue)).CopyTo(bytes, i * 2);
-		string path = Path.Combine(Path.GetTempPath(), "strums-" + Guid.NewGuid().ToString("N") + ".wav");
-		WavWriter.WriteWavFile(bytes, bytes.Length, rate, path);
-		return path;
+		return Tone.WavFile("strums", samples.Select(v => v * 0.5));
 	}
 
 	/// <summary>Opens the chord play-along on a song, closing the first-time help as a player would.</summary>

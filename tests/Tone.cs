@@ -1,19 +1,27 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
-/// <summary>Writes test input for the microphone: a 16-bit mono WAV of sine tones sounding together.</summary>
+/// <summary>Writes test input for the microphone: 16-bit mono WAVs at Rate Hz.</summary>
 public static class Tone {
+	public const int Rate = 44100;
+
+	/// <summary>Sine tones sounding together.</summary>
 	public static string Wav(float seconds, params float[] frequencies) {
-		const int rate = 44100;
-		int n = (int)(seconds * rate);
-		var bytes = new byte[n * 2];
-		for (int i = 0; i < n; i++) {
+		int n = (int)(seconds * Rate);
+		return WavFile("tone", Enumerable.Range(0, n).Select(i => {
 			double v = 0;
-			foreach (float f in frequencies) v += Math.Sin(2 * Math.PI * f * i / rate);
-			BitConverter.GetBytes((short)(v / frequencies.Length * 0.5 * short.MaxValue)).CopyTo(bytes, i * 2);
-		}
-		string path = Path.Combine(Path.GetTempPath(), "tone-" + Guid.NewGuid().ToString("N") + ".wav");
-		WavWriter.WriteWavFile(bytes, bytes.Length, rate, path);
+			foreach (float f in frequencies) v += Math.Sin(2 * Math.PI * f * i / Rate);
+			return v / frequencies.Length * 0.5;
+		}));
+	}
+
+	/// <summary>Samples in -1..1 written to a new file in the temp folder whose name begins with name; returns its path.</summary>
+	public static string WavFile(string name, IEnumerable<double> samples) {
+		byte[] bytes = samples.SelectMany(v => BitConverter.GetBytes((short)(v * short.MaxValue))).ToArray();
+		string path = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N") + ".wav");
+		WavWriter.WriteWavFile(bytes, bytes.Length, Rate, path);
 		return path;
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,17 +6,15 @@ using Xunit;
 public class TunerTests {
 	/// <summary>A plucked string: its note with two overtones, dying away, the given cents off.</summary>
 	static string Pluck(float frequency, float cents = 0, float seconds = 2) {
-		const int rate = 44100;
+		const int rate = Tone.Rate;
 		double f = frequency * Math.Pow(2, cents / 1200);
-		var bytes = new byte[(int)(seconds * rate) * 2];
-		for (int i = 0; i < bytes.Length / 2; i++) {
+		var samples = new double[(int)(seconds * rate)];
+		for (int i = 0; i < samples.Length; i++) {
 			double t = (double)i / rate, w = 2 * Math.PI * f * t;
 			double v = (Math.Sin(w) + 0.5 * Math.Sin(2 * w) + 0.25 * Math.Sin(3 * w)) / 1.75 * 0.6 * Math.Exp(-t / 2);
-			BitConverter.GetBytes((short)(v * short.MaxValue)).CopyTo(bytes, i * 2);
+			samples[i] = v;
 		}
-		string path = Path.Combine(Path.GetTempPath(), "pluck-" + Guid.NewGuid().ToString("N") + ".wav");
-		WavWriter.WriteWavFile(bytes, bytes.Length, rate, path);
-		return path;
+		return Tone.WavFile("pluck", samples);
 	}
 
 	static string Label(string start) {
