@@ -304,9 +304,7 @@ public class EchoScorePageManager : SingletonScript<EchoScorePageManager> {
 		foreach(KeyValuePair<string,string> kvp in song.songHistory.GetNoteScoresFor(findHistoryFor, loadSongIndex)){
 			// Past maxNum there is no room for a bar, but the note still counts in the totals.
 			if(i >= maxNum){
-				string[] outOf = kvp.Value.Split('/');
-				this.correct += (int)float.Parse(outOf[0].Trim());
-				this.total += (int)float.Parse(outOf[1].Trim());
+				CountScore(kvp.Value, out _, out _);
 				continue;
 			}
 
@@ -324,6 +322,20 @@ public class EchoScorePageManager : SingletonScript<EchoScorePageManager> {
 		this.summaryText.text = "Total Score: " + this.correct + " of " + this.total + " " + bit;
 	}
 
+	/// <summary>
+	/// Adds an "a/b" score to the totals. Score text must be "a/b"; a missing slash or a non-number
+	/// throws.
+	/// </summary>
+	void CountScore(string outOfText, out float a, out float b)
+	{
+		string[] outOfParse = outOfText.Split('/');
+		a = float.Parse(outOfParse[0].Trim());
+		b = float.Parse(outOfParse[1].Trim());
+		// Truncated to whole numbers for the totals.
+		this.correct += (int)a;
+		this.total += (int)b;
+	}
+
 	public void AddBar(string note_str, string outOfText, Song song)
 	{
 		// Bars alternate between left and right columns; y drops after each right-hand bar, so
@@ -331,14 +343,9 @@ public class EchoScorePageManager : SingletonScript<EchoScorePageManager> {
 		float xPosition = evenOdd ? this.rightX : this.leftX;
 		GameObject go = (GameObject)Instantiate(progressBarPrefab, new Vector2(xPosition, y), Quaternion.identity);
 		EchoProgressBar bar = go.GetComponent<EchoProgressBar>();
-		// Score text must be "a/b"; a missing slash or a non-number throws. b of 0 makes the fill
-		// fraction NaN or infinity.
-		string[] outOfParse = outOfText.Split('/');
-		float a = float.Parse(outOfParse[0].Trim());
-		float b = float.Parse(outOfParse[1].Trim());
-		// Truncated to whole numbers for the totals.
-		this.correct += (int)a;
-		this.total += (int)b;
+		// b of 0 makes the fill fraction NaN or infinity.
+		float a, b;
+		CountScore(outOfText, out a, out b);
 
 		bool bTabs = song.HasTabs();
 
